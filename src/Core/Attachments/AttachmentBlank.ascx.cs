@@ -1,0 +1,43 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+namespace Welririx.Core.Attachments
+{
+	public class AttachmentBlank : System.Web.UI.UserControl
+	{
+		/// <summary>
+		/// Rendered with view state disabled, set in InitializeComponent, so its text is not
+		/// carried across postbacks.
+		/// </summary>
+		protected Welririx.UI.Web.Controls.Label labelNoAccess;
+	
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			
+		}
+
+		protected override void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.EnableViewState = false;
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+	}
+}
