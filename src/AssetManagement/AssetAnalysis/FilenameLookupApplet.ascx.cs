@@ -5,18 +5,12 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Welririx.Core;
 using Welririx.UI.Web;
-using Welririx.Core.Configuration.Derived;
 using Welririx.Core.Data;
-using Welririx.Core.Database;
-using Welririx.UI.Web.Common;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Commands;
 
-using Welririx.Core.Configuration;
 using Welririx.Core.Security;
 
-using Welririx.Core.Logging;
 
 namespace Welririx.AssetManagement.AssetAnalysis
 {

@@ -6,14 +6,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.ComponentModel;
 using Welririx.Core;
-using Welririx.Core.Configuration;
-using Welririx.Core.Xml;
 using Welririx.Core.Web;
 using Welririx.Core.ConfigurationNew.Derived.DocumentProviders;
-using Welririx.Security;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.HtmlResource;
 
 namespace Welririx.Core.Attachments
 {

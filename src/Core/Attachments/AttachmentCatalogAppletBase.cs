@@ -8,18 +8,11 @@ using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.Core.Collections;
-using Welririx.Core.Configuration;
 using Welririx.Core.Web;
-using Welririx.Core.Xml;
 using Welririx.Core.Security;
-using Welririx.Security;
-using Welririx.Core.XHtml;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.HtmlResource;
 using Welririx.Search;
-using Welririx.Core.Engine;
-using Welririx.Core.Engine.DialogEngineNew;
 
 namespace Welririx.Core.Attachments
 {

@@ -11,11 +11,8 @@ using Welririx.MetaData;
 using Welririx.MetaData.ProductFamily;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
-using Welririx.UI.Web.Data;
 using Welririx.UI.Web.Events;
-using Welririx.UI.Web.Html;
 using System.Web;
-using Welririx.UI.Web.FileService;
 using Welririx.Core.ConfigurationNew.Derived.DocumentProviders;
 
 namespace Welririx.Core.Attachments

@@ -4,9 +4,6 @@ namespace Welririx.Core.Attachments
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using Welririx.UI.Web.Controls;
-	using Welririx.UI.Server.Utility;
-	using Welririx.Core.Primitives.Implementation.V4.ResourceBundle;
-	using Welririx.Core.BusinessEntity.Implementation.V7.AttachmentManager;
 	
 	/// <summary>
 	/// Abstract base for the read-only view's .ascx markup. Each field binds by name to the markup

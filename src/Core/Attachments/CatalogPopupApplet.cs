@@ -271,7 +271,7 @@ namespace Welririx.Core.Attachments
         private void HideButtons()
         {
             // Hides the Save buttons of the first navigation bar found on the page's form.
-            Page aspxPage = VContext.Page as Page;
+            System.Web.UI.Page aspxPage = VContext.Page as System.Web.UI.Page;
             if (aspxPage != null && aspxPage.Controls.Count > 0)
             {
                 NavigationBar navBar;

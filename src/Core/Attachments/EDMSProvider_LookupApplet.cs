@@ -11,7 +11,6 @@ using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
 
 using Welririx.Core.Data;
-using Welririx.Core.ConfigurationNew.Derived.EventHandlers;
 using Welririx.Core.ConfigurationNew.Derived.DocumentProviders;
 using Welririx.Search;
 

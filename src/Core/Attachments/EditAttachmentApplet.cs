@@ -3,7 +3,6 @@ namespace Welririx.Core.Attachments
 	using System;
 
 	using Welririx.Core;
-	using Welririx.Data;
 	using Welririx.Core.Business;
 	using Welririx.UI.Web;
 	using Welririx.UI.Web.Controls;

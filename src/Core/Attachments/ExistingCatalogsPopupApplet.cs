@@ -8,8 +8,7 @@ namespace Welririx.Core.Attachments {
     using Welririx.Core.Business;
     using Welririx.Core.Collections;
     using Welririx.Core.Data;
-    using Welririx.Core.ServerApplication;
-    using Welririx.Core.UI.Services;
+    using static Welririx.Core.ServerApplication;
     using Welririx.Core.Web;
     using Welririx.UI.Web;
     using Welririx.UI.Web.Controls;

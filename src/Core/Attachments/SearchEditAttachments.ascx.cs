@@ -6,7 +6,6 @@ namespace Welririx.Core.Attachments
 	using System.Web.UI;
 	using System.Web.UI.HtmlControls;
 	using Welririx.UI.Web.Controls;
-	using Welririx.Data;
 	using Welririx.Core;
 	using Welririx.Core.Business;
 	using Welririx.Core.DocumentManagement;

@@ -15,7 +15,6 @@ using Welririx.Core.SysConfig;
 using System.Linq;
 using Welririx.Core.Attachments;
 using Utils;
-using Welririx.Core.ServerApplication.SysConfig;
 using Welririx.Core.Web;
 using System.Text.RegularExpressions;
 
