@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.IO;
 
-namespace Utils
+namespace Welririx.Core.Utils
 {
     /// <summary>
     /// FileUtils class.
@@ -49,7 +49,7 @@ namespace Utils
                 catch (Exception)
                 {
                 }
-                orgName = Path.GetDirectoryName(orgName) + "\\" + name + "_" + nextVal.ToString() + Path.GetExtension(orgName);
+                orgName = Path.GetDirectoryName(orgName) + Path.DirectorySeparatorChar + name + "_" + nextVal.ToString() + Path.GetExtension(orgName);
                 nRepeats++;
             }
 

@@ -61,7 +61,7 @@ namespace Welririx.Core.Attachments
 
 		protected override void OnPreRender( EventArgs e )
 		{
-
+			Page.ClientScript.RegisterClientScriptBlock(typeof(CatalogEditInfo), CatalogScriptKey, CatalogScript);
 			base.OnPreRender(e);
 		}
 

@@ -60,6 +60,7 @@ namespace Welririx.Core.Attachments
 
 		override protected void OnPreRender(EventArgs e)
 		{
+			Page.ClientScript.RegisterClientScriptBlock(typeof(SearchEditAttachments), "CatalogScript", CatalogScript);
 			base.OnPreRender (e);
 		}
 

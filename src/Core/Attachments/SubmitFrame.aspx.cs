@@ -14,7 +14,6 @@ using Welririx.Core;
 using Welririx.Core.SysConfig;
 using System.Linq;
 using Welririx.Core.Attachments;
-using Utils;
 using Welririx.Core.Web;
 using System.Text.RegularExpressions;
 

@@ -1,0 +1,229 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Welririx.Core;
+
+namespace Welririx.UI.Web.Controls
+{
+	/// <summary>
+	/// A result grid. Its rows come from the component collection named by DataSource (a CompList
+	/// id; key: the KeyField property) when its state is refreshed, or from DataTables (AddData),
+	/// and are kept in view state. Row actions raise the grid's rules with the row key posted
+	/// (GridState.SelectedKey; a delete also in DeletedKeys): SelectRule (click), DblClickRule,
+	/// IconClickRule (icon column), EditRule (with a PARAM key), DeleteRule (the row is dropped when
+	/// the rule succeeds), AddRule. Edit, delete and add are offered as CanEdit/CanDelete/CanAdd allow.
+	/// </summary>
+	[ParseChildren(true, "Columns"), PersistChildren(false)]
+	public class Grid : WebControl, IPostBackDataHandler, IValueControl, IRuleSource
+	{
+		private readonly List<GridColumn> _columns = new List<GridColumn>();
+		private GridState _state;
+
+		public Grid() : base(HtmlTextWriterTag.Div)
+		{
+		}
+
+		[PersistenceMode(PersistenceMode.InnerDefaultProperty)]
+		public List<GridColumn> Columns
+		{
+			get { return _columns; }
+		}
+
+		public string DataSource { get; set; }
+		public string KeyField { get; set; }
+		public string SelectRule { get; set; }
+		public string DblClickRule { get; set; }
+		public string IconClickRule { get; set; }
+		public string EditRule { get; set; }
+		public string DeleteRule { get; set; }
+		public string AddRule { get; set; }
+
+		public GridState State
+		{
+			get
+			{
+				if (_state == null)
+					_state = new GridState(this);
+				return _state;
+			}
+		}
+
+		public bool CanAdd
+		{
+			get { return State.CanAdd; }
+			set { State.CanAdd = value; }
+		}
+
+		public bool CanEdit
+		{
+			get { return State.CanEdit; }
+			set { State.CanEdit = value; }
+		}
+
+		public bool CanDelete
+		{
+			get { return State.CanDelete; }
+			set { State.CanDelete = value; }
+		}
+
+		object IValueControl.Value
+		{
+			get { return State; }
+			set { }
+		}
+
+		public Result AddData(DataTable data)
+		{
+			return State.AddData(data);
+		}
+
+		/// <summary>Adds the table's rows; without append the grid is emptied first.</summary>
+		public Result AddData(DataTable data, bool append)
+		{
+			if (!append)
+				State.ClearData();
+			return State.AddData(data);
+		}
+
+		internal void Reload()
+		{
+			Page page = Page as Page;
+			if (string.IsNullOrEmpty(DataSource) || page == null || page.Applet == null || page.Applet.CompList == null)
+				return;
+			IEnumerable source = page.Applet.CompList.GetByID(DataSource) as IEnumerable;
+			if (source == null)
+				return;
+			State.ClearData();
+			foreach (object item in source)
+				State.Rows.Add(MakeRow(item));
+		}
+
+		internal GridState.GridRow MakeRow(object item)
+		{
+			object key;
+			DataRow row = item as DataRow;
+			if (!string.IsNullOrEmpty(KeyField))
+				key = Binding.Read(item, KeyField);
+			else
+				key = row != null && row.Table.Columns.Count > 0 ? row[0] : null;
+			GridState.GridRow gridRow = new GridState.GridRow(key);
+			foreach (GridColumn column in _columns)
+				gridRow.Cells.Add(new GridState.GridCell(column, Binding.Read(item, column.Field)));
+			return gridRow;
+		}
+
+		void IRuleSource.RuleDone(string method, Result result)
+		{
+			if (method == DeleteRule && result.IsSuccess)
+				State.Rows.RemoveAll(r => State.DeletedKeys.Exists(k => GridState.KeyText(k) == GridState.KeyText(r.Key)));
+		}
+
+		protected override object SaveViewState()
+		{
+			ArrayList rows = new ArrayList();
+			foreach (GridState.GridRow row in State.Rows)
+			{
+				object[] values = new object[row.Cells.Count + 1];
+				values[0] = row.Key is int ? row.Key : (object)GridState.KeyText(row.Key);
+				for (int i = 0; i < row.Cells.Count; i++)
+					values[i + 1] = Binding.Text(row.Cells[i].Value);
+				rows.Add(values);
+			}
+			bool[] flags = new bool[] { CanAdd, CanEdit, CanDelete };
+			return new Triplet(base.SaveViewState(), rows, flags);
+		}
+
+		protected override void LoadViewState(object savedState)
+		{
+			Triplet state = (Triplet)savedState;
+			base.LoadViewState(state.First);
+			State.ClearData();
+			foreach (object[] values in (ArrayList)state.Second)
+			{
+				GridState.GridRow row = new GridState.GridRow(values[0]);
+				for (int i = 1; i < values.Length && i <= _columns.Count; i++)
+					row.Cells.Add(new GridState.GridCell(_columns[i - 1], values[i]));
+				State.Rows.Add(row);
+			}
+			bool[] flags = (bool[])state.Third;
+			CanAdd = flags[0];
+			CanEdit = flags[1];
+			CanDelete = flags[2];
+		}
+
+		/// <summary>Posted: the selected key, then the deleted keys separated by commas.</summary>
+		public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+		{
+			string posted = postCollection[postDataKey];
+			if (posted == null)
+				return false;
+			string[] parts = posted.Split('\n');
+			State.SelectedKey = GridState.ParseKey(parts[0]);
+			State.DeletedKeys.Clear();
+			if (parts.Length > 1)
+				foreach (string key in parts[1].Split(','))
+					if (key.Length > 0)
+						State.DeletedKeys.Add(GridState.ParseKey(key));
+			return false;
+		}
+
+		public void RaisePostDataChangedEvent()
+		{
+		}
+
+		protected override void AddAttributesToRender(HtmlTextWriter writer)
+		{
+			writer.AddAttribute(HtmlTextWriterAttribute.Class, "wxGrid");
+			base.AddAttributesToRender(writer);
+		}
+
+		protected override void RenderContents(HtmlTextWriter writer)
+		{
+			string grid = Binding.Js(ClientID);
+			string selected = State.SelectedKey == null ? "" : GridState.KeyText(State.SelectedKey);
+			writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_state\" name=\"" + UniqueID + "\" value=\"" + Binding.Html(selected) + "\" />");
+			writer.Write("<table class=\"wxGridTable\"><tr>");
+			foreach (GridColumn column in _columns)
+				writer.Write("<th>" + Binding.Html(column.HeaderText) + "</th>");
+			bool edit = CanEdit && !string.IsNullOrEmpty(EditRule);
+			bool delete = CanDelete && !string.IsNullOrEmpty(DeleteRule);
+			if (edit || delete)
+				writer.Write("<th></th>");
+			writer.Write("</tr>");
+			foreach (GridState.GridRow row in State.Rows)
+			{
+				string key = Binding.Js(GridState.KeyText(row.Key));
+				writer.Write("<tr data-key=\"" + Binding.Html(GridState.KeyText(row.Key)) + "\"" + (GridState.KeyText(row.Key) == selected ? " class=\"wxSelected\"" : ""));
+				writer.Write(" onclick=\"" + Binding.Html("wxGridSelect(this, " + grid + ", " + key + ", " + Binding.Js(SelectRule) + ");") + "\"");
+				if (!string.IsNullOrEmpty(DblClickRule))
+					writer.Write(" ondblclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(DblClickRule) + ", false);") + "\"");
+				writer.Write(">");
+				foreach (GridState.GridCell cell in row.Cells)
+				{
+					string text = cell.Column.Html ? Binding.Text(cell.Value) : Binding.Html(Binding.Text(cell.Value));
+					if (cell.Column.Icon && !string.IsNullOrEmpty(IconClickRule))
+						text = "<a href=\"javascript:void(0)\" class=\"wxGridIcon\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(IconClickRule) + ", false);") + "\">" + text + "</a>";
+					writer.Write("<td>" + text + "</td>");
+				}
+				if (edit || delete)
+				{
+					writer.Write("<td class=\"wxGridActions\">");
+					if (edit)
+						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridEdit\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(EditRule) + ", false);") + "\">Edit</a> ");
+					if (delete)
+						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridDelete\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(DeleteRule) + ", true);") + "\">Delete</a>");
+					writer.Write("</td>");
+				}
+				writer.Write("</tr>");
+			}
+			if (State.Rows.Count == 0)
+				writer.Write("<tr><td class=\"wxGridEmpty\" colspan=\"" + (_columns.Count + 1) + "\">No rows</td></tr>");
+			writer.Write("</table>");
+			if (CanAdd && !string.IsNullOrEmpty(AddRule))
+				writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridAdd\" onclick=\"" + Binding.Html("wxFire(" + Binding.Js(AddRule) + ", " + Binding.Js(UniqueID) + ");") + "\">Add</a>");
+		}
+	}
+}
