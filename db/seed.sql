@@ -22,3 +22,11 @@ ON CONFLICT DO NOTHING;
 INSERT INTO core_attachments.attchcat (catid, catpath, thumbpath, catprovider, catdesc, catuseasatt, catunique) VALUES
 	('General', 'Attachments/General', 'Attachments/General', 'Fileserver Provider', 'General attachments', false, true)
 ON CONFLICT DO NOTHING;
+
+-- Formulas of the EDMS providers (the event handler popup lists them by business object and
+-- method signature); each names a method of Welririx.Core.Attachments.EDMSFormulas.
+INSERT INTO core.eventhandler (handlerdisplayname, businessobjectmoniker, methodsignature, methodname) VALUES
+	('Record Document Search', 'Welririx.Core.Attachments.Attachment', 'DocumentSearch', 'Welririx.Core.Attachments.EDMSFormulas.RecordSearch'),
+	('Record Document Metadata', 'Welririx.Core.Attachments.Attachment', 'DocumentAdd', 'Welririx.Core.Attachments.EDMSFormulas.RecordMetadata'),
+	('Record Container', 'Welririx.Core.Attachments.Attachment', 'DocumentAddContainerSearch', 'Welririx.Core.Attachments.EDMSFormulas.RecordContainer')
+ON CONFLICT DO NOTHING;

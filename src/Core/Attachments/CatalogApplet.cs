@@ -1105,12 +1105,11 @@ namespace Welririx.Core.Attachments
 				TreeSelectionState tss = (TreeSelectionState)GetControlValue(IDC_CATALOG_TREE);
 				IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
 				catalog.ProcessCollectionsRecursively = true;
-				// Dropping nine characters assumes a node ID like "256_ATTCHMT", where "_ATTCHMT"
-				// is eight characters plus one key digit; for "Linked Catalog_3_CAT" it yields
-				// "Linked Catal".
-				string sCatalogId = tss.ActionNodeId.Substring(0, tss.ActionNodeId.Length - 9);
-				catalog.CatalogID = sCatalogId;
-                r = catalog.LoadByID();
+				// The catalog key is the part of the node ID before its "_CAT" or "_ATTCHMT" suffix,
+				// after any "<CatalogID>_": "Linked Catalog_3_CAT" and "3_ATTCHMT" both give 3.
+				string sKey = tss.ActionNodeId.Substring(0, tss.ActionNodeId.LastIndexOf('_'));
+				catalog.AttachmentsCatalogKey = int.Parse(sKey.Substring(sKey.LastIndexOf('_') + 1));
+                r = catalog.LoadByKey();
 				r = catalog.DeleteCatalog(catalog);
 				if (r.IsSuccess)
 				{

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Welririx.Core.DocumentManagement
 {
 	/// <summary>
@@ -6,5 +8,7 @@ namespace Welririx.Core.DocumentManagement
 	/// </summary>
 	public interface IEDMSProvider
 	{
+		/// <summary>Stores a copy of the file with the metadata and returns the URI of the new document.</summary>
+		string AddDocument(string filePath, IDictionary<string, string> metadata);
 	}
 }

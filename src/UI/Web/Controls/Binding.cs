@@ -84,7 +84,7 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 
-		/// <summary>Shows the bound property in the control (called when the control is about to render).</summary>
+		/// <summary>Shows the bound property in the control.</summary>
 		public static void Display(IBoundControl control)
 		{
 			Page page = ((Control)control).Page as Page;

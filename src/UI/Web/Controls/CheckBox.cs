@@ -33,12 +33,6 @@ namespace Welririx.UI.Web.Controls
 			set { Checked = Binding.ToBool(value); }
 		}
 
-		protected override void OnPreRender(EventArgs e)
-		{
-			base.OnPreRender(e);
-			Binding.Display(this);
-		}
-
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
 			string disabled = IsEnabled ? "" : " disabled=\"disabled\"";

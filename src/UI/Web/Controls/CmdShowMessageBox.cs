@@ -47,6 +47,7 @@ namespace Welririx.UI.Web.Controls
 
 		public override Result Execute(Page page)
 		{
+			page.MessageShown = true;
 			if (_type == MessageBoxType.YesNo)
 				page.AddScript(string.Format("wxConfirm({0}, {1}, {2}, {3}, {4});", VisualApplet.Quote(Message), VisualApplet.Quote(_appletId),
 					VisualApplet.Quote(_moniker), VisualApplet.Quote(_method), VisualApplet.Quote(_defaultButton.ToString())));

@@ -95,12 +95,6 @@ namespace Welririx.UI.Web.Controls
 				_items.Add(new DropDownItem(items[i], items[i + 1]));
 		}
 
-		protected override void OnPreRender(EventArgs e)
-		{
-			base.OnPreRender(e);
-			Binding.Display(this);
-		}
-
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
 		{
 			writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);

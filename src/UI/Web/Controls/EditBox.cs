@@ -45,12 +45,6 @@ namespace Welririx.UI.Web.Controls
 			set { Text = Binding.Text(value); }
 		}
 
-		protected override void OnPreRender(EventArgs e)
-		{
-			base.OnPreRender(e);
-			Binding.Display(this);
-		}
-
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
 		{
 			writer.AddAttribute(HtmlTextWriterAttribute.Type, "text");

@@ -14,7 +14,7 @@ namespace Welririx.UI.Web.Controls
 	/// and are kept in view state. Row actions raise the grid's rules with the row key posted
 	/// (GridState.SelectedKey; a delete also in DeletedKeys): SelectRule (click), DblClickRule,
 	/// IconClickRule (icon column), EditRule (with a PARAM key), DeleteRule (the row is dropped when
-	/// the rule succeeds), AddRule. Edit, delete and add are offered as CanEdit/CanDelete/CanAdd allow.
+	/// the rule succeeds without a message: a refused delete says why), AddRule. Edit, delete and add are offered as CanEdit/CanDelete/CanAdd allow.
 	/// </summary>
 	[ParseChildren(true, "Columns"), PersistChildren(false)]
 	public class Grid : WebControl, IPostBackDataHandler, IValueControl, IRuleSource
@@ -117,7 +117,8 @@ namespace Welririx.UI.Web.Controls
 
 		void IRuleSource.RuleDone(string method, Result result)
 		{
-			if (method == DeleteRule && result.IsSuccess)
+			Page page = Page as Page;
+			if (method == DeleteRule && result.IsSuccess && (page == null || !page.MessageShown))
 				State.Rows.RemoveAll(r => State.DeletedKeys.Exists(k => GridState.KeyText(k) == GridState.KeyText(r.Key)));
 		}
 
@@ -160,7 +161,7 @@ namespace Welririx.UI.Web.Controls
 			string posted = postCollection[postDataKey];
 			if (posted == null)
 				return false;
-			string[] parts = posted.Split('\n');
+			string[] parts = posted.Replace("\r", "").Split('\n');
 			State.SelectedKey = GridState.ParseKey(parts[0]);
 			State.DeletedKeys.Clear();
 			if (parts.Length > 1)

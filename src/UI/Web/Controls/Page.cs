@@ -38,6 +38,9 @@ namespace Welririx.UI.Web.Controls
 			get { return _scripts; }
 		}
 
+		/// <summary>Whether a message box was opened in this request.</summary>
+		public bool MessageShown { get; internal set; }
+
 		/// <summary>The posted form values (the request's form unless set).</summary>
 		public NameValueCollection PostedValues
 		{
@@ -67,10 +70,11 @@ namespace Welririx.UI.Web.Controls
 		public void OpenApplet(string appletId)
 		{
 			_boundWritten = false;
+			MessageShown = false;
 			Applet = VisualApplet.Restore(appletId, this);
 			if (Applet == null)
 			{
-				AddScript("wxMessage('This view has ended (session expired or view closed). Open the start page again.');");
+				AddCommand(new CmdShowMessageBox("This view has ended (session expired or view closed). Open the start page again."));
 				return;
 			}
 			foreach (KeyValuePair<string, string[]> view in Applet.SwappedViews)
@@ -101,7 +105,6 @@ namespace Welririx.UI.Web.Controls
 		public Result RaiseEvents(string events)
 		{
 			Result r = Result.Success;
-			ServerApplication.LogEntry("DEBUG", ResultSeverity.Info, 0, "events=" + (events ?? "(null)").Replace('\u001e', '#').Replace('\u001f', '|') + " postback=" + IsPostBack);
 			if (string.IsNullOrEmpty(events))
 				return r;
 			foreach (string item in events.Split(new char[] { EventSeparator }, StringSplitOptions.RemoveEmptyEntries))
@@ -125,8 +128,6 @@ namespace Welririx.UI.Web.Controls
 				_boundWritten = true;
 			}
 			Result r = applet.RaiseRule(method, parameters);
-			Tree t = FindControlDeep("Tree1") as Tree;
-			ServerApplication.LogEntry("DEBUG", ResultSeverity.Info, 0, method + " -> " + r.IsSuccess + " " + r.Message + " scripts=" + _scripts.Count + " tree=" + (t == null ? "null" : t.Root.Nodes.Count + " action=" + t.SelectionState.ActionNodeId));
 			IRuleSource source = controlId == null ? null : FindControlDeep(controlId) as IRuleSource;
 			if (source != null)
 				source.RuleDone(method, r);
@@ -158,9 +159,18 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 
+		/// <summary>Shows the bound components' values in their controls (before the page renders).</summary>
+		public void DisplayBoundValues()
+		{
+			foreach (Control c in FindAll<Control>())
+				if (c is IBoundControl)
+					Binding.Display((IBoundControl)c);
+		}
+
 		protected override void OnPreRenderComplete(EventArgs e)
 		{
 			base.OnPreRenderComplete(e);
+			DisplayBoundValues();
 			if (Header != null && !string.IsNullOrEmpty(HeaderTitle))
 				Title = HeaderTitle;
 			if (Form == null)

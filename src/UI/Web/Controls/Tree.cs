@@ -130,7 +130,7 @@ namespace Welririx.UI.Web.Controls
 			string posted = postCollection[postDataKey];
 			if (posted == null)
 				return false;
-			string[] lines = posted.Split('\n');
+			string[] lines = posted.Replace("\r", "").Split('\n');
 			_actionNodeId = lines[0];
 			_selectedNodeId = lines.Length > 1 ? lines[1] : "";
 			HashSet<string> expanded = new HashSet<string>();
