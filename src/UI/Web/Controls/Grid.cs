@@ -10,8 +10,9 @@ namespace Welririx.UI.Web.Controls
 {
 	/// <summary>
 	/// A result grid. Its rows come from the component collection named by DataSource (a CompList
-	/// id; key: the KeyField property) when its state is refreshed, or from DataTables (AddData),
-	/// and are kept in view state. Row actions raise the grid's rules with the row key posted
+	/// id; key: the KeyField property) when its state is refreshed, or from DataTables (AddData;
+	/// key: the KeyField column, else the first; cells read the rows when shown), and are kept in
+	/// view state. Row actions raise the grid's rules with the row key posted
 	/// (GridState.SelectedKey; a delete also in DeletedKeys): SelectRule (click), DblClickRule,
 	/// IconClickRule (icon column), EditRule (with a PARAM key), DeleteRule (the row is dropped when
 	/// the rule succeeds without a message: a refused delete says why), AddRule. Edit, delete and add are offered as CanEdit/CanDelete/CanAdd allow.
@@ -75,9 +76,10 @@ namespace Welririx.UI.Web.Controls
 			set { }
 		}
 
+		/// <summary>Shows the table's rows in place of the grid's rows.</summary>
 		public Result AddData(DataTable data)
 		{
-			return State.AddData(data);
+			return AddData(data, false);
 		}
 
 		/// <summary>Adds the table's rows; without append the grid is emptied first.</summary>
@@ -105,13 +107,15 @@ namespace Welririx.UI.Web.Controls
 		{
 			object key;
 			DataRow row = item as DataRow;
-			if (!string.IsNullOrEmpty(KeyField))
-				key = Binding.Read(item, KeyField);
+			if (row != null)
+				key = !string.IsNullOrEmpty(KeyField) && row.Table.Columns.Contains(KeyField) ? row[KeyField]
+					: row.Table.Columns.Count > 0 ? row[0] : null;
 			else
-				key = row != null && row.Table.Columns.Count > 0 ? row[0] : null;
+				key = string.IsNullOrEmpty(KeyField) ? null : Binding.Read(item, KeyField);
 			GridState.GridRow gridRow = new GridState.GridRow(key);
 			foreach (GridColumn column in _columns)
-				gridRow.Cells.Add(new GridState.GridCell(column, Binding.Read(item, column.Field)));
+				gridRow.Cells.Add(row != null ? new GridState.GridCell(column, row, column.Field)
+					: new GridState.GridCell(column, Binding.Read(item, column.Property)));
 			return gridRow;
 		}
 
@@ -189,6 +193,10 @@ namespace Welririx.UI.Web.Controls
 			writer.Write("<table class=\"wxGridTable\"><tr>");
 			foreach (GridColumn column in _columns)
 				writer.Write("<th>" + Binding.Html(column.HeaderText) + "</th>");
+			// As a navigation bar does with its buttons, the icon click is offered only when the
+			// page's applet has the rule (one view serves several applets).
+			Page page = Page as Page;
+			bool iconClick = !string.IsNullOrEmpty(IconClickRule) && (page == null || page.Applet == null || page.Applet.HasRule(IconClickRule));
 			bool edit = CanEdit && !string.IsNullOrEmpty(EditRule);
 			bool delete = CanDelete && !string.IsNullOrEmpty(DeleteRule);
 			if (edit || delete)
@@ -205,7 +213,7 @@ namespace Welririx.UI.Web.Controls
 				foreach (GridState.GridCell cell in row.Cells)
 				{
 					string text = cell.Column.Html ? Binding.Text(cell.Value) : Binding.Html(Binding.Text(cell.Value));
-					if (cell.Column.Icon && !string.IsNullOrEmpty(IconClickRule))
+					if (cell.Column.Icon && iconClick)
 						text = "<a href=\"javascript:void(0)\" class=\"wxGridIcon\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(IconClickRule) + ", false);") + "\">" + text + "</a>";
 					writer.Write("<td>" + text + "</td>");
 				}

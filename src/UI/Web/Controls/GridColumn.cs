@@ -4,7 +4,8 @@ namespace Welririx.UI.Web.Controls
 {
 	/// <summary>
 	/// A column of a Grid: Bind names the component property it shows ("Attachment.Description"),
-	/// DataField the column of a DataTable (default: the property of Bind). Html columns are written
+	/// DataField the column of a DataTable (default: the property of Bind), so one column can show
+	/// components and DataTable rows. Html columns are written
 	/// as they are; clicking an Icon column raises the grid's IconClickRule.
 	/// </summary>
 	public class GridColumn : WebControl
@@ -25,6 +26,12 @@ namespace Welririx.UI.Web.Controls
 					return Bind.Substring(Bind.IndexOf('.') + 1);
 				return ID;
 			}
+		}
+
+		/// <summary>The component property the column shows: the property of Bind, else Field.</summary>
+		internal string Property
+		{
+			get { return string.IsNullOrEmpty(Bind) ? Field : Bind.Substring(Bind.IndexOf('.') + 1); }
 		}
 	}
 }

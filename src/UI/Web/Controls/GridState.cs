@@ -94,17 +94,32 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 
-		/// <summary>A cell: its column and value.</summary>
+		/// <summary>A cell: its column and value (a cell of a DataRow reads the row's field when used).</summary>
 		public class GridCell
 		{
+			private readonly object _value;
+			private readonly DataRow _row;
+			private readonly string _field;
+
 			public GridCell(GridColumn column, object value)
 			{
 				Column = column;
-				Value = value;
+				_value = value;
+			}
+
+			internal GridCell(GridColumn column, DataRow row, string field)
+			{
+				Column = column;
+				_row = row;
+				_field = field;
 			}
 
 			public GridColumn Column { get; private set; }
-			public object Value { get; private set; }
+
+			public object Value
+			{
+				get { return _row == null ? _value : Binding.Read(_row, _field); }
+			}
 		}
 	}
 }
