@@ -10,6 +10,10 @@ using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Xunit;
 
+// The EDMS tests change the provider list file of the site, which other tests read: no test runs
+// beside another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Welririx.Tests
 {
 	/// <summary>
