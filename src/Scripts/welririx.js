@@ -54,10 +54,18 @@ function addEvent(appletId, moniker, method, controlId, params) {
 	wxEvents.push([appletId || "", moniker || "", method || "", controlId || "", params || ""].join(sep));
 }
 
+// A change raised while the mouse is down (a box losing its focus to a button) waits for the
+// click, so that both rules go in one post.
+var wxMouseDown = false;
+document.addEventListener("mousedown", function () { wxMouseDown = true; }, true);
+document.addEventListener("mouseup", function () {
+	setTimeout(function () { wxMouseDown = false; eventAdded(); }, 0);
+}, true);
+
 function eventAdded() {
 	var view = GetCurrentView();
 	if (view !== window) return view.eventAdded();
-	if (wxPosting || wxEvents.length == 0) return;
+	if (wxPosting || wxEvents.length == 0 || wxMouseDown) return;
 	var form = document.forms[0];
 	var field = form.elements["__WXEVENTS"];
 	field.value = wxEvents.join(String.fromCharCode(30));
@@ -171,6 +179,184 @@ function wxAttachmentsUpdate(appletId, controlId, method, removeAllFirst, items)
 			if (w && w.wxAttachmentList) return w.wxAttachmentList(appletId, controlId, method, removeAllFirst, items);
 		} catch (e) { }
 	}
+}
+
+// An attachment list (AttachmentsCtl) of this window; the list sets wxAttachmentList to it.
+// Append and NewRecordName add the items' rows, FullRefresh reads the list again from the server.
+function wxAttachmentListUpdate(appletId, controlId, method, removeAllFirst, items) {
+	var list = document.getElementById(controlId);
+	var table = list ? list.querySelector("table.wxAttachmentTable") : null;
+	if (!table) return false;
+	if (method == "FullRefresh") {
+		wxAttachmentListReload(controlId);
+		return true;
+	}
+	if (removeAllFirst) while (table.rows.length > 0) table.deleteRow(0);
+	for (var i = 0; i < (items || []).length; i++) {
+		var item = items[i];
+		if (table.querySelector("tr[data-key='" + item.attachmentKey + "']")) continue;
+		var row = table.insertRow(-1);
+		row.setAttribute("data-key", item.attachmentKey);
+		var img = document.createElement("img");
+		img.src = wxAppRoot.replace(/\/$/, "") + item.thumbnailUrl;
+		img.alt = "";
+		row.insertCell(-1).appendChild(wxAttachmentLink(controlId, item.attachmentKey, img));
+		row.insertCell(-1).appendChild(wxAttachmentLink(controlId, item.attachmentKey, document.createTextNode(item.filename || "")));
+		row.insertCell(-1).appendChild(document.createTextNode(item.description || ""));
+	}
+	var empty = list.querySelector(".wxAttachmentsEmpty");
+	if (empty && table.rows.length > 0) empty.parentNode.removeChild(empty);
+	return true;
+}
+
+function wxAttachmentLink(controlId, key, content) {
+	var a = document.createElement("a");
+	a.href = "javascript:void(0)";
+	a.onclick = function () { wxAttachmentOpen(controlId, key); };
+	a.appendChild(content);
+	return a;
+}
+
+// Opens an attachment of the list: its open rule gets the attachment key.
+function wxAttachmentOpen(controlId, key) {
+	var list = document.getElementById(controlId);
+	wxFire(list.getAttribute("data-open"), controlId, wxParam("key", key));
+}
+
+// Reads the list again: this page is fetched once more and the list's content replaced.
+function wxAttachmentListReload(controlId) {
+	var list = document.getElementById(controlId);
+	if (list.wxLoading) {
+		list.wxAgain = true;
+		return;
+	}
+	list.wxLoading = true;
+	var xhr = new XMLHttpRequest();
+	xhr.open("GET", window.location.href.split("#")[0]);
+	xhr.onloadend = function () {
+		var fresh = xhr.status == 200 ? new DOMParser().parseFromString(xhr.responseText, "text/html").getElementById(controlId) : null;
+		if (fresh) list.innerHTML = fresh.innerHTML;
+		list.wxLoading = false;
+		if (list.wxAgain) {
+			list.wxAgain = false;
+			wxAttachmentListReload(controlId);
+		}
+	};
+	xhr.send();
+}
+
+// The upload dialog (AddAttachment): files go to the server through its hidden frame
+// SubmitFrame.aspx ("iFrameSubmit"): a chosen file with the frame's form (Submit1), dropped files
+// one by one by XMLHttpRequest (the frame's AjaxUpLoad).
+var wxUploadDropped = 0;
+var wxUploadQueue = [];
+var wxUploadRunning = false;
+
+function wxUploadFrame() {
+	return document.getElementsByName("iFrameSubmit")[0] || null;
+}
+
+function wxUploadDocument() {
+	var frame = wxUploadFrame();
+	try {
+		return frame && frame.contentDocument && frame.contentDocument.getElementById("Submit1") ? frame.contentDocument : null;
+	} catch (e) {
+		return null;
+	}
+}
+
+function wxUploadValue(id) {
+	var e = document.getElementById(id);
+	return e ? e.value : "";
+}
+
+function wxUploadNote(id, text) {
+	var e = document.getElementById(id);
+	if (e) e.textContent = text;
+}
+
+// The catalog was chosen: the upload frame gets its id and path.
+function UpdateCatPath() {
+	var doc = wxUploadDocument();
+	if (!doc) return;
+	doc.getElementById("CatalogID").value = wxUploadValue("CatalogID");
+	doc.getElementById("Catpath").value = wxUploadValue("Catpath");
+}
+
+function SetCatalogIsFileProvider() {
+	wxUploadNote("wxStorage", "Stored on the file server: " + wxUploadValue("CatURIPath"));
+}
+
+function SetCatalogIsEDMSProvider() {
+	wxUploadNote("wxStorage", "Stored in the document management system (EDMS) of the catalog");
+}
+
+// Opens the file selection of the upload frame.
+function wxUploadChoose() {
+	var doc = wxUploadDocument();
+	if (doc) doc.getElementById("XferFile").click();
+}
+
+// Runs in the upload frame when a file was chosen: the dialog shows its name.
+function wxUploadFileChosen(input) {
+	var view = window.parent !== window ? window.parent : window;
+	var box = view.document.getElementById("Attachment");
+	if (box) box.value = input.value.replace(/^.*[\\\/]/, "");
+}
+
+// OK: the dialog's values go into the upload frame's form, which is sent with the chosen file.
+function wxUploadSubmit() {
+	var doc = wxUploadDocument();
+	if (wxPosting || !doc) return;
+	var fields = ["ApID", "CatalogID", "Catpath", "ebAttachmentName", "Description"];
+	for (var i = 0; i < fields.length; i++) {
+		var target = doc.getElementById(fields[i]);
+		if (target && document.getElementById(fields[i])) target.value = wxUploadValue(fields[i]);
+	}
+	doc.getElementById("HasDroppedFiles").checked = wxUploadDropped > 0;
+	var meta = document.querySelectorAll("[data-meta]");
+	for (var j = 0; j < meta.length; j++)
+		document.cookie = "meta_" + meta[j].getAttribute("data-meta") + "=" + encodeURIComponent(meta[j].value) + "; path=/";
+	doc.getElementById("Submit1").click();
+}
+
+function wxUploadDragOver(ev) {
+	ev.preventDefault();
+	ev.dataTransfer.dropEffect = "copy";
+}
+
+function wxUploadDrop(ev) {
+	ev.preventDefault();
+	for (var i = 0; i < ev.dataTransfer.files.length; i++) wxUploadQueue.push(ev.dataTransfer.files[i]);
+	wxUploadNext();
+}
+
+// Sends the next dropped file; the answer's attachment list updates and messages are run.
+function wxUploadNext() {
+	var file = wxUploadRunning ? null : wxUploadQueue.shift();
+	if (!file) return;
+	wxUploadRunning = true;
+	wxUploadNote("wxUploadStatus", "Uploading " + file.name + " ...");
+	var data = new FormData();
+	data.append("file", file, file.name);
+	var xhr = new XMLHttpRequest();
+	xhr.open("POST", wxUploadFrame().getAttribute("src") + "?catalogID=" + encodeURIComponent(wxUploadValue("CatalogID"))
+		+ "&apID=" + encodeURIComponent(wxUploadValue("ApID")));
+	xhr.onloadend = function () {
+		wxUploadRunning = false;
+		if (xhr.status == 200) {
+			wxUploadDropped++;
+			wxUploadNote("wxUploadStatus", file.name + " uploaded");
+			var lines = xhr.responseText.split("\n");
+			for (var i = 0; i < lines.length; i++)
+				if (/^(wxAttachmentsUpdate|wxMessage)\(.*\);$/.test(lines[i].trim())) new Function(lines[i])();
+		} else {
+			wxUploadNote("wxUploadStatus", "");
+			wxMessage(file.name + ": " + (xhr.statusText || "upload failed (" + xhr.status + ")"));
+		}
+		wxUploadNext();
+	};
+	xhr.send(data);
 }
 
 // Pop-up menus.
@@ -294,6 +480,8 @@ function wxGridAction(ev, gridId, key, rule, isDelete) {
 		+ ".wxRequired{color:#c00;margin-left:2px}.wxValidation{color:#c00;margin-left:6px}"
 		+ ".wxPopupMenu{position:absolute;background:#fff;border:1px solid #888;box-shadow:2px 2px 4px #aaa;z-index:1000}"
 		+ ".wxPopupMenuItem{padding:3px 12px;cursor:pointer}.wxPopupMenuItem:hover{background:#36c;color:#fff}"
+		+ ".wxAttachmentTable td{padding:2px 6px;vertical-align:middle}.wxAttachmentTable img{border:1px solid #ccc}.wxAttachmentCommands a{margin-right:8px}"
+		+ ".wxDropArea{border:2px dashed #999;padding:14px;margin:6px 0;text-align:center;color:#555}"
 		+ "fieldset{margin:4px}";
 	var style = document.createElement("style");
 	style.appendChild(document.createTextNode(css));

@@ -88,7 +88,7 @@ using Welririx.UI.Web.Controls;
 				CloseResponse();
 				ServerApplication.LogEntry("Attachments", new Result(-1L, ResultSeverity.Severe, ex));
 			}
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
             {
                 ClearResponse();
                 WriteToResponse(ex.Message + "\r\nSee application log for further details.");

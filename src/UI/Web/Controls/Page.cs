@@ -128,6 +128,8 @@ namespace Welririx.UI.Web.Controls
 				_boundWritten = true;
 			}
 			Result r = applet.RaiseRule(method, parameters);
+			if (!r.IsSuccess && !MessageShown && r.Message.Length > 0)
+				AddCommand(new CmdShowMessageBox(r.Message));
 			IRuleSource source = controlId == null ? null : FindControlDeep(controlId) as IRuleSource;
 			if (source != null)
 				source.RuleDone(method, r);
