@@ -304,10 +304,13 @@ function wxUploadFileChosen(input) {
 	if (box) box.value = input.value.replace(/^.*[\\\/]/, "");
 }
 
-// OK: the dialog's values go into the upload frame's form, which is sent with the chosen file.
+// OK: the dialog's values go into the upload frame's form, which is sent with the chosen file. A
+// catalog change waiting to be posted is dropped (its post would end the upload): the frame sends
+// the typed catalog.
 function wxUploadSubmit() {
 	var doc = wxUploadDocument();
 	if (wxPosting || !doc) return;
+	wxEvents = [];
 	var fields = ["ApID", "CatalogID", "Catpath", "ebAttachmentName", "Description"];
 	for (var i = 0; i < fields.length; i++) {
 		var target = doc.getElementById(fields[i]);

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using Welririx.Core;
+using Welririx.Core.Data;
 using Welririx.Core.Data.Paging;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
@@ -42,10 +44,43 @@ namespace Welririx.Search
 			return r;
 		}
 
-		/// <summary>The search of the view's criteria; the applet of each screen does it.</summary>
+		/// <summary>
+		/// The search of the view's criteria: the result grid gets the columns its columns are
+		/// bound to ("AttachmentsCatalog.CatalogID", a table of the applet's product family: its
+		/// namespace without "Welririx."), and each edit box bound to a column that holds text keeps
+		/// the rows whose column starts with it (a text with % is a pattern as it is). A screen
+		/// may do its own search instead.
+		/// </summary>
 		public virtual Result PerformSearch()
 		{
-			return Result.Success;
+			List<Grid> grids = Page == null ? new List<Grid>() : Page.FindAll<Grid>();
+			if (grids.Count == 0)
+				return Result.Success;
+			string family = GetType().Namespace.Substring("Welririx.".Length);
+			SqlBuilder query = new SqlBuilder(CurrentUser.UsersDefaultProvider);
+			bool hasTable = false;
+			foreach (GridColumn column in grids[0].Columns)
+			{
+				if (string.IsNullOrEmpty(column.Bind))
+					continue;
+				if (!hasTable)
+					query.AddTableToQuery(family, column.Bind.Substring(0, column.Bind.IndexOf('.')));
+				hasTable = true;
+				query.AddSelectColumn(family, column.Bind);
+			}
+			DBOperativeCollection criteria = new DBOperativeCollection();
+			foreach (EditBox box in Page.FindAll<EditBox>())
+			{
+				string text = box.Text.Trim();
+				if (!string.IsNullOrEmpty(box.Bind) && text.Length > 0)
+					criteria.Add(new IDOperativeByCommonID(family, box.Bind, ComparisonOperator.Like, text.Contains("%") ? text : text + "%"));
+			}
+			query.SetAllWhereOperatives(criteria);
+			DataSetPager results;
+			Result r = query.ExecuteSql(out results);
+			if (!r.IsSuccess)
+				return r;
+			return r + LoadGridData(results.Tables[0], grids[0].State);
 		}
 
 		public Result OnSearch()

@@ -293,7 +293,7 @@ namespace Welririx.Core.Attachments
                     sCheckFile = justFile;
                 }
 
-                returnFileName = System.IO.Path.GetDirectoryName(suppliedAttachmentFilePathName) + "\\" + sCheckFile;
+                returnFileName = System.IO.Path.GetDirectoryName(suppliedAttachmentFilePathName) + "/" + sCheckFile;
             }
             
             return returnFileName;            
@@ -581,8 +581,8 @@ namespace Welririx.Core.Attachments
             bool IsValidButton = false;
             string sPath = "";
             string sFileName = "";
-            sPath = file.Substring(0, file.LastIndexOf("\\") + 1);
-            sFileName = file.Substring(file.LastIndexOf("\\") + 1);
+            sPath = file.Substring(0, file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            sFileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
             IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
             if (catalog != null)
@@ -604,7 +604,7 @@ namespace Welririx.Core.Attachments
             {
                 string sTemp = "";
                 ServerApplication.Strings.LoadLocalString(ref sTemp, "InsufficientAccess");
-                OutputMessage(sTemp);
+                result = new Result(0L, ResultSeverity.Recoverable, sTemp);
             }
             return result;
         }
@@ -898,7 +898,7 @@ namespace Welririx.Core.Attachments
                 {
                     string sTemp = "";
                     ServerApplication.Strings.LoadLocalString(ref sTemp, "InvalidCatalog");
-                    OutputMessage(sTemp);
+                    OutputMessage(sTemp); System.IO.File.Delete(sPathFileName);
                 }
             }
             catch (System.IO.FileNotFoundException fnfex)
@@ -920,7 +920,7 @@ namespace Welririx.Core.Attachments
             string sTemp = "";
             IAttachmentLink elAtt = null;
 
-            _info = (AttachmentInfo)GetStateValue("AttachmentApplet.m_info");
+            _info = (AttachmentInfo)GetStateValue("AttachmentApplet.m_info") ?? new AttachmentInfo();
             if (_info.Moniker != null)
             {
                 sTemp = _info.Moniker.Substring(0, _info.Moniker.IndexOf("Collection"));

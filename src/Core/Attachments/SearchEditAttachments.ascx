@@ -12,7 +12,7 @@
 		</tr>
 	</table>
 	<wx:Grid ID="gAttachments" runat="server" DataSource="GridAttachments" KeyField="AttachmentKey"
-		IconClickRule="OnClickIcon" EditRule="OnChangeDescription" DeleteRule="DeleteFileAttachment">
+		IconClickRule="OnClickIcon" EditRule="OnChangeDescription" DeleteRule="DeleteFileAttachment" AddRule="OnAddAttachment">
 		<wx:GridColumn ID="gcImage" HeaderText="" Bind="Attachment.ThumbnailImageScript" Html="true" Icon="true" />
 		<wx:GridColumn ID="gcName" HeaderText="Name" Bind="Attachment.AttachmentName" />
 		<wx:GridColumn ID="gcFile" HeaderText="File" Bind="Attachment.AttachmentID" />
