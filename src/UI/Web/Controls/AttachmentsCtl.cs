@@ -62,11 +62,14 @@ namespace Welririx.UI.Web.Controls
 				string right = "Resource/Attachments Catalog/" + catalog.CatalogID;
 				if (!user.HaveAccRight(right + "/View Attachment", right + "/View Attachment"))
 					continue;
-				ImageUtility.CheckAndFixThumbnail(attachment, thumbnailWidth, thumbnailHeight);
+				// An EDMS attachment's AttachmentID is its document URI: it has no file here.
+				bool edms = catalog.Provider != "Fileserver Provider";
+				if (!edms)
+					ImageUtility.CheckAndFixThumbnail(attachment, thumbnailWidth, thumbnailHeight);
 				CmdAttachmentItem item = new CmdAttachmentItem();
 				item.AttachmentKey = attachment.AttachmentKey;
 				item.CatalogKey = catalog.AttachmentsCatalogKey;
-				item.Filename = attachment.AttachmentID;
+				item.Filename = edms ? attachment.AttachmentName : attachment.AttachmentID;
 				item.ThumbnailUrl = string.Format("/{0}/{1}", catalog.ThumbnailPath, attachment.ThumbFile);
 				item.Description = attachment.Description;
 				item.IsGraphic = ImageUtility.IsKnownGraphicType(attachment.AttachmentID);
