@@ -214,6 +214,7 @@ namespace Welririx.Tests
 				IAttachment attachment = ((AttachmentLink)links[0]).Attachment;
 				Assert.Equal("Doc", attachment.AttachmentName);
 				Assert.StartsWith("file:///", attachment.AttachmentID);
+				Assert.Equal("Doc", AttachmentsCtl.Items(links, Welririx.Core.Security.User.Load("admin"), 64, 64)[0].Filename);
 				Assert.False(File.Exists(upload));
 				string document = new Uri(attachment.AttachmentID).LocalPath;
 				Assert.StartsWith(ServerApplication.AppDataPath(Path.Combine("EDMS", "Store")), document);
