@@ -14,7 +14,7 @@ stop
 [ "$1" = stop ] && exit 0
 "$ROOT/db/setup.sh"
 dotnet build "$ROOT/src/Welririx.csproj" -nologo -v q
-[ ! -f "$ROOT/stubs/FolderEDMSProvider.csproj" ] || dotnet build "$ROOT/stubs/FolderEDMSProvider.csproj" -nologo -v q
+dotnet build "$ROOT/stubs/FolderEDMSProvider.csproj" -nologo -v q
 mkdir -p "$ROOT/src/App_Data/EDMS/Upload"
 sed -e "s#@ROOT@#$ROOT#g" -e "s#@RUN@#$RUN#g" "$ROOT/nginx.conf" > "$RUN/nginx.conf"
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9001 \
