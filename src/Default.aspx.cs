@@ -115,6 +115,9 @@ namespace Welririx
 			Result r = attachment.LoadByKey();
 			if (!r.IsSuccess || r.IsNoDataFound)
 				return r;
+			// A catalog link (AddExistingCatalog) has no file: it opens that catalog alone to browse.
+			if (attachment.Description == "Linked Catalog" && attachment.ThumbFile == "folders.png")
+				return StartRecordApplet("Welririx.Core.Attachments.ExistingCatalogsPopupApplet", attachment.Catalog.AttachmentsCatalogKey);
 			string query = "AttachmentKey=" + key;
 			if (attachment.Catalog.Provider == FileProvider)
 			{
@@ -123,8 +126,10 @@ namespace Welririx
 			}
 			else
 			{
+				// The name the user gave may have no extension: the document URI then tells the type.
+				string mime = MimeMapping.GetMimeMapping(attachment.AttachmentName);
 				Guid reference = new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachment.AttachmentID, attachment.AttachmentName,
-					MimeMapping.GetMimeMapping(attachment.AttachmentName));
+					mime == "application/octet-stream" ? MimeMapping.GetMimeMapping(attachment.AttachmentID) : mime);
 				query = "ParentAppletId=" + VContext.InstanceId + "&ReferenceId=" + reference;
 			}
 			string description = HttpUtility.JavaScriptStringEncode(attachment.Description, false);
@@ -140,12 +145,16 @@ namespace Welririx
 			return LoadLinks();
 		}
 
-		private Result StartRecordApplet(string moniker)
+		private Result StartRecordApplet(string moniker, params object[] more)
 		{
 			if (RecordKey.Length == 0)
 				return OpenMessageBox("Type a record key first.");
 			AttachmentsCtl list = FindControl<AttachmentsCtl>(ListId);
-			return CallChildApplet(moniker, new EventDelegate(AttachmentsChanged), new object[] { list.CreateInfo(RecordKey), CompList.GetByID(LinksId) });
+			object[] vals = new object[2 + more.Length];
+			vals[0] = list.CreateInfo(RecordKey);
+			vals[1] = CompList.GetByID(LinksId);
+			more.CopyTo(vals, 2);
+			return CallChildApplet(moniker, new EventDelegate(AttachmentsChanged), vals);
 		}
 
 		/// <summary>Reads the links of the record into the link collection the list shows.</summary>

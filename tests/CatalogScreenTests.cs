@@ -194,6 +194,9 @@ namespace Welririx.Tests
 			host.Set(view, "ebAttachmentName", "Red%");
 			host.Raise(view, "OnSearch");
 			Assert.Equal(new[] { "photo.png" }, Files(view));
+			host.Set(view, "ebAttachmentName", "nothing%");
+			host.Raise(view, "OnSearch");
+			Assert.Empty(Files(view));
 		}
 
 		[Fact]

@@ -161,11 +161,15 @@ namespace Welririx.Tests
 		{
 			AttachmentsCatalog catalog = NewCatalog();
 			Attachment attachment = NewAttachment(catalog, "Report 2024");
+			// a catalog link's row (AddExistingCatalog) is no file: the search leaves it out
+			Attachment link = NewAttachment(catalog, "Report link");
+			link.Description = "Linked Catalog";
+			Assert.True(link.Update().IsSuccess);
 			try
 			{
 				DBOperativeCollection filter = new AttachmentCatalogAppletBase().BuildSearchRequest("Report%", "", null, attachment);
-				Assert.Equal(2, filter.Count);
-				Assert.Equal(ComparisonOperator.Like, filter[1].Operator);
+				Assert.Equal(3, filter.Count);
+				Assert.Equal(ComparisonOperator.Like, filter[2].Operator);
 				AttachmentCollection found = new AttachmentCollection();
 				Assert.Equal(1, ReadCount(found, filter));
 				Assert.Equal(0, ReadCount(found, new AttachmentCatalogAppletBase().BuildSearchRequest("Report", "", null, attachment)));
@@ -180,6 +184,7 @@ namespace Welririx.Tests
 			}
 			finally
 			{
+				link.Delete();
 				attachment.Delete();
 				catalog.Delete();
 			}

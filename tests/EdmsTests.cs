@@ -215,6 +215,7 @@ namespace Welririx.Tests
 				Assert.Equal("Doc", attachment.AttachmentName);
 				Assert.StartsWith("file:///", attachment.AttachmentID);
 				Assert.Equal("Doc", AttachmentsCtl.Items(links, Welririx.Core.Security.User.Load("admin"), 64, 64)[0].Filename);
+				Assert.Equal("", AttachmentsCtl.Items(links, Welririx.Core.Security.User.Load("admin"), 64, 64)[0].ThumbnailUrl);
 				Assert.False(File.Exists(upload));
 				string document = new Uri(attachment.AttachmentID).LocalPath;
 				Assert.StartsWith(ServerApplication.AppDataPath(Path.Combine("EDMS", "Store")), document);

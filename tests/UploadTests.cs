@@ -216,6 +216,21 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
+		public void ACatalogLinkInTheListShowsAFolderAndOpensThatCatalogAloneNotTheMissingFileDialog()
+		{
+			object key = Sql("INSERT INTO core_attachments.attchmt (attchmtcatkey, attchmtid, attchmtdesc, thumbfile) VALUES (@p0, @p1, 'Linked Catalog', 'folders.png') RETURNING attchmtkey",
+				_catalog.AttachmentsCatalogKey, _catalog.CatalogID);
+			Sql("INSERT INTO core_attachments.attchlnk (reckey, attchmtkey) VALUES (@p0, @p1)", _record, key);
+			TestView list = _host.Start("Welririx.RecordApplet");
+			_host.Set(list, "ebRecordKey", _record);
+			Assert.True(_host.Raise(list, "OnShowRecord").IsSuccess);
+			IEnumerable links = (IEnumerable)list.Applet.CompList.GetByID("AttachmentLink");
+			Assert.Equal("/Core/Attachments/folders.png", AttachmentsCtl.Items(links, ServerApplication.CurrentUser, 64, 64).Single().ThumbnailUrl);
+			Assert.True(_host.Raise(list, "OnOpenAttachment", "attRecord", "<PARAM name='key' val='" + key + "'/>").IsSuccess);
+			Assert.Contains("AttachmentCatalog.aspx", list.Scripts.Single());
+		}
+
+		[Fact]
 		public void CatalogLookupSearchesAccessibleCatalogsAndTheChoiceIsPreselectedNextTime()
 		{
 			TestView list;

@@ -198,7 +198,7 @@ function wxAttachmentListUpdate(appletId, controlId, method, removeAllFirst, ite
 		var row = table.insertRow(-1);
 		row.setAttribute("data-key", item.attachmentKey);
 		var img = document.createElement("img");
-		img.src = wxAppRoot.replace(/\/$/, "") + item.thumbnailUrl;
+		if (item.thumbnailUrl) img.src = wxAppRoot.replace(/\/$/, "") + item.thumbnailUrl;
 		img.alt = "";
 		row.insertCell(-1).appendChild(wxAttachmentLink(controlId, item.attachmentKey, img));
 		row.insertCell(-1).appendChild(wxAttachmentLink(controlId, item.attachmentKey, document.createTextNode(item.filename || "")));

@@ -11,12 +11,14 @@ namespace Welririx.Core.Attachments
 	{
 		/// <summary>
 		/// The filter of an attachment search in the attachment's catalog: each text that is not
-		/// empty must match its column, with LIKE when it holds '%', else exactly.
+		/// empty must match its column, with LIKE when it holds '%', else exactly; catalog links are left out.
 		/// </summary>
 		public DBOperativeCollection BuildSearchRequest(string attachmentName, string fileName, string description, IAttachment attachment)
 		{
 			DBOperativeCollection operatives = new DBOperativeCollection();
 			operatives.Add(new IDOperativeByCommonID("Core.Attachments", "Attachment.Catalog", ComparisonOperator.Equal, attachment.Catalog.AttachmentsCatalogKey));
+			// A catalog link's row (AddExistingCatalog) is no file: left out as in the catalog counts.
+			operatives.Add(new IDOperativeByCommonID("Core.Attachments", "Attachment.Description", ComparisonOperator.NotEqualTo, "Linked Catalog"));
 			AddTextFilter(operatives, "Attachment.AttachmentName", attachmentName);
 			AddTextFilter(operatives, "Attachment.AttachmentID", fileName);
 			AddTextFilter(operatives, "Attachment.Description", description);

@@ -70,7 +70,10 @@ namespace Welririx.UI.Web.Controls
 				item.AttachmentKey = attachment.AttachmentKey;
 				item.CatalogKey = catalog.AttachmentsCatalogKey;
 				item.Filename = edms ? attachment.AttachmentName : attachment.AttachmentID;
-				item.ThumbnailUrl = string.Format("/{0}/{1}", catalog.ThumbnailPath, attachment.ThumbFile);
+				item.ThumbnailUrl = edms ? "" : string.Format("/{0}/{1}", catalog.ThumbnailPath, attachment.ThumbFile);
+				// A catalog link (AddExistingCatalog) has no file of its own: its folders.png is the site's.
+				if (attachment.Description == "Linked Catalog" && attachment.ThumbFile == "folders.png")
+					item.ThumbnailUrl = "/Core/Attachments/folders.png";
 				item.Description = attachment.Description;
 				item.IsGraphic = ImageUtility.IsKnownGraphicType(attachment.AttachmentID);
 				item.Moniker = catalog.Provider != "Fileserver Provider" ? catalog.CatalogID : catalog.MonikerName;
@@ -119,7 +122,7 @@ namespace Welririx.UI.Web.Controls
 			{
 				string open = Binding.Html("wxAttachmentOpen(" + Binding.Js(ClientID) + ", " + item.AttachmentKey + ");");
 				writer.Write("<tr data-key=\"" + item.AttachmentKey + "\"><td><a href=\"javascript:void(0)\" onclick=\"" + open + "\"><img src=\""
-					+ Binding.Html(Welririx.Core.Web.HttpUtility.PrependApplicationPathToUrl(item.ThumbnailUrl)) + "\" alt=\"\" /></a></td>"
+					+ (item.ThumbnailUrl.Length == 0 ? "" : Binding.Html(Welririx.Core.Web.HttpUtility.PrependApplicationPathToUrl(item.ThumbnailUrl))) + "\" alt=\"\" /></a></td>"
 					+ "<td><a href=\"javascript:void(0)\" onclick=\"" + open + "\">" + Binding.Html(item.Filename) + "</a></td>"
 					+ "<td>" + Binding.Html(item.Description) + "</td></tr>");
 			}

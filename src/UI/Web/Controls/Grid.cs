@@ -179,6 +179,16 @@ namespace Welririx.UI.Web.Controls
 		{
 		}
 
+		/// <summary>A bound grid whose collection holds nothing (a search that found nothing) shows no rows.</summary>
+		internal void DisplayEmptySource()
+		{
+			Page page = Page as Page;
+			Welririx.Core.Business.IComponentCollection source = string.IsNullOrEmpty(DataSource) || page == null || page.Applet == null || page.Applet.CompList == null ? null
+				: page.Applet.CompList.GetByID(DataSource) as Welririx.Core.Business.IComponentCollection;
+			if (source != null && source.Count == 0)
+				State.ClearData();
+		}
+
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
 		{
 			writer.AddAttribute(HtmlTextWriterAttribute.Class, "wxGrid");

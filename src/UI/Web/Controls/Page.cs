@@ -167,6 +167,8 @@ namespace Welririx.UI.Web.Controls
 			foreach (Control c in FindAll<Control>())
 				if (c is IBoundControl)
 					Binding.Display((IBoundControl)c);
+				else if (c is Grid)
+					((Grid)c).DisplayEmptySource();
 		}
 
 		protected override void OnPreRenderComplete(EventArgs e)
