@@ -8,6 +8,7 @@ using System.Collections;
 using System.Data;
 using Welririx.UI.Web.Controls;
 using Xunit;
+using static Welririx.Tests.WebTestHost;
 
 namespace Welririx.Tests
 {
@@ -41,15 +42,6 @@ namespace Welririx.Tests
 		}
 
 		/// <summary>Runs the SQL with the values as @p0, @p1, ...; gives the first value it returns.</summary>
-		private static object Sql(string sql, params object[] values)
-		{
-			Hashtable parameters = new Hashtable();
-			for (int i = 0; i < values.Length; i++)
-				parameters["p" + i] = values[i];
-			DataSet ds = null;
-			Assert.True(DataServices.ExecSQL(null, sql, parameters, ref ds).IsSuccess, sql);
-			return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
-		}
 
 		private int AddFile(string file, string name, string description)
 		{

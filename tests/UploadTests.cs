@@ -15,6 +15,7 @@ using Welririx.Core;
 using Welririx.Core.Attachments;
 using Welririx.UI.Web.Controls;
 using Xunit;
+using static Welririx.Tests.WebTestHost;
 
 namespace Welririx.Tests
 {
@@ -53,15 +54,6 @@ namespace Welririx.Tests
 				Directory.Delete(_folder, true);
 		}
 
-		private static object Sql(string sql, params object[] values)
-		{
-			Hashtable parameters = new Hashtable();
-			for (int i = 0; i < values.Length; i++)
-				parameters["p" + i] = values[i];
-			DataSet ds = null;
-			Assert.True(DataServices.ExecSQL(null, sql, parameters, ref ds).IsSuccess, sql);
-			return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
-		}
 
 		private string[] Stored()
 		{

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Data;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
@@ -79,6 +81,17 @@ namespace Welririx.Tests
 	/// </summary>
 	public class WebTestHost
 	{
+		/// <summary>Runs SQL with @p0, @p1... parameters; gives the first cell of the result, if any.</summary>
+		public static object Sql(string sql, params object[] values)
+		{
+			Hashtable parameters = new Hashtable();
+			for (int i = 0; i < values.Length; i++)
+				parameters["p" + i] = values[i];
+			DataSet ds = null;
+			Xunit.Assert.True(DataServices.ExecSQL(null, sql, parameters, ref ds).IsSuccess, sql);
+			return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
+		}
+
 		private static readonly Regex OpenScript = new Regex("(?:wxSetView|openModalChild|openChild)\\(\"([^\"]*)\"(?:, \"[^\"]*\", \"([^\"]*)\")?");
 		private static readonly Regex CloseScript = new Regex("wxCloseView\\(\"([^\"]*)\", \"([^\"]*)\", \"([^\"]*)\", \"([^\"]*)\"\\)");
 		private static readonly Regex MessageScript = new Regex("wxMessage\\(\"((?:[^\"\\\\]|\\\\.)*)\"\\)");
