@@ -47,7 +47,7 @@ namespace Welririx
 		{
 			Result r = VisualApplet.StartApplet(moniker, this);
 			if (!r.IsSuccess)
-				AddScript("wxMessage(" + System.Web.HttpUtility.JavaScriptStringEncode(r.Message, true) + ");");
+				AddCommand(new CmdShowMessageBox(r.Message));
 		}
 	}
 
@@ -115,8 +115,8 @@ namespace Welririx
 			Result r = attachment.LoadByKey();
 			if (!r.IsSuccess || r.IsNoDataFound)
 				return r;
-			// A catalog link (AddExistingCatalog) has no file: it opens that catalog alone to browse.
-			if (attachment.Description == "Linked Catalog" && attachment.ThumbFile == "folders.png")
+			// A catalog link has no file: it opens that catalog alone to browse.
+			if (AttachmentsCtl.IsCatalogLink(attachment))
 				return StartRecordApplet("Welririx.Core.Attachments.ExistingCatalogsPopupApplet", attachment.Catalog.AttachmentsCatalogKey);
 			string query = "AttachmentKey=" + key;
 			if (attachment.Catalog.Provider == FileProvider)

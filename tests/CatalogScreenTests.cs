@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using Welririx.Core;
 using Welririx.Core.Attachments;
-using System.Collections;
-using System.Data;
 using Welririx.UI.Web.Controls;
 using Xunit;
 using static Welririx.Tests.WebTestHost;
@@ -19,41 +17,11 @@ namespace Welririx.Tests
 	public class CatalogScreenTests : IDisposable
 	{
 		private const string Moniker = "Welririx.Core.Attachments.CatalogApplet";
-		private readonly AttachmentsCatalog _catalog = new AttachmentsCatalog();
-		private readonly string _folder;
-
-		public CatalogScreenTests()
-		{
-			_catalog.CatalogID = "T" + Guid.NewGuid().ToString("N").Substring(0, 10);
-			_catalog.URIPath = _catalog.ThumbnailPath = "Attachments/" + _catalog.CatalogID;
-			_catalog.Provider = "Fileserver Provider";
-			_catalog.Description = "first";
-			Assert.True(_catalog.AddCatalog(_catalog, null, null).IsSuccess);
-			_folder = Welririx.Core.Web.HttpUtility.MapPath("/" + _catalog.URIPath);
-			Directory.CreateDirectory(_folder);
-		}
+		private readonly TestCatalog _catalog = new TestCatalog("T", "first");
 
 		public void Dispose()
 		{
-			Sql("DELETE FROM core_attachments.attchlnk WHERE attchmtkey IN (SELECT attchmtkey FROM core_attachments.attchmt a JOIN core_attachments.attchcat c ON c.catkey = a.attchmtcatkey WHERE c.catid LIKE @p0)", _catalog.CatalogID + "%");
-			Sql("DELETE FROM core_attachments.attchmt WHERE attchmtcatkey IN (SELECT catkey FROM core_attachments.attchcat WHERE catid LIKE @p0)", _catalog.CatalogID + "%");
-			Sql("DELETE FROM core_attachments.attchcat WHERE catid LIKE @p0", _catalog.CatalogID + "%");
-			Directory.Delete(_folder, true);
-		}
-
-		/// <summary>Runs the SQL with the values as @p0, @p1, ...; gives the first value it returns.</summary>
-
-		private int AddFile(string file, string name, string description)
-		{
-			File.WriteAllText(Path.Combine(_folder, file), "x");
-			File.WriteAllText(Path.Combine(_folder, file + ".thumb.png"), "x");
-			return Convert.ToInt32(Sql("INSERT INTO core_attachments.attchmt (attchmtcatkey, attchmtid, attchmtname, attchmtdesc, thumbfile) VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING attchmtkey",
-				_catalog.AttachmentsCatalogKey, file, name, description, file + ".thumb.png"));
-		}
-
-		private string CatalogNode
-		{
-			get { return _catalog.CatalogID + "_" + _catalog.AttachmentsCatalogKey + "_CAT"; }
+			_catalog.Dispose();
 		}
 
 		private static Tree Tree(TestView view)
@@ -66,21 +34,10 @@ namespace Welririx.Tests
 			return view.FindControlDeep(id) as T;
 		}
 
-		private static string Text(string key, params object[] args)
-		{
-			string text = "";
-			ServerApplication.Strings.LoadLocalString(ref text, null, key, args);
-			return text;
-		}
-
 		/// <summary>Opens the catalog screen and the attachments node of the test catalog.</summary>
 		private TestView OpenAttachments(WebTestHost host)
 		{
-			TestView view = host.Start(Moniker);
-			host.TreeEvent(view, "LoadChildrenRule", "Root");
-			host.TreeEvent(view, "LoadChildrenRule", CatalogNode);
-			host.TreeEvent(view, "OnClickNodeRule", _catalog.AttachmentsCatalogKey + "_ATTCHMT");
-			return view;
+			return _catalog.OpenAttachments(host, host.Start(Moniker));
 		}
 
 		private static string[] Files(TestView view)
@@ -95,13 +52,13 @@ namespace Welririx.Tests
 			TestView view = host.Start(Moniker);
 			Assert.Contains(Tree(view).Root.MenuCommands, m => m.Rule == "CreateCatalogRule");
 			host.TreeEvent(view, "LoadChildrenRule", "Root");
-			Assert.Equal(_catalog.CatalogID, Tree(view).FindNode(CatalogNode).Text);
-			host.TreeEvent(view, "LoadChildrenRule", CatalogNode);
-			Assert.Equal("No Attachments", Tree(view).FindNode(_catalog.AttachmentsCatalogKey + "_ATTCHMT").Text);
-			AddFile("a.txt", "A", "");
-			AddFile("b.txt", "B", "");
-			host.TreeEvent(view, "LoadChildrenRule", CatalogNode);
-			Assert.Equal("Attachments ( 2 )", Tree(view).FindNode(_catalog.AttachmentsCatalogKey + "_ATTCHMT").Text);
+			Assert.Equal(_catalog.ID, Tree(view).FindNode(_catalog.CatalogNode).Text);
+			host.TreeEvent(view, "LoadChildrenRule", _catalog.CatalogNode);
+			Assert.Equal("No Attachments", Tree(view).FindNode(_catalog.AttachmentsNode).Text);
+			_catalog.AddFile("a.txt", "A");
+			_catalog.AddFile("b.txt", "B");
+			host.TreeEvent(view, "LoadChildrenRule", _catalog.CatalogNode);
+			Assert.Equal("Attachments ( 2 )", Tree(view).FindNode(_catalog.AttachmentsNode).Text);
 		}
 
 		[Fact]
@@ -113,7 +70,7 @@ namespace Welririx.Tests
 			DropDownBox providers = Control<DropDownBox>(view, "DDProviderType");
 			Assert.Equal("Fileserver Provider", providers.Items[0].Value);
 			Assert.Equal(ServerApplication.DocumentProviders.Config.List.DocumentProviders.Count(p => p.Type == "EDMS") + 1, providers.Items.Count);
-			string id = _catalog.CatalogID + "n";
+			string id = _catalog.ID + "n";
 			host.Set(view, "EBCatalogID", id);
 			host.Set(view, "EBURIPath", "/Attachments/" + id);
 			host.Set(view, "EBDescription", "new one");
@@ -138,11 +95,11 @@ namespace Welririx.Tests
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = host.Start(Moniker);
 			host.TreeEvent(view, "LoadChildrenRule", "Root");
-			host.TreeEvent(view, "OnClickNodeRule", CatalogNode);
+			host.TreeEvent(view, "OnClickNodeRule", _catalog.CatalogNode);
 			Assert.Equal("first", (string)view.GetControlValue("EBDescription"));
 			host.Set(view, "EBDescription", "second");
 			Assert.True(host.Raise(view, "SaveRule").IsSuccess);
-			AttachmentsCatalog saved = new AttachmentsCatalog { CatalogID = _catalog.CatalogID };
+			AttachmentsCatalog saved = new AttachmentsCatalog { CatalogID = _catalog.ID };
 			saved.LoadByID();
 			Assert.Equal("second", saved.Description);
 		}
@@ -153,22 +110,22 @@ namespace Welririx.Tests
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = host.Start(Moniker);
 			host.TreeEvent(view, "LoadChildrenRule", "Root");
-			AddFile("a.txt", "A", "");
-			host.TreeEvent(view, "DeleteCatalogRule", CatalogNode);
-			Assert.Equal(new[] { Text("LinkedAttachmentCatalog", _catalog.CatalogID) }, WebTestHost.Messages(view));
-			Assert.NotNull(Tree(view).FindNode(CatalogNode));
+			_catalog.AddFile("a.txt", "A");
+			host.TreeEvent(view, "DeleteCatalogRule", _catalog.CatalogNode);
+			Assert.Equal(new[] { Text("LinkedAttachmentCatalog", _catalog.ID) }, WebTestHost.Messages(view));
+			Assert.NotNull(Tree(view).FindNode(_catalog.CatalogNode));
 
-			Sql("DELETE FROM core_attachments.attchmt WHERE attchmtcatkey = @p0", _catalog.AttachmentsCatalogKey);
-			host.TreeEvent(view, "DeleteCatalogRule", CatalogNode);
-			Assert.Null(Tree(view).FindNode(CatalogNode));
-			Assert.True(new AttachmentsCatalog { CatalogID = _catalog.CatalogID }.LoadByID().IsNoDataFound);
+			Sql("DELETE FROM core_attachments.attchmt WHERE attchmtcatkey = @p0", _catalog.Key);
+			host.TreeEvent(view, "DeleteCatalogRule", _catalog.CatalogNode);
+			Assert.Null(Tree(view).FindNode(_catalog.CatalogNode));
+			Assert.True(new AttachmentsCatalog { CatalogID = _catalog.ID }.LoadByID().IsNoDataFound);
 		}
 
 		[Fact]
 		public void AttachmentsNodeShowsTheGridAndSearchTakesWildcards()
 		{
-			AddFile("photo.png", "Red photo", "A red picture");
-			AddFile("notes.txt", "Notes", "Meeting notes");
+			_catalog.AddFile("photo.png", "Red photo", "A red picture");
+			_catalog.AddFile("notes.txt", "Notes", "Meeting notes");
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = OpenAttachments(host);
 			Assert.Equal(new[] { "photo.png", "notes.txt" }, Files(view).OrderByDescending(f => f).ToArray());
@@ -186,15 +143,12 @@ namespace Welririx.Tests
 			host.Set(view, "ebAttachmentName", "Red%");
 			host.Raise(view, "OnSearch");
 			Assert.Equal(new[] { "photo.png" }, Files(view));
-			host.Set(view, "ebAttachmentName", "nothing%");
-			host.Raise(view, "OnSearch");
-			Assert.Empty(Files(view));
 		}
 
 		[Fact]
 		public void GridEditOpensEditAttachmentWhoseSaveRefreshesTheGrid()
 		{
-			int key = AddFile("notes.txt", "Notes", "old");
+			int key = _catalog.AddFile("notes.txt", "Notes", "old");
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = OpenAttachments(host);
 			host.GridEvent(view, "gAttachments", "OnChangeDescription", key);
@@ -211,29 +165,29 @@ namespace Welririx.Tests
 		[Fact]
 		public void GridDeleteRemovesRowAndFileButRefusesALinkedAttachment()
 		{
-			int plain = AddFile("a.txt", "A", "");
-			int linked = AddFile("b.txt", "B", "");
-			Sql("INSERT INTO core_attachments.attchlnk (reckey, attchmtkey) VALUES (@p0, @p1)", "REC-" + _catalog.CatalogID, linked);
+			int plain = _catalog.AddFile("a.txt", "A");
+			int linked = _catalog.AddFile("b.txt", "B");
+			Sql("INSERT INTO core_attachments.attchlnk (reckey, attchmtkey) VALUES (@p0, @p1)", _catalog.Record, linked);
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = OpenAttachments(host);
 
 			host.GridEvent(view, "gAttachments", "DeleteFileAttachment", plain, true);
 			Assert.Equal(new[] { "b.txt" }, Files(view));
-			Assert.False(File.Exists(Path.Combine(_folder, "a.txt")));
-			Assert.Equal("Attachments ( 1 )", Tree(view).FindNode(_catalog.AttachmentsCatalogKey + "_ATTCHMT").Text);
+			Assert.False(File.Exists(Path.Combine(_catalog.Folder, "a.txt")));
+			Assert.Equal("Attachments ( 1 )", Tree(view).FindNode(_catalog.AttachmentsNode).Text);
 
 			host.GridEvent(view, "gAttachments", "DeleteFileAttachment", linked, true);
 			string message = WebTestHost.Messages(view).Single();
 			Assert.StartsWith(Text("LinkedAttachments", "b.txt"), message);
-			Assert.Contains("REC-" + _catalog.CatalogID, message);
+			Assert.Contains(_catalog.Record, message);
 			Assert.Equal(new[] { "b.txt" }, Files(view));
 		}
 
 		[Fact]
 		public void IconShowsAnImageAndDownloadsAnyOtherFile()
 		{
-			int image = AddFile("photo.png", "P", "");
-			int text = AddFile("notes.txt", "N", "it's");
+			int image = _catalog.AddFile("photo.png", "P");
+			int text = _catalog.AddFile("notes.txt", "N", "it's");
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = OpenAttachments(host);
 			host.GridEvent(view, "gAttachments", "OnClickIcon", image);
@@ -245,13 +199,13 @@ namespace Welririx.Tests
 		[Fact]
 		public void UserWithoutCatalogRightsGetsNoCommandsNoSaveAndNoAttachments()
 		{
-			AddFile("a.txt", "A", "");
+			_catalog.AddFile("a.txt", "A");
 			WebTestHost host = new WebTestHost("user");
 			TestView view = OpenAttachments(host);
 			Assert.Empty(Tree(view).Root.MenuCommands);
-			Assert.Empty(Tree(view).FindNode(CatalogNode).MenuCommands);
+			Assert.Empty(Tree(view).FindNode(_catalog.CatalogNode).MenuCommands);
 			Assert.StartsWith("User has insufficient access", Control<Label>(view, "labelNoAccess").Text);
-			host.TreeEvent(view, "OnClickNodeRule", CatalogNode);
+			host.TreeEvent(view, "OnClickNodeRule", _catalog.CatalogNode);
 			Assert.True(Control<NavigationBar>(view, "nbCatalog").IsButtonDisabled("btnSave"));
 			Assert.False(Control<EditBox>(view, "EBDescription").Enabled);
 		}

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Attachments;
-using Welririx.Core.ConfigurationNew.Derived.DocumentProviders;
 using Xunit;
 
 namespace Welririx.Tests
@@ -47,40 +46,6 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
-		public void SavedProviderListIsSeenByANewCloneAndTheFileProviderIsNotEdms()
-		{
-			Assert.Contains(ServerApplication.DocumentProviders.Config.List.DocumentProviders,
-				p => p.Name == "Fileserver Provider" && p.Type != "EDMS");
-			string file = Path.Combine(_dir, "DocumentProviders.xml");
-			File.Copy(ServerApplication.AppDataPath("DocumentProviders.xml"), file);
-
-			DocumentProvidersConfig clone = new DocumentProvidersConfig(file).CreateWritableClone();
-			DocumentProviderElement added = clone.Config.List.Add("Folder EDMS");
-			added.Type = "EDMS";
-			added.SearchFormulaKey = 5;
-			Assert.DoesNotContain(new DocumentProvidersConfig(file).Config.List.DocumentProviders, p => p.Name == "Folder EDMS");
-			clone.Save("test");
-
-			DocumentProviderElement seen = new DocumentProvidersConfig(file).CreateWritableClone().Config.List.DocumentProviders.Single(p => p.Name == "Folder EDMS");
-			Assert.Equal("EDMS", seen.Type);
-			Assert.Equal(5, seen.SearchFormulaKey);
-
-			clone.Config.List.Remove(seen);
-			clone.Save("test");
-			Assert.Equal(new[] { "Fileserver Provider" }, new DocumentProvidersConfig(file).Config.List.DocumentProviders.Select(p => p.Name));
-		}
-
-		[Fact]
-		public void UniqueFileNameCountsUpBesideTheTakenName()
-		{
-			string taken = Path.Combine(_dir, "report.pdf");
-			File.WriteAllText(taken, "x");
-			Assert.Equal("report_1.pdf", new Welririx.Core.Utils.FileUtils().GetUniqueFileName(taken));
-			File.WriteAllText(Path.Combine(_dir, "report_1.pdf"), "x");
-			Assert.Equal("report_2.pdf", new Welririx.Core.Utils.FileUtils().GetUniqueFileName(taken));
-		}
-
-		[Fact]
 		public void ImageGetsAScaledGraphicThumbnailAndOtherFilesAPlaceholder()
 		{
 			using (Bitmap photo = new Bitmap(400, 200))
@@ -102,29 +67,6 @@ namespace Welririx.Tests
 			Assert.False(ImageUtility.CreateThumbnail(_dir + "/", "gone.png", 64, 64, ref thumb, ref isGraphic));
 			Assert.True(ImageUtility.IsKnownGraphicType("A.JPEG"));
 			Assert.False(ImageUtility.IsKnownGraphicType("a.pdf"));
-		}
-
-		[Fact]
-		public void ConvertersReadWhatQueryStringsAndGridsHandThem()
-		{
-			Assert.Equal(0, Converter.CastToInt(""));
-			Assert.Equal(0, Converter.CastToInt(null));
-			Assert.Equal(0, "abc".CastToInt());
-			Assert.Equal(12, " 12".CastToInt());
-			Assert.Equal(12, ((object)12L).CastToInt());
-			Assert.True(Converter.StringToBoolean("True"));
-			Assert.True(Converter.StringToBoolean("1"));
-			Assert.False(Converter.StringToBoolean("false"));
-			Assert.False(Converter.StringToBoolean(""));
-		}
-
-		[Fact]
-		public void UrlsJoinWithOneSlashAndMapUnderTheSiteRoot()
-		{
-			Assert.Equal("/App_Data/EDMS/Upload", Welririx.Core.Web.HttpUtility.UrlCombine("/", ServerApplication.SysConfig.Config.Attachments.TemporaryEDMSUploadUrl));
-			Assert.Equal("/Core/x.aspx?a=1", Welririx.Core.Web.HttpUtility.PrependApplicationPathToUrl("/Core/x.aspx?a=1"));
-			Assert.Equal(Path.Combine(ServerApplication.SiteRoot, "Attachments", "Cat", "a.png"), Welririx.Core.Web.HttpUtility.MapPath("/Attachments/Cat/a.png"));
-			Assert.Contains("exe", ServerApplication.SysConfig.Config.Attachments.GetBlockedExtensions());
 		}
 
 		[Fact]

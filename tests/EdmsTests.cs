@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Welririx.Core;
 using Welririx.Core.Attachments;
 using Welririx.Core.ConfigurationNew.Derived.DocumentProviders;
-using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Xunit;
 
@@ -176,63 +176,42 @@ namespace Welririx.Tests
 			Assert.Null(Row(lookup, _name));
 		}
 
-		/// <summary>
-		/// Starts AttachmentApplet for the record key as the attachment list does, points it at the
-		/// catalog and gives it as the upload frame finds it (on a view of its own).
-		/// </summary>
-		private AttachmentApplet StartAttachmentApplet(string recordKey, string catalogId, TestView frame)
-		{
-			TestView record = _host.Start(typeof(RecordTestApplet).FullName);
-			Assert.True(_host.Raise(record, "NewAttachment", null, "<PARAM name='key' val='" + recordKey + "'/>").IsSuccess);
-			string id = Regex.Match(string.Join(" ", record.Scripts), "openModalChild\\( \"[^\"]*\", \"[^\"]*\", \"(\\w+)\"").Groups[1].Value;
-			VisualApplet applet;
-			frame.AppletId = id;
-			Assert.True(VisualApplet.GetAppletInstance(out applet, new VisualContext("", frame, null, id, null, null)).IsSuccess);
-			((IAttachmentsCatalog)applet.CompList.GetByID("AttachmentsCatalog")).CatalogID = catalogId;
-			return (AttachmentApplet)applet;
-		}
-
 		[Fact]
-		public void NewAttachmentOfAnEdmsCatalogGoesIntoTheStandInEdmsAndIsReadBackByItsUri()
+		public void NewAttachmentOfAnEdmsCatalogGoesIntoTheStandInEdmsAndOpensByReference()
 		{
 			AddProviderToList(_name);
-			AttachmentsCatalog catalog = new AttachmentsCatalog();
-			catalog.CatalogID = _name;
-			catalog.Provider = _name;
-			Assert.True(catalog.AddCatalog(catalog, null, null).IsSuccess);
-			string upload = Path.Combine(ServerApplication.AppDataPath("EDMS"), "Upload", _name + ".txt");
-			Directory.CreateDirectory(Path.GetDirectoryName(upload));
-			File.WriteAllText(upload, "EDMS content");
-			try
+			using (TestCatalog catalog = new TestCatalog("E", provider: _name))
 			{
-				TestView frame = new TestView(null);
-				Assert.True(StartAttachmentApplet("REC-" + _name, _name, frame).AddNewEDMSDocument("Doc", upload, "d", new Dictionary<string, string>(), false).IsSuccess);
+				// The catalog is not typed in the dialog: choosing an EDMS catalog casts the dialog's page to
+				// AddAttachment, which a TestView is not. The frame names the catalog as the form posts it.
+				TestView list;
+				TestView dialog = _host.NewAttachment(catalog.Record, null, out list);
+				TestSubmitFrame frame = _host.Frame(dialog);
+				Assert.Null(frame.Submit(dialog, catalog.ID + ".txt", Encoding.UTF8.GetBytes("EDMS content"), "Doc", catalog.ID));
+				Assert.False(File.Exists(ServerApplication.AppDataPath(Path.Combine("EDMS", "Upload", catalog.ID + ".txt"))));
+				Assert.True(_host.ReturnToParent(frame, list).IsSuccess);
 
-				AttachmentLinkCollection links = new AttachmentLinkCollection();
-				links.RecordKey = "REC-" + _name;
-				links.Load();
-				IAttachment attachment = ((AttachmentLink)links[0]).Attachment;
-				Assert.Equal("Doc", attachment.AttachmentName);
-				Assert.StartsWith("file:///", attachment.AttachmentID);
-				Assert.Equal("Doc", AttachmentsCtl.Items(links, Welririx.Core.Security.User.Load("admin"), 64, 64)[0].Filename);
-				Assert.Equal("", AttachmentsCtl.Items(links, Welririx.Core.Security.User.Load("admin"), 64, 64)[0].ThumbnailUrl);
-				Assert.False(File.Exists(upload));
-				string document = new Uri(attachment.AttachmentID).LocalPath;
-				Assert.StartsWith(ServerApplication.AppDataPath(Path.Combine("EDMS", "Store")), document);
-				Assert.Contains("RecordKey=REC-" + _name, File.ReadAllLines(Path.GetDirectoryName(document) + ".metadata"));
+				AttachmentLinkCollection links = (AttachmentLinkCollection)list.Applet.CompList.GetByID("AttachmentLink");
+				CmdAttachmentItem item = AttachmentsCtl.Items(links, ServerApplication.CurrentUser, 64, 64).Single();
+				Assert.Equal(new[] { "Doc", "" }, new[] { item.Filename, item.ThumbnailUrl });
+				string document = new Uri(((AttachmentLink)links[0]).Attachment.AttachmentID).LocalPath;
+				try
+				{
+					Assert.StartsWith(ServerApplication.AppDataPath(Path.Combine("EDMS", "Store")), document);
+					Assert.Contains("RecordKey=" + catalog.Record, File.ReadAllLines(Path.GetDirectoryName(document) + ".metadata"));
 
-				Guid reference = new CmdAttachmentsIdToUriMap(frame.AppletId).Add(attachment.AttachmentID, attachment.AttachmentName, "text/plain");
-				using (StreamReader reader = new StreamReader(new UriReader().Read(new CmdAttachmentsIdToUriMap(frame.AppletId).Get(reference).Uri)))
-					Assert.Equal("EDMS content", reader.ReadToEnd());
-
-				((AttachmentLink)links[0]).Delete();
-				((Attachment)attachment).Delete();
-				Directory.Delete(Path.GetDirectoryName(document), true);
-				File.Delete(Path.GetDirectoryName(document) + ".metadata");
-			}
-			finally
-			{
-				catalog.Delete();
+					Assert.True(_host.Raise(list, "OnOpenAttachment", "attRecord", "<PARAM name='key' val='" + item.AttachmentKey + "'/>").IsSuccess);
+					Match reference = Regex.Match(list.Scripts.Single(), "DownloadAttachment.aspx\\?ParentAppletId=(\\w+)&ReferenceId=([\\w-]+)");
+					Assert.True(reference.Success, list.Scripts.Single());
+					string uri = new CmdAttachmentsIdToUriMap(reference.Groups[1].Value).Get(new Guid(reference.Groups[2].Value)).Uri;
+					using (StreamReader reader = new StreamReader(new UriReader().Read(uri)))
+						Assert.Equal("EDMS content", reader.ReadToEnd());
+				}
+				finally
+				{
+					Directory.Delete(Path.GetDirectoryName(document), true);
+					File.Delete(Path.GetDirectoryName(document) + ".metadata");
+				}
 			}
 		}
 
@@ -240,21 +219,18 @@ namespace Welririx.Tests
 		public void ProviderFailureReachesTheDialogThroughSaveEdmsAttachmentFailedRule()
 		{
 			AddProviderToList(_name);
-			AttachmentsCatalog catalog = new AttachmentsCatalog();
-			catalog.CatalogID = _name;
-			catalog.Provider = _name;
-			Assert.True(catalog.AddCatalog(catalog, null, null).IsSuccess);
-			try
+			using (TestCatalog catalog = new TestCatalog("E", provider: _name))
 			{
-				TestView frame = new TestView(null);
-				Result r = StartAttachmentApplet("REC-" + _name, _name, frame).AddNewEDMSDocument("Doc", "/no/such/upload.txt", "", new Dictionary<string, string>(), false);
+				TestView list;
+				TestView dialog = _host.NewAttachment(catalog.Record, null, out list);
+				_host.BeginRequest();
+				dialog.OpenApplet(dialog.AppletId);
+				((IAttachmentsCatalog)dialog.Applet.CompList.GetByID("AttachmentsCatalog")).CatalogID = catalog.ID;
+				Result r = ((AttachmentApplet)dialog.Applet).AddNewEDMSDocument("Doc", "/no/such/upload.txt", "", new Dictionary<string, string>(), false);
+				dialog.EndRequest();
 				Assert.False(r.IsSuccess);
-				Assert.True(_host.Raise(frame, "SaveEDMSAttachmentFailedRule", null, "<PARAM name='msg' val='" + r[0].Description + "'/>").IsSuccess);
-				Assert.Contains(WebTestHost.Messages(frame), m => m.Contains("/no/such/upload.txt"));
-			}
-			finally
-			{
-				catalog.Delete();
+				Assert.True(_host.Raise(dialog, "SaveEDMSAttachmentFailedRule", null, "<PARAM name='msg' val='" + r[0].Description + "'/>").IsSuccess);
+				Assert.Contains(WebTestHost.Messages(dialog), m => m.Contains("/no/such/upload.txt"));
 			}
 		}
 
@@ -264,27 +240,6 @@ namespace Welririx.Tests
 			{
 				return GetStreamFromUri(uri);
 			}
-		}
-	}
-
-	/// <summary>A record screen as the attachment list is: its New Attachment starts AttachmentApplet for the typed record key.</summary>
-	public class RecordTestApplet : VisualApplet
-	{
-		public override Result InitView()
-		{
-			return OpenWindow("/Default.aspx", 100, 100);
-		}
-
-		public Result NewAttachment(string key)
-		{
-			AttachmentInfo info = new AttachmentInfo();
-			info.MainKey = key;
-			info.KeyType = "System.String";
-			info.Moniker = "Welririx.Core.Attachments.AttachmentLinkCollection";
-			info.ID = "attachments";
-			AttachmentLinkCollection links = new AttachmentLinkCollection();
-			links.Parent = new LinkedRecord { PrimaryKey = key };
-			return CallChildApplet("Welririx.Core.Attachments.AttachmentApplet", null, info, links);
 		}
 	}
 }

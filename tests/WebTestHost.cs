@@ -4,13 +4,17 @@ using System.Data;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.SessionState;
 using Control = System.Web.UI.Control;
 using UserControl = System.Web.UI.UserControl;
 using Welririx.Core;
+using Welririx.Core.Attachments;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 
@@ -92,7 +96,15 @@ namespace Welririx.Tests
 			return ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0][0] : null;
 		}
 
-		private static readonly Regex OpenScript = new Regex("(?:wxSetView|openModalChild|openChild)\\(\"([^\"]*)\"(?:, \"[^\"]*\", \"([^\"]*)\")?");
+		/// <summary>The string of the strings file, its placeholders filled with the values.</summary>
+		public static string Text(string key, params object[] values)
+		{
+			string text = "";
+			ServerApplication.Strings.LoadLocalString(ref text, null, key, values);
+			return text;
+		}
+
+		private static readonly Regex OpenScript = new Regex("(?:wxSetView|openModalChild|openChild)\\( ?\"([^\"]*)\"(?:, \"[^\"]*\", \"([^\"]*)\")?");
 		private static readonly Regex CloseScript = new Regex("wxCloseView\\(\"([^\"]*)\", \"([^\"]*)\", \"([^\"]*)\", \"([^\"]*)\"\\)");
 		private static readonly Regex MessageScript = new Regex("wxMessage\\(\"((?:[^\"\\\\]|\\\\.)*)\"\\)");
 		private readonly HttpSessionStateContainer _session;
@@ -113,9 +125,11 @@ namespace Welririx.Tests
 			HttpContext.Current.Session[ServerApplication.CurrentUserSessionKey] = Welririx.Core.Security.User.Load(userId);
 		}
 
-		private void BeginRequest()
+		/// <summary>A new request of the session (of the start page unless a request is given).</summary>
+		public void BeginRequest(HttpWorkerRequest request = null)
 		{
-			HttpContext context = new HttpContext(new HttpRequest("", "http://localhost/Default.aspx", ""), new HttpResponse(new StringWriter()));
+			HttpContext context = request != null ? new HttpContext(request)
+				: new HttpContext(new HttpRequest("", "http://localhost/Default.aspx", ""), new HttpResponse(new StringWriter()));
 			SessionStateUtility.AddHttpSessionStateToContext(context, _session);
 			HttpContext.Current = context;
 		}
@@ -128,6 +142,36 @@ namespace Welririx.Tests
 			Assert(VisualApplet.StartApplet(moniker, start));
 			start.EndRequest();
 			return OpenWindow(start);
+		}
+
+		/// <summary>The start page's record list showing the record.</summary>
+		public TestView ShowRecord(string record)
+		{
+			TestView list = Start("Welririx.RecordApplet");
+			Set(list, "ebRecordKey", record);
+			Assert(Raise(list, "OnShowRecord"));
+			return list;
+		}
+
+		/// <summary>New Attachment on the record's list opens the dialog (AddAttachment); the catalog is typed when one is given.</summary>
+		public TestView NewAttachment(string record, string catalogId, out TestView list)
+		{
+			list = ShowRecord(record);
+			Assert(Raise(list, "OnNewAttachment"));
+			TestView dialog = OpenWindow(list);
+			if (catalogId != null)
+			{
+				Set(dialog, "CatalogID", catalogId);
+				Assert(Raise(dialog, "OnCatalogTextChanged"));
+			}
+			return dialog;
+		}
+
+		/// <summary>The dialog's upload frame in a request of its own; with a file, the POST of that file as the drop area sends it.</summary>
+		public TestSubmitFrame Frame(TestView dialog, string fileName = null, byte[] content = null)
+		{
+			BeginRequest(new UploadRequest("catalogID=" + dialog.GetControlValue("CatalogID") + "&apID=" + dialog.AppletId, fileName, content));
+			return new TestSubmitFrame(HttpContext.Current.Request);
 		}
 
 		/// <summary>Opens the window (view) that the last request of the view asked for and runs its first load.</summary>
@@ -213,7 +257,7 @@ namespace Welririx.Tests
 		}
 
 		/// <summary>A child view has closed: its opener raises the parent's delegate with the return values.</summary>
-		public Result ReturnToParent(TestView child, TestView parent)
+		public Result ReturnToParent(Welririx.UI.Web.Controls.Page child, TestView parent)
 		{
 			foreach (string script in child.Scripts)
 			{
@@ -225,7 +269,7 @@ namespace Welririx.Tests
 		}
 
 		/// <summary>The texts of the message boxes of the view's last request.</summary>
-		public static List<string> Messages(TestView view)
+		public static List<string> Messages(Welririx.UI.Web.Controls.Page view)
 		{
 			List<string> messages = new List<string>();
 			foreach (string script in view.Scripts)
@@ -238,6 +282,186 @@ namespace Welririx.Tests
 		{
 			if (!r.IsSuccess)
 				throw new InvalidOperationException(r.Message);
+		}
+
+		/// <summary>A request to the upload frame; with a file, the POST of that file (multipart/form-data) as the drop area sends it.</summary>
+		private class UploadRequest : SimpleWorkerRequest
+		{
+			private const string Boundary = "----wxBoundary";
+			private readonly byte[] _body;
+
+			public UploadRequest(string query, string fileName, byte[] content)
+				: base("/", ServerApplication.SiteRoot, "Core/Attachments/SubmitFrame.aspx", query, new StringWriter())
+			{
+				if (fileName != null)
+					_body = Encoding.UTF8.GetBytes("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName
+						+ "\"\r\nContent-Type: application/octet-stream\r\n\r\n").Concat(content).Concat(Encoding.UTF8.GetBytes("\r\n--" + Boundary + "--\r\n")).ToArray();
+			}
+
+			public override string MapPath(string virtualPath)
+			{
+				return Welririx.Core.Web.HttpUtility.MapPath(virtualPath);
+			}
+
+			public override string GetHttpVerbName()
+			{
+				return _body == null ? "GET" : "POST";
+			}
+
+			public override string GetKnownRequestHeader(int index)
+			{
+				if (_body != null && index == HeaderContentType)
+					return "multipart/form-data; boundary=" + Boundary;
+				if (_body != null && index == HeaderContentLength)
+					return _body.Length.ToString();
+				return base.GetKnownRequestHeader(index);
+			}
+
+			public override byte[] GetPreloadedEntityBody()
+			{
+				return _body;
+			}
+
+			public override bool IsEntireEntityBodyIsPreloaded()
+			{
+				return _body != null;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The upload frame (SubmitFrame) with its controls as its markup makes them. Mono's Page takes
+	/// its request, and the form's OK reaches createEntries, only when ASP.NET runs the real page:
+	/// those two are reached by reflection.
+	/// </summary>
+	public class TestSubmitFrame : SubmitFrame
+	{
+		public TestSubmitFrame(HttpRequest request)
+		{
+			typeof(System.Web.UI.Page).GetField("_request", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, request);
+			foreach (FieldInfo field in typeof(SubmitFrame).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				if (typeof(Control).IsAssignableFrom(field.FieldType))
+					field.SetValue(this, Activator.CreateInstance(field.FieldType));
+		}
+
+		/// <summary>
+		/// OK of the dialog: the frame's form sends the file (null: none chosen) with the dialog's
+		/// values; gives the refusal's text (the frame's message) or null.
+		/// </summary>
+		public string Submit(TestView dialog, string file, byte[] content, string attachmentName = "", string catalogId = null)
+		{
+			ApID.Text = dialog.AppletId;
+			ebAttachmentName.Text = attachmentName;
+			Description.Text = "described";
+			Func<string, bool> upload = path =>
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllBytes(path, content);
+				return true;
+			};
+			try
+			{
+				typeof(SubmitFrame).GetMethod("createEntries", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this,
+					new object[] { null, null, file ?? "", catalogId ?? (string)dialog.GetControlValue("CatalogID"), dialog.AppletId, upload, false });
+				return WebTestHost.Messages(this).FirstOrDefault();
+			}
+			catch (TargetInvocationException ex)
+			{
+				return ex.InnerException.Message;
+			}
+			finally
+			{
+				EndRequest();
+			}
+		}
+
+		/// <summary>What the frame writes after the page (its AddCommand scripts).</summary>
+		public string Written()
+		{
+			StringWriter text = new StringWriter();
+			Render(new System.Web.UI.HtmlTextWriter(text));
+			return text.ToString();
+		}
+	}
+
+	/// <summary>
+	/// A catalog of one test, with its folder and a record key named after it. Dispose removes its
+	/// rows and those of catalogs whose ID starts with its ID, their links, the rights and
+	/// preferences naming it, and its folder.
+	/// </summary>
+	public class TestCatalog : IDisposable
+	{
+		public readonly AttachmentsCatalog Catalog = new AttachmentsCatalog();
+		public readonly string Folder;
+		public readonly string Record;
+
+		public TestCatalog(string prefix, string description = "", bool uniqueFileNames = false, string provider = "Fileserver Provider")
+		{
+			Catalog.CatalogID = prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+			Catalog.URIPath = Catalog.ThumbnailPath = "Attachments/" + Catalog.CatalogID;
+			Catalog.Provider = provider;
+			Catalog.Description = description;
+			Catalog.IsEnsureUniqueFileName = uniqueFileNames;
+			Xunit.Assert.True(Catalog.AddCatalog(Catalog, null, null).IsSuccess);
+			Folder = Welririx.Core.Web.HttpUtility.MapPath("/" + Catalog.URIPath);
+			Directory.CreateDirectory(Folder);
+			Record = "REC-" + Catalog.CatalogID;
+		}
+
+		public string ID
+		{
+			get { return Catalog.CatalogID; }
+		}
+
+		public int Key
+		{
+			get { return Catalog.AttachmentsCatalogKey; }
+		}
+
+		public string CatalogNode
+		{
+			get { return ID + "_" + Key + "_CAT"; }
+		}
+
+		public string AttachmentsNode
+		{
+			get { return Key + "_ATTCHMT"; }
+		}
+
+		/// <summary>A file of the catalog with its thumbnail and its attachment row; gives the attachment key.</summary>
+		public int AddFile(string file, string name, string description = "")
+		{
+			File.WriteAllText(Path.Combine(Folder, file), "x");
+			File.WriteAllText(Path.Combine(Folder, file + ".thumb.png"), "x");
+			return Convert.ToInt32(WebTestHost.Sql("INSERT INTO core_attachments.attchmt (attchmtcatkey, attchmtid, attchmtname, attchmtdesc, thumbfile) VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING attchmtkey",
+				Key, file, name, description, file + ".thumb.png"));
+		}
+
+		/// <summary>The links of the record.</summary>
+		public long LinkCount()
+		{
+			return (long)WebTestHost.Sql("SELECT COUNT(*) FROM core_attachments.attchlnk WHERE reckey = @p0", Record);
+		}
+
+		/// <summary>Expands the root and the catalog in the view's tree and clicks its attachments node.</summary>
+		public TestView OpenAttachments(WebTestHost host, TestView view)
+		{
+			host.TreeEvent(view, "LoadChildrenRule", "Root");
+			host.TreeEvent(view, "LoadChildrenRule", CatalogNode);
+			host.TreeEvent(view, "OnClickNodeRule", AttachmentsNode);
+			return view;
+		}
+
+		public void Dispose()
+		{
+			string catalogs = "SELECT catkey FROM core_attachments.attchcat WHERE catid LIKE @p0";
+			WebTestHost.Sql("DELETE FROM core_attachments.attchlnk WHERE reckey = @p1 OR attchmtkey IN (SELECT attchmtkey FROM core_attachments.attchmt WHERE attchmtcatkey IN (" + catalogs + "))", ID + "%", Record);
+			WebTestHost.Sql("DELETE FROM core_attachments.attchmt WHERE attchmtcatkey IN (" + catalogs + ")", ID + "%");
+			WebTestHost.Sql("DELETE FROM core_attachments.attchcat WHERE catid LIKE @p0", ID + "%");
+			WebTestHost.Sql("DELETE FROM core.userright WHERE resourcepath LIKE @p0", "%/" + ID + "/%");
+			WebTestHost.Sql("DELETE FROM core.userpref WHERE prefvalue LIKE @p0", "%" + ID);
+			if (Directory.Exists(Folder))
+				Directory.Delete(Folder, true);
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using Npgsql;
 using Welririx.Core.Data;
 
 namespace Welririx.Core
@@ -18,16 +17,9 @@ namespace Welririx.Core
 			try
 			{
 				result = new DataSet();
-				using (NpgsqlConnection connection = Db.Open(provider))
-				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
-				using (NpgsqlDataAdapter adapter = new NpgsqlDataAdapter(command))
-				{
-					IDictionary values = parameters as IDictionary;
-					if (values != null)
-						foreach (DictionaryEntry entry in values)
-							command.Parameters.AddWithValue(entry.Key.ToString(), entry.Value ?? DBNull.Value);
-					adapter.Fill(result);
-				}
+				DataTable table = new DataTable();
+				Db.Fill(table, null, provider, sql, parameters as IDictionary);
+				result.Tables.Add(table);
 				return Result.Success;
 			}
 			catch (Exception ex)

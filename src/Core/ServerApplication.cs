@@ -193,9 +193,9 @@ namespace Welririx.Core
 		private static object CreateComponent(Type type, IUserInfo user)
 		{
 			object component = Activator.CreateInstance(type);
-			PropertyInfo userInfo = type.GetProperty("UserInfo", typeof(IUserInfo));
-			if (component is IComponent && userInfo != null && userInfo.CanWrite)
-				userInfo.SetValue(component, user, null);
+			Component business = component as Component;
+			if (business != null)
+				business.UserInfo = user;
 			return component;
 		}
 
@@ -215,12 +215,12 @@ namespace Welririx.Core
 		/// </summary>
 		public static Result InvokeSpecificEvent(int eventHandlerKey, IUserInfo user, ref object instance, object[] args)
 		{
-			IComponent handler = (IComponent)NewComponent("Welririx.Core.EventHandler", user);
-			handler.PrimaryKey = eventHandlerKey;
+			EventHandler handler = new EventHandler();
+			handler.HandlerKey = eventHandlerKey;
 			Result result = handler.LoadByKey();
 			if (!result.IsSuccess || result.IsNoDataFound)
 				return result + new Result(0, ResultSeverity.Error, "Event handler " + eventHandlerKey + " not found.");
-			string methodName = Convert.ToString(handler.GetProperty("MethodName"));
+			string methodName = handler.MethodName;
 			int dot = methodName.LastIndexOf('.');
 			Type type = dot > 0 ? FindType(methodName.Substring(0, dot)) : null;
 			MethodInfo method = type == null ? null : Array.Find(type.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance),

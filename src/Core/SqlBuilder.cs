@@ -78,7 +78,7 @@ namespace Welririx.Core
 					+ (conditions.Count > 0 ? " WHERE " + string.Join(" AND ", conditions) : "")
 					+ " ORDER BY " + string.Join(", ", _root.PrimaryKeyColumns.ConvertAll(c => "t0." + c.Name));
 				DataTablePager table = new DataTablePager();
-				Db.Fill(table, null, _provider, sql, values.ToArray());
+				Db.Fill(table, null, _provider, sql, Db.Positional(values.ToArray()));
 				results = new DataSetPager(table);
 				return table.Rows.Count == 0 ? Result.NoDataFound : Result.Success;
 			}

@@ -18,23 +18,20 @@ namespace Welririx.MetaData
 		Result LoadPrimaryKeyColumns(int tableKey);
 	}
 
-	/// <summary>A column: Name is its name (upper case), CommonID the property it maps to.</summary>
+	/// <summary>A column: CommonID is the property it maps to.</summary>
 	public class Column : Component, IColumn
 	{
 		public Column()
 		{
-			Name = "";
 			CommonID = "";
 		}
 
-		public string Name { get; private set; }
 		public string CommonID { get; private set; }
 		public ITable Table { get; private set; }
 
 		internal static Column From(SchemaTable table, SchemaColumn schemaColumn)
 		{
 			Column column = new Column();
-			column.Name = schemaColumn.Name.ToUpperInvariant();
 			column.CommonID = schemaColumn.CommonID;
 			column.Table = Welririx.MetaData.Table.From(table);
 			return column;
@@ -47,7 +44,7 @@ namespace Welririx.MetaData
 		/// <summary>The primary key columns of the table of the key (oid); NoDataFound when there are none.</summary>
 		public Result LoadPrimaryKeyColumns(int tableKey)
 		{
-			ClearItems();
+			Clear();
 			try
 			{
 				SchemaTable table = SchemaTable.Get(tableKey);

@@ -34,7 +34,7 @@ namespace Welririx.MetaData
 		/// <summary>The columns that refer to the table of the key (oid); NoDataFound when there are none.</summary>
 		public Result LoadReferencingLinks(int tableKey)
 		{
-			ClearItems();
+			Clear();
 			try
 			{
 				DataTable rows = Db.Query(null, "SELECT f.conrelid, a.attname FROM pg_constraint f"

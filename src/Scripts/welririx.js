@@ -33,19 +33,22 @@ function GetView() {
 	return GetCurrentView();
 }
 
+// The view of the window that opened this one, or null (a top window, or its opener is closed).
+function wxOpenerView() {
+	try {
+		var opener = GetCurrentView().opener;
+		return opener && !opener.closed ? (opener.GetCurrentView ? opener.GetCurrentView() : opener) : null;
+	} catch (e) {
+		return null;
+	}
+}
+
 // instance.frames.view: the view window; instance.dialogArguments.opener: the view of the window
 // that opened this one (null for a top window).
 var instance = {
-	frames: {},
-	dialogArguments: {}
+	frames: { view: GetCurrentView() },
+	dialogArguments: { opener: wxOpenerView() }
 };
-(function () {
-	var view = GetCurrentView();
-	instance.frames.view = view;
-	var opener = null;
-	try { opener = view.opener && !view.opener.closed ? (view.opener.GetCurrentView ? view.opener.GetCurrentView() : view.opener) : null; } catch (e) { opener = null; }
-	instance.dialogArguments.opener = opener;
-})();
 
 function addEvent(appletId, moniker, method, controlId, params) {
 	var view = GetCurrentView();
@@ -117,8 +120,7 @@ function wxResize(width, height) {
 // the opener, then closes the window (a top window goes back to the start page).
 function wxCloseView(parentAppletId, parentMoniker, parentMethod, returnKey) {
 	var view = GetCurrentView();
-	var opener = null;
-	try { opener = view.opener && !view.opener.closed ? view.opener : null; } catch (e) { opener = null; }
+	var opener = wxOpenerView();
 	if (parentAppletId && opener && opener.addEvent) {
 		opener.addEvent(parentAppletId, parentMoniker, parentMethod, null, "<RETURN key='" + returnKey + "'/>");
 		opener.eventAdded();
@@ -430,10 +432,11 @@ function wxTreeToggle(expander, treeId, nodeId, rule) {
 	wxTreePut(s);
 }
 
-function wxTreeClick(treeId, nodeId, rule) {
+// Posts the node as the tree's action node and raises the rule; a click also selects the node.
+function wxTreeClick(treeId, nodeId, rule, keepSelection) {
 	var s = wxTreeGet(treeId);
 	s.action = nodeId;
-	s.selected = nodeId;
+	if (!keepSelection) s.selected = nodeId;
 	wxTreePut(s);
 	wxFire(rule, treeId);
 }
@@ -444,12 +447,7 @@ function wxTreeMenu(ev, treeId, nodeId, commands) {
 	var items = [];
 	for (var i = 0; i < commands.length; i++) {
 		items.push(new PopupJSMenuItem(commands[i][0], (function (rule) {
-			return function () {
-				var s = wxTreeGet(treeId);
-				s.action = nodeId;
-				wxTreePut(s);
-				wxFire(rule, treeId);
-			};
+			return function () { wxTreeClick(treeId, nodeId, rule, true); };
 		})(commands[i][1])));
 	}
 	openPopupMenu(items, document.body, ev.pageX, ev.pageY, 0, 0, 0);

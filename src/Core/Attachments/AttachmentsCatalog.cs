@@ -66,19 +66,9 @@ namespace Welririx.Core.Attachments
 			return ((Component)catalog).Update();
 		}
 
-		/// <summary>Deletes the catalog; refused while it holds attachments.</summary>
+		/// <summary>Deletes the catalog; refused (Code 6012) while it holds attachments.</summary>
 		public Result DeleteCatalog(IAttachmentsCatalog catalog)
 		{
-			try
-			{
-				long count = (long)Db.Scalar(null, "SELECT COUNT(*) FROM core_attachments.attchmt WHERE attchmtcatkey = @p0", catalog.AttachmentsCatalogKey);
-				if (count > 0)
-					return new Result(0, ResultSeverity.Recoverable, "The catalog " + catalog.CatalogID + " holds " + count + " attachments.");
-			}
-			catch (System.Exception ex)
-			{
-				return Db.Error(ex);
-			}
 			return ((Component)catalog).Delete();
 		}
 	}

@@ -42,11 +42,6 @@ namespace Welririx.Core.Business
 			_items.Add(item);
 		}
 
-		protected void ClearItems()
-		{
-			_items.Clear();
-		}
-
 		/// <summary>Empties the collection; its own PrimaryKey stays.</summary>
 		public override Result Clear()
 		{

@@ -11,12 +11,10 @@ namespace Welririx.Core.Business
 	{
 		private readonly Dictionary<string, IComponent> _components = new Dictionary<string, IComponent>();
 
+		/// <summary>user: the applet's user; each component keeps its own UserInfo.</summary>
 		public ComponentList(IUserInfo user)
 		{
-			User = user;
 		}
-
-		public IUserInfo User { get; private set; }
 
 		public void Add(IComponent component, string id)
 		{

@@ -1,12 +1,13 @@
 using System;
+using System.Collections;
 using System.Data;
 using Npgsql;
 
 namespace Welririx.Core.Data
 {
 	/// <summary>
-	/// Runs SQL on the database with its values bound as parameters @p0, @p1, ... in order, on the
-	/// given transaction or else on a connection of its own.
+	/// Runs SQL on the database with its values bound as parameters @p0, @p1, ... in order (or by
+	/// name), on the given transaction or else on a connection of its own.
 	/// </summary>
 	internal static class Db
 	{
@@ -24,13 +25,14 @@ namespace Welririx.Core.Data
 		public static DataTable Query(NpgsqlTransaction transaction, string sql, params object[] values)
 		{
 			DataTable table = new DataTable();
-			Fill(table, transaction, null, sql, values);
+			Fill(table, transaction, null, sql, Positional(values));
 			return table;
 		}
 
-		public static void Fill(DataTable table, NpgsqlTransaction transaction, object provider, string sql, object[] values)
+		/// <summary>Fills the table with what the SQL returns; parameters maps each @name to its value.</summary>
+		public static void Fill(DataTable table, NpgsqlTransaction transaction, object provider, string sql, IDictionary parameters)
 		{
-			Run(transaction, provider, sql, values, delegate(NpgsqlCommand command)
+			Run(transaction, provider, sql, parameters, delegate(NpgsqlCommand command)
 			{
 				using (NpgsqlDataAdapter adapter = new NpgsqlDataAdapter(command))
 					return adapter.Fill(table);
@@ -39,23 +41,33 @@ namespace Welririx.Core.Data
 
 		public static int Execute(NpgsqlTransaction transaction, string sql, params object[] values)
 		{
-			return Run(transaction, null, sql, values, command => command.ExecuteNonQuery());
+			return Run(transaction, null, sql, Positional(values), command => command.ExecuteNonQuery());
 		}
 
 		public static object Scalar(NpgsqlTransaction transaction, string sql, params object[] values)
 		{
-			return Run(transaction, null, sql, values, command => command.ExecuteScalar());
+			return Run(transaction, null, sql, Positional(values), command => command.ExecuteScalar());
 		}
 
-		private static T Run<T>(NpgsqlTransaction transaction, object provider, string sql, object[] values, Func<NpgsqlCommand, T> action)
+		/// <summary>The values under the names p0, p1, ...</summary>
+		public static IDictionary Positional(object[] values)
+		{
+			Hashtable parameters = new Hashtable();
+			for (int i = 0; i < values.Length; i++)
+				parameters["p" + i] = values[i];
+			return parameters;
+		}
+
+		private static T Run<T>(NpgsqlTransaction transaction, object provider, string sql, IDictionary parameters, Func<NpgsqlCommand, T> action)
 		{
 			NpgsqlConnection connection = transaction != null ? transaction.Connection : Open(provider);
 			try
 			{
 				using (NpgsqlCommand command = new NpgsqlCommand(sql, connection, transaction))
 				{
-					for (int i = 0; i < values.Length; i++)
-						command.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+					if (parameters != null)
+						foreach (DictionaryEntry entry in parameters)
+							command.Parameters.AddWithValue(entry.Key.ToString(), entry.Value ?? DBNull.Value);
 					return action(command);
 				}
 			}

@@ -9,6 +9,7 @@ using System.Web.SessionState;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Security;
+using Welririx.Core.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
 
@@ -406,19 +407,19 @@ namespace Welririx.UI.Web
 		public Result OpenWindow(string url, int width, int height)
 		{
 			return AddCommand(new CmdRenderScript(string.Format("openChild({0}, {1}, {2}, {3}, {4});",
-				Quote(url), Quote(_moniker), Quote(_instanceId), width, height)));
+				JSUtils.Quote(url), JSUtils.Quote(_moniker), JSUtils.Quote(_instanceId), width, height)));
 		}
 
 		internal Result OpenModal(string url, int width, int height, string title)
 		{
 			return AddCommand(new CmdRenderScript(string.Format("openModalChild({0}, {1}, {2}, null, {3}, {4}, {5}, null);",
-				Quote(url), Quote(_moniker), Quote(_instanceId), width, height, Quote(title))));
+				JSUtils.Quote(url), JSUtils.Quote(_moniker), JSUtils.Quote(_instanceId), width, height, JSUtils.Quote(title))));
 		}
 
 		/// <summary>Shows the view in the current window.</summary>
 		internal Result ShowViewPage(string url)
 		{
-			return AddCommand(new CmdRenderScript("wxSetView(" + Quote(ViewUrl(url, _instanceId)) + ");"));
+			return AddCommand(new CmdRenderScript("wxSetView(" + JSUtils.Quote(ViewUrl(url, _instanceId)) + ");"));
 		}
 
 		internal static string ViewUrl(string url, string instanceId)
@@ -479,8 +480,8 @@ namespace Welririx.UI.Web
 			RemoveKeys(SysKey(_instanceId, ""));
 			_closed = true;
 			return AddCommand(new CmdRenderScript(string.Format("wxCloseView({0}, {1}, {2}, {3});",
-				Quote(parent == null ? null : parent.AppletID), Quote(parent == null ? null : parent.Moniker),
-				Quote(parent == null ? null : parent.Method), Quote(returnKey))));
+				JSUtils.Quote(parent == null ? null : parent.AppletID), JSUtils.Quote(parent == null ? null : parent.Moniker),
+				JSUtils.Quote(parent == null ? null : parent.Method), JSUtils.Quote(returnKey))));
 		}
 
 		private ParentDelegateInfo DelegateInfo(EventDelegate callback)
@@ -494,11 +495,6 @@ namespace Welririx.UI.Web
 			if (_page == null)
 				return new Result(0, ResultSeverity.Recoverable, "No page");
 			return _page.AddCommand(command);
-		}
-
-		internal static string Quote(string value)
-		{
-			return value == null ? "null" : HttpUtility.JavaScriptStringEncode(value, true);
 		}
 
 		#endregion
@@ -545,7 +541,7 @@ namespace Welririx.UI.Web
 			}
 			foreach (Match m in ParamPattern.Matches(parameters ?? ""))
 			{
-				string text = HttpUtility.HtmlDecode(m.Groups[2].Value);
+				string text = System.Web.HttpUtility.HtmlDecode(m.Groups[2].Value);
 				values.Add(text);
 				named[m.Groups[1].Value] = text;
 			}

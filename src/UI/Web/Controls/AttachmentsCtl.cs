@@ -5,6 +5,7 @@ using Welririx.Core.Attachments;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
 using Welririx.Core.Security;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -71,16 +72,22 @@ namespace Welririx.UI.Web.Controls
 				item.CatalogKey = catalog.AttachmentsCatalogKey;
 				item.Filename = edms ? attachment.AttachmentName : attachment.AttachmentID;
 				item.ThumbnailUrl = edms ? "" : string.Format("/{0}/{1}", catalog.ThumbnailPath, attachment.ThumbFile);
-				// A catalog link (AddExistingCatalog) has no file of its own: its folders.png is the site's.
-				if (attachment.Description == "Linked Catalog" && attachment.ThumbFile == "folders.png")
+				// A catalog link has no file of its own: its folders.png is the site's.
+				if (IsCatalogLink(attachment))
 					item.ThumbnailUrl = "/Core/Attachments/folders.png";
 				item.Description = attachment.Description;
 				item.IsGraphic = ImageUtility.IsKnownGraphicType(attachment.AttachmentID);
-				item.Moniker = catalog.Provider != "Fileserver Provider" ? catalog.CatalogID : catalog.MonikerName;
+				item.Moniker = edms ? catalog.CatalogID : catalog.MonikerName;
 				item.ShowDeleteCommand = user.HaveAccRight(right + "/Delete Attachment", right + "/Delete Attachment");
 				items.Add(item);
 			}
 			return items;
+		}
+
+		/// <summary>Whether the attachment is a link to a whole catalog (AddExistingCatalog), not a file.</summary>
+		public static bool IsCatalogLink(IAttachment attachment)
+		{
+			return attachment.Description == "Linked Catalog" && attachment.ThumbFile == "folders.png";
 		}
 
 		/// <summary>
@@ -120,7 +127,7 @@ namespace Welririx.UI.Web.Controls
 			List<CmdAttachmentItem> items = Items(links, applet.CurrentUser, ThumbnailWidth, ThumbnailHeight);
 			foreach (CmdAttachmentItem item in items)
 			{
-				string open = Binding.Html("wxAttachmentOpen(" + Binding.Js(ClientID) + ", " + item.AttachmentKey + ");");
+				string open = Binding.Html("wxAttachmentOpen(" + JSUtils.Quote(ClientID) + ", " + item.AttachmentKey + ");");
 				writer.Write("<tr data-key=\"" + item.AttachmentKey + "\"><td><a href=\"javascript:void(0)\" onclick=\"" + open + "\"><img src=\""
 					+ (item.ThumbnailUrl.Length == 0 ? "" : Binding.Html(Welririx.Core.Web.HttpUtility.PrependApplicationPathToUrl(item.ThumbnailUrl))) + "\" alt=\"\" /></a></td>"
 					+ "<td><a href=\"javascript:void(0)\" onclick=\"" + open + "\">" + Binding.Html(item.Filename) + "</a></td>"

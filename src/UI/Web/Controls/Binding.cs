@@ -111,12 +111,7 @@ namespace Welririx.UI.Web.Controls
 		/// <summary>The client call that raises the rule of the page's applet for the control.</summary>
 		public static string Fire(string rule, string controlId)
 		{
-			return "wxFire(" + VisualApplet.Quote(rule) + ", " + VisualApplet.Quote(controlId) + ");";
-		}
-
-		public static string Js(string value)
-		{
-			return VisualApplet.Quote(value);
+			return "wxFire(" + Welririx.Core.Web.JSUtils.Quote(rule) + ", " + Welririx.Core.Web.JSUtils.Quote(controlId) + ");";
 		}
 
 		public static string Html(string value)

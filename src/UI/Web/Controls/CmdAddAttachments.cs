@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Welririx.Core;
 using Welririx.Core.Business;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -45,8 +46,8 @@ namespace Welririx.UI.Web.Controls
 			List<string> items = new List<string>();
 			foreach (CmdAttachmentItem item in _items)
 				items.Add(item.ToScript());
-			page.AddScript(string.Format("wxAttachmentsUpdate({0}, {1}, {2}, {3}, [{4}]);", Binding.Js(_appletId), Binding.Js(_controlId),
-				Binding.Js(_method.ToString()), RemoveAllAttachmentsFirst ? "true" : "false", string.Join(", ", items.ToArray())));
+			page.AddScript(string.Format("wxAttachmentsUpdate({0}, {1}, {2}, {3}, [{4}]);", JSUtils.Quote(_appletId), JSUtils.Quote(_controlId),
+				JSUtils.Quote(_method.ToString()), RemoveAllAttachmentsFirst ? "true" : "false", string.Join(", ", items.ToArray())));
 			return Result.Success;
 		}
 	}

@@ -1,3 +1,5 @@
+using Welririx.Core.Web;
+
 namespace Welririx.UI.Web.Controls
 {
 	/// <summary>
@@ -17,9 +19,9 @@ namespace Welririx.UI.Web.Controls
 		internal string ToScript()
 		{
 			return "{ attachmentKey: " + AttachmentKey + ", catalogKey: " + CatalogKey
-				+ ", filename: " + Binding.Js(Filename) + ", thumbnailUrl: " + Binding.Js(ThumbnailUrl)
-				+ ", description: " + Binding.Js(Description) + ", isGraphic: " + (IsGraphic ? "true" : "false")
-				+ ", moniker: " + Binding.Js(Moniker) + ", showDelete: " + (ShowDeleteCommand ? "true" : "false") + " }";
+				+ ", filename: " + JSUtils.Quote(Filename) + ", thumbnailUrl: " + JSUtils.Quote(ThumbnailUrl)
+				+ ", description: " + JSUtils.Quote(Description) + ", isGraphic: " + (IsGraphic ? "true" : "false")
+				+ ", moniker: " + JSUtils.Quote(Moniker) + ", showDelete: " + (ShowDeleteCommand ? "true" : "false") + " }";
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using Welririx.Core;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -49,10 +50,10 @@ namespace Welririx.UI.Web.Controls
 		{
 			page.MessageShown = true;
 			if (_type == MessageBoxType.YesNo)
-				page.AddScript(string.Format("wxConfirm({0}, {1}, {2}, {3}, {4});", VisualApplet.Quote(Message), VisualApplet.Quote(_appletId),
-					VisualApplet.Quote(_moniker), VisualApplet.Quote(_method), VisualApplet.Quote(_defaultButton.ToString())));
+				page.AddScript(string.Format("wxConfirm({0}, {1}, {2}, {3}, {4});", JSUtils.Quote(Message), JSUtils.Quote(_appletId),
+					JSUtils.Quote(_moniker), JSUtils.Quote(_method), JSUtils.Quote(_defaultButton.ToString())));
 			else
-				page.AddScript("wxMessage(" + VisualApplet.Quote(Message) + ");");
+				page.AddScript("wxMessage(" + JSUtils.Quote(Message) + ");");
 			return Result.Success;
 		}
 	}

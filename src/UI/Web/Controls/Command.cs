@@ -17,6 +17,30 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>
+	/// Base of the commands that change one control of the page, found by its id.
+	/// </summary>
+	public abstract class ControlCommand<T> : Command where T : System.Web.UI.Control
+	{
+		private readonly string _controlId;
+
+		protected ControlCommand(string controlId)
+		{
+			_controlId = controlId;
+		}
+
+		public override Result Execute(Page page)
+		{
+			T control = page.FindControlDeep(_controlId) as T;
+			if (control == null)
+				return Missing(_controlId);
+			return Apply(control) ? Result.Success : new Result(0, ResultSeverity.Recoverable, "No such item in " + _controlId);
+		}
+
+		/// <summary>Changes the control; false when what is to change (e.g. a tree node) is not there.</summary>
+		protected abstract bool Apply(T control);
+	}
+
+	/// <summary>
 	/// Runs a script when the page has loaded.
 	/// </summary>
 	public class CmdRenderScript : Command
@@ -58,30 +82,25 @@ namespace Welririx.UI.Web.Controls
 	/// Sets a property of the control named so (exact spelling, e.g. "Required") or else the HTML
 	/// attribute of that name.
 	/// </summary>
-	public class CmdSetControlAttribute : Command
+	public class CmdSetControlAttribute : ControlCommand<System.Web.UI.WebControls.WebControl>
 	{
-		private readonly string _controlId;
 		private readonly string _attribute;
 		private readonly string _value;
 
-		public CmdSetControlAttribute(string controlId, string attribute, string value)
+		public CmdSetControlAttribute(string controlId, string attribute, string value) : base(controlId)
 		{
-			_controlId = controlId;
 			_attribute = attribute;
 			_value = value;
 		}
 
-		public override Result Execute(Page page)
+		protected override bool Apply(System.Web.UI.WebControls.WebControl control)
 		{
-			System.Web.UI.WebControls.WebControl control = page.FindControlDeep(_controlId) as System.Web.UI.WebControls.WebControl;
-			if (control == null)
-				return Missing(_controlId);
 			System.Reflection.PropertyInfo property = control.GetType().GetProperty(_attribute);
 			if (property != null && property.CanWrite)
 				property.SetValue(control, VisualApplet.ConvertValue(_value, property.PropertyType), null);
 			else
 				control.Attributes[_attribute] = _value;
-			return Result.Success;
+			return true;
 		}
 	}
 }

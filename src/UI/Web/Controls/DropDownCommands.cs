@@ -1,68 +1,50 @@
-using Welririx.Core;
-
 namespace Welririx.UI.Web.Controls
 {
-	public class CmdClearDropDownBox : Command
+	public class CmdClearDropDownBox : ControlCommand<DropDownBox>
 	{
-		private readonly string _controlId;
-
-		public CmdClearDropDownBox(string controlId)
+		public CmdClearDropDownBox(string controlId) : base(controlId)
 		{
-			_controlId = controlId;
 		}
 
-		public override Result Execute(Page page)
+		protected override bool Apply(DropDownBox box)
 		{
-			DropDownBox box = page.FindControlDeep(_controlId) as DropDownBox;
-			if (box == null)
-				return Missing(_controlId);
 			box.Items.Clear();
 			box.SelectedIndex = -1;
-			return Result.Success;
+			return true;
 		}
 	}
 
-	public class CmdAddDropDownSelection : Command
+	public class CmdAddDropDownSelection : ControlCommand<DropDownBox>
 	{
-		private readonly string _controlId;
 		private readonly string _text;
 		private readonly string _value;
 
-		public CmdAddDropDownSelection(string controlId, string text, string value)
+		public CmdAddDropDownSelection(string controlId, string text, string value) : base(controlId)
 		{
-			_controlId = controlId;
 			_text = text;
 			_value = value;
 		}
 
-		public override Result Execute(Page page)
+		protected override bool Apply(DropDownBox box)
 		{
-			DropDownBox box = page.FindControlDeep(_controlId) as DropDownBox;
-			if (box == null)
-				return Missing(_controlId);
 			box.Items.Add(new DropDownItem(_text, _value));
-			return Result.Success;
+			return true;
 		}
 	}
 
-	public class CmdSetDropDownBoxSelectedValue : Command
+	public class CmdSetDropDownBoxSelectedValue : ControlCommand<DropDownBox>
 	{
-		private readonly string _controlId;
 		private readonly string _value;
 
-		public CmdSetDropDownBoxSelectedValue(string controlId, string value)
+		public CmdSetDropDownBoxSelectedValue(string controlId, string value) : base(controlId)
 		{
-			_controlId = controlId;
 			_value = value;
 		}
 
-		public override Result Execute(Page page)
+		protected override bool Apply(DropDownBox box)
 		{
-			DropDownBox box = page.FindControlDeep(_controlId) as DropDownBox;
-			if (box == null)
-				return Missing(_controlId);
 			box.SelectedValue = _value;
-			return Result.Success;
+			return true;
 		}
 	}
 }

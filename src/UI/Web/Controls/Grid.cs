@@ -5,6 +5,7 @@ using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Welririx.Core;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -197,7 +198,7 @@ namespace Welririx.UI.Web.Controls
 
 		protected override void RenderContents(HtmlTextWriter writer)
 		{
-			string grid = Binding.Js(ClientID);
+			string grid = JSUtils.Quote(ClientID);
 			string selected = State.SelectedKey == null ? "" : GridState.KeyText(State.SelectedKey);
 			writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_state\" name=\"" + UniqueID + "\" value=\"" + Binding.Html(selected) + "\" />");
 			writer.Write("<table class=\"wxGridTable\"><tr>");
@@ -214,26 +215,26 @@ namespace Welririx.UI.Web.Controls
 			writer.Write("</tr>");
 			foreach (GridState.GridRow row in State.Rows)
 			{
-				string key = Binding.Js(GridState.KeyText(row.Key));
+				string key = JSUtils.Quote(GridState.KeyText(row.Key));
 				writer.Write("<tr data-key=\"" + Binding.Html(GridState.KeyText(row.Key)) + "\"" + (GridState.KeyText(row.Key) == selected ? " class=\"wxSelected\"" : ""));
-				writer.Write(" onclick=\"" + Binding.Html("wxGridSelect(this, " + grid + ", " + key + ", " + Binding.Js(SelectRule) + ");") + "\"");
+				writer.Write(" onclick=\"" + Binding.Html("wxGridSelect(this, " + grid + ", " + key + ", " + JSUtils.Quote(SelectRule) + ");") + "\"");
 				if (!string.IsNullOrEmpty(DblClickRule))
-					writer.Write(" ondblclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(DblClickRule) + ", false);") + "\"");
+					writer.Write(" ondblclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + JSUtils.Quote(DblClickRule) + ", false);") + "\"");
 				writer.Write(">");
 				foreach (GridState.GridCell cell in row.Cells)
 				{
 					string text = cell.Column.Html ? Binding.Text(cell.Value) : Binding.Html(Binding.Text(cell.Value));
 					if (cell.Column.Icon && iconClick)
-						text = "<a href=\"javascript:void(0)\" class=\"wxGridIcon\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(IconClickRule) + ", false);") + "\">" + text + "</a>";
+						text = "<a href=\"javascript:void(0)\" class=\"wxGridIcon\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + JSUtils.Quote(IconClickRule) + ", false);") + "\">" + text + "</a>";
 					writer.Write("<td>" + text + "</td>");
 				}
 				if (edit || delete)
 				{
 					writer.Write("<td class=\"wxGridActions\">");
 					if (edit)
-						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridEdit\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(EditRule) + ", false);") + "\">Edit</a> ");
+						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridEdit\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + JSUtils.Quote(EditRule) + ", false);") + "\">Edit</a> ");
 					if (delete)
-						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridDelete\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + Binding.Js(DeleteRule) + ", true);") + "\">Delete</a>");
+						writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridDelete\" onclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + JSUtils.Quote(DeleteRule) + ", true);") + "\">Delete</a>");
 					writer.Write("</td>");
 				}
 				writer.Write("</tr>");
@@ -242,7 +243,7 @@ namespace Welririx.UI.Web.Controls
 				writer.Write("<tr><td class=\"wxGridEmpty\" colspan=\"" + (_columns.Count + 1) + "\">No rows</td></tr>");
 			writer.Write("</table>");
 			if (CanAdd && !string.IsNullOrEmpty(AddRule))
-				writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridAdd\" onclick=\"" + Binding.Html("wxFire(" + Binding.Js(AddRule) + ", " + Binding.Js(UniqueID) + ");") + "\">Add</a>");
+				writer.Write("<a href=\"javascript:void(0)\" class=\"wxGridAdd\" onclick=\"" + Binding.Html(Binding.Fire(AddRule, UniqueID)) + "\">Add</a>");
 		}
 	}
 }

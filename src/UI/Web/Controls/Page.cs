@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Web.UI;
 using Welririx.Core;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -183,8 +184,8 @@ namespace Welririx.UI.Web.Controls
 			ClientScript.RegisterHiddenField(EventsField, "");
 			if (WindowWidth > 0 && WindowHeight > 0)
 				_scripts.Insert(0, string.Format("wxResize({0}, {1});", WindowWidth, WindowHeight));
-			string init = string.Format("wxInit({0}, {1}, {2});", VisualApplet.Quote(Applet == null ? null : Applet.InstanceId),
-				VisualApplet.Quote(Applet == null ? null : Applet.MonikerName), VisualApplet.Quote(ResolveUrl("~/")));
+			string init = string.Format("wxInit({0}, {1}, {2});", JSUtils.Quote(Applet == null ? null : Applet.InstanceId),
+				JSUtils.Quote(Applet == null ? null : Applet.MonikerName), JSUtils.Quote(ResolveUrl("~/")));
 			ClientScript.RegisterStartupScript(typeof(Page), "welririx", "<script type=\"text/javascript\">" + init
 				+ "\nwxReady(function() {\n" + string.Join("\n", _scripts.ToArray()) + "\n});</script>");
 		}

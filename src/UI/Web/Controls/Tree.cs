@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Welririx.Core.Web;
 
 namespace Welririx.UI.Web.Controls
 {
@@ -52,15 +53,7 @@ namespace Welririx.UI.Web.Controls
 		object IValueControl.Value
 		{
 			get { return SelectionState; }
-			set
-			{
-				TreeSelectionState state = value as TreeSelectionState;
-				if (state != null)
-				{
-					_actionNodeId = state.ActionNodeId ?? "";
-					_selectedNodeId = state.SelectedNodeId ?? "";
-				}
-			}
+			set { }
 		}
 
 		public TreeNodeWeb FindNode(string id)
@@ -180,26 +173,26 @@ namespace Welririx.UI.Web.Controls
 
 		private void RenderNode(HtmlTextWriter writer, TreeNodeWeb node)
 		{
-			string id = Binding.Js(node.Id);
+			string id = JSUtils.Quote(node.Id);
 			bool needsLoad = !node.Loaded && !node.NoMore;
 			bool hasChildren = node.Nodes.Count > 0;
 			writer.Write("<li data-load=\"" + (needsLoad ? "1" : "0") + "\">");
 			if (needsLoad || hasChildren)
-				writer.Write("<span class=\"wxExpander\" onclick=\"" + Binding.Html("wxTreeToggle(this, " + Binding.Js(ClientID) + ", " + id + ", " + Binding.Js(ExpandRule) + ");") + "\">"
+				writer.Write("<span class=\"wxExpander\" onclick=\"" + Binding.Html("wxTreeToggle(this, " + JSUtils.Quote(ClientID) + ", " + id + ", " + JSUtils.Quote(ExpandRule) + ");") + "\">"
 					+ (node.Expanded && hasChildren ? "&minus;" : "+") + "</span>");
 			else
 				writer.Write("<span class=\"wxExpander\"></span>");
 			if (!string.IsNullOrEmpty(node.IconUrl) && node.IconUrl != "none")
 				writer.Write("<span class=\"wxIcon wxIcon-" + Binding.Html(node.IconUrl) + "\"></span>");
 			writer.Write("<a href=\"javascript:void(0)\" class=\"wxNode" + (node.Id == _selectedNodeId ? " wxSelected" : "") + "\" data-node=\"" + Binding.Html(node.Id) + "\"");
-			writer.Write(" onclick=\"" + Binding.Html("wxTreeClick(" + Binding.Js(ClientID) + ", " + id + ", " + Binding.Js(ClickRule) + ");") + "\"");
+			writer.Write(" onclick=\"" + Binding.Html("wxTreeClick(" + JSUtils.Quote(ClientID) + ", " + id + ", " + JSUtils.Quote(ClickRule) + ");") + "\"");
 			if (node.MenuCommands.Count > 0)
 			{
 				StringBuilder menu = new StringBuilder("[");
 				foreach (MenuCommand command in node.MenuCommands)
-					menu.Append((menu.Length > 1 ? ", " : "") + "[" + Binding.Js(command.Text) + ", " + Binding.Js(command.Rule) + "]");
+					menu.Append((menu.Length > 1 ? ", " : "") + "[" + JSUtils.Quote(command.Text) + ", " + JSUtils.Quote(command.Rule) + "]");
 				menu.Append("]");
-				writer.Write(" oncontextmenu=\"" + Binding.Html("return wxTreeMenu(event, " + Binding.Js(ClientID) + ", " + id + ", " + menu + ");") + "\"");
+				writer.Write(" oncontextmenu=\"" + Binding.Html("return wxTreeMenu(event, " + JSUtils.Quote(ClientID) + ", " + id + ", " + menu + ");") + "\"");
 			}
 			writer.Write(">" + Binding.Html(node.Text) + "</a>");
 			if (hasChildren)

@@ -1,32 +1,7 @@
-using Welririx.Core;
-
 namespace Welririx.UI.Web.Controls
 {
-	/// <summary>
-	/// Base of the commands that change a node of a Tree.
-	/// </summary>
-	public abstract class TreeCommand : Command
-	{
-		private readonly string _treeId;
-
-		protected TreeCommand(string treeId)
-		{
-			_treeId = treeId;
-		}
-
-		public override Result Execute(Page page)
-		{
-			Tree tree = page.FindControlDeep(_treeId) as Tree;
-			if (tree == null)
-				return Missing(_treeId);
-			return Apply(tree) ? Result.Success : new Result(0, ResultSeverity.Recoverable, "No such node in " + _treeId);
-		}
-
-		protected abstract bool Apply(Tree tree);
-	}
-
 	/// <summary>Adds a node under a parent (which then counts as loaded and expanded).</summary>
-	public class CmdAddTreeNode : TreeCommand
+	public class CmdAddTreeNode : ControlCommand<Tree>
 	{
 		private readonly string _parentNodeId;
 		private readonly TreeNodeWeb _node;
@@ -44,7 +19,7 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>Removes the children of a node, before they are loaded again.</summary>
-	public class CmdResetNode : TreeCommand
+	public class CmdResetNode : ControlCommand<Tree>
 	{
 		private readonly string _nodeId;
 
@@ -60,7 +35,7 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>Marks a node as a leaf: it has no children to load.</summary>
-	public class CmdNoMoreTreeNodes : TreeCommand
+	public class CmdNoMoreTreeNodes : ControlCommand<Tree>
 	{
 		private readonly string _nodeId;
 
@@ -79,7 +54,7 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>Removes a node and its children.</summary>
-	public class CmdTreeDeleteNode : TreeCommand
+	public class CmdTreeDeleteNode : ControlCommand<Tree>
 	{
 		private readonly string _nodeId;
 
@@ -95,7 +70,7 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>Gives a node its context menu (replacing the one it has, or adding to it).</summary>
-	public class CmdAddTreeContextMenuCommands : TreeCommand
+	public class CmdAddTreeContextMenuCommands : ControlCommand<Tree>
 	{
 		private readonly string _nodeId;
 		private readonly bool _replace;
