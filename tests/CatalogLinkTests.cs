@@ -140,7 +140,7 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
-		public void ALinkedCatalogShowsAFolderAndOpensThatCatalogAloneWithSelectDisabled()
+		public void ALinkedCatalogShowsAFolderAndOpensThatCatalogAloneWithSelectAndDoubleClickOff()
 		{
 			Sql("UPDATE core_attachments.attchcat SET catuseasatt = true WHERE catkey = @p0", _catalog.Key);
 			int key = Convert.ToInt32(Sql("INSERT INTO core_attachments.attchmt (attchmtcatkey, attchmtid, attchmtdesc, thumbfile) VALUES (@p0, @p1, 'Linked Catalog', 'folders.png') RETURNING attchmtkey",
@@ -155,6 +155,13 @@ namespace Welririx.Tests
 			Assert.Equal(new[] { _catalog.CatalogNode }, Tree(view).Root.Nodes.Select(n => n.Id).ToArray());
 			host.TreeEvent(view, "OnClickNodeRule", _catalog.CatalogNode);
 			Assert.True(SelectDisabled(view));
+			_catalog.AddFile("notes.txt", "Notes");
+			_catalog.OpenAttachments(host, view);
+			Assert.True(SelectDisabled(view));
+			StringWriter html = new StringWriter();
+			Grid(view).RenderControl(new System.Web.UI.HtmlTextWriter(html));
+			Assert.Contains("notes.txt", html.ToString());
+			Assert.DoesNotContain("ondblclick", html.ToString());
 		}
 
 		[Fact]

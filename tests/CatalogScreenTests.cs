@@ -67,6 +67,7 @@ namespace Welririx.Tests
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = host.Start(Moniker);
 			host.TreeEvent(view, "CreateCatalogRule", "Root");
+			Assert.False(Control<Welririx.UI.Web.Controls.CheckBox>(view, "CBUseAsAttachment").Visible);
 			DropDownBox providers = Control<DropDownBox>(view, "DDProviderType");
 			Assert.Equal("Fileserver Provider", providers.Items[0].Value);
 			Assert.Equal(ServerApplication.DocumentProviders.Config.List.DocumentProviders.Count(p => p.Type == "EDMS") + 1, providers.Items.Count);
@@ -74,12 +75,13 @@ namespace Welririx.Tests
 			host.Set(view, "EBCatalogID", id);
 			host.Set(view, "EBURIPath", "/Attachments/" + id);
 			host.Set(view, "EBDescription", "new one");
-			host.Set(view, "CBUseAsAttachment", "true");
 			Assert.True(host.Raise(view, "SaveRule").IsSuccess);
 			AttachmentsCatalog saved = new AttachmentsCatalog { CatalogID = id };
 			Assert.False(saved.LoadByID().IsNoDataFound);
-			Assert.Equal(new object[] { "Attachments/" + id, "new one", true, "Fileserver Provider" }, new object[] { saved.URIPath, saved.Description, saved.UseAsAttachment, saved.Provider });
+			Assert.Equal(new object[] { "Attachments/" + id, "new one", false, "Fileserver Provider" }, new object[] { saved.URIPath, saved.Description, saved.UseAsAttachment, saved.Provider });
 			Assert.NotNull(Tree(view).FindNode(id + "_" + saved.AttachmentsCatalogKey + "_CAT"));
+			host.TreeEvent(view, "OnClickNodeRule", id + "_" + saved.AttachmentsCatalogKey + "_CAT");
+			Assert.True(Control<Welririx.UI.Web.Controls.CheckBox>(view, "CBUseAsAttachment").Visible);
 
 			host.TreeEvent(view, "CreateCatalogRule", "Root");
 			host.Set(view, "EBCatalogID", id);
@@ -105,7 +107,7 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
-		public void CatalogMenuDeletesAnEmptyCatalogAndRefusesOneWithAttachments()
+		public void CatalogMenusDeleteAnEmptyCatalogAndRefuseOneWithAttachments()
 		{
 			WebTestHost host = new WebTestHost("admin");
 			TestView view = host.Start(Moniker);
@@ -116,7 +118,8 @@ namespace Welririx.Tests
 			Assert.NotNull(Tree(view).FindNode(_catalog.CatalogNode));
 
 			Sql("DELETE FROM core_attachments.attchmt WHERE attchmtcatkey = @p0", _catalog.Key);
-			host.TreeEvent(view, "DeleteCatalogRule", _catalog.CatalogNode);
+			host.TreeEvent(view, "LoadChildrenRule", _catalog.CatalogNode);
+			host.TreeEvent(view, "DeleteCatalogRule", _catalog.AttachmentsNode);
 			Assert.Null(Tree(view).FindNode(_catalog.CatalogNode));
 			Assert.True(new AttachmentsCatalog { CatalogID = _catalog.ID }.LoadByID().IsNoDataFound);
 		}

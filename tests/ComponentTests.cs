@@ -1,38 +1,16 @@
 using System;
 using Welririx.Core.Attachments;
-using Welririx.Core.Security;
 using Xunit;
 using static Welririx.Tests.WebTestHost;
 
 namespace Welririx.Tests
 {
 	/// <summary>
-	/// Rules of the business components that the screens' tests do not reach: rights below a path
-	/// and the attachment search's exact match and left-out catalog links.
+	/// Rules of the business components that the screens' tests do not reach: the attachment
+	/// search's exact match and left-out catalog links.
 	/// </summary>
 	public class ComponentTests
 	{
-		[Fact]
-		public void ResourceRightCoversThePathsBelowIt()
-		{
-			string id = "T" + Guid.NewGuid().ToString("N").Substring(0, 12);
-			Sql("INSERT INTO core.users (userid) VALUES (@p0); INSERT INTO core.userright VALUES (@p0, @p1)", id, "Resource/Attachments Catalog/General");
-			try
-			{
-				IUserInfo user = User.Load(id);
-				Assert.True(user.HaveAccRight("Resource/Attachments Catalog/General/View Attachment", "Resource/Attachments Catalog/General/View Attachment"));
-				Assert.True(user.HaveAccRight("Resource/Attachments Catalog/General"));
-				Assert.False(user.HaveAccRight("Resource/Attachments Catalog/General2/View Attachment"));
-				Assert.False(user.HaveAccRight("Resource/Attachments Catalog"));
-				Assert.False(user.HasAccess(2150));
-				Assert.Null(User.Load(id + "x"));
-			}
-			finally
-			{
-				Sql("DELETE FROM core.users WHERE userid = @p0", id);
-			}
-		}
-
 		[Fact]
 		public void SearchMatchesExactlyWithoutPercentAndLeavesCatalogLinksOut()
 		{

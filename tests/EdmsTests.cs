@@ -17,7 +17,7 @@ using Xunit;
 namespace Welririx.Tests
 {
 	/// <summary>
-	/// EDMS (issue 6): the provider screens, the formula popup, the stand-in provider and EDMS
+	/// EDMS: the provider screens, the formula popup, the stand-in provider and EDMS
 	/// attachments. The provider list file is put back after each test.
 	/// </summary>
 	public class EdmsTests : IDisposable
@@ -113,6 +113,7 @@ namespace Welririx.Tests
 			Assert.True(_host.Raise(create, "OnAssemblyPathChanged").IsSuccess);
 			DropDownBox classes = (DropDownBox)create.FindControlDeep("DDClassName");
 			Assert.Equal(new[] { "Welririx.Stubs.FolderEDMSProvider" }, classes.Items.Select(i => i.Value));
+			Assert.Equal("Welririx.Stubs.FolderEDMSProvider", classes.SelectedValue);
 			classes.Items.Add(new DropDownItem("Other", "Welririx.Stubs.Other"));
 			_host.Set(create, "DDClassName", "Welririx.Stubs.Other");
 			Assert.Contains("The class name Welririx.Stubs.Other does not exist", SaveWith(create, _name + "b", StubPath));
@@ -206,6 +207,15 @@ namespace Welririx.Tests
 					string uri = new CmdAttachmentsIdToUriMap(reference.Groups[1].Value).Get(new Guid(reference.Groups[2].Value)).Uri;
 					using (StreamReader reader = new StreamReader(new UriReader().Read(uri)))
 						Assert.Equal("EDMS content", reader.ReadToEnd());
+
+					// From catalog on another record: the row's icon opens the document by reference too.
+					TestView other = _host.ShowRecord(catalog.Record + "b");
+					Assert.True(_host.Raise(other, "OnAttachFromCatalog").IsSuccess);
+					TestView popup = catalog.OpenAttachments(_host, _host.OpenWindow(other));
+					string icon = (string)((Grid)popup.FindControlDeep("gAttachments")).State.Rows.Single().Cells[0].Value;
+					Assert.Contains("OpenAttachmentWindow('/Core/Attachments/DownloadAttachment.aspx?ParentAppletId=" + popup.AppletId + "&amp;ReferenceId=", icon);
+					Assert.True(_host.GridEvent(popup, "gAttachments", "OnSelect", item.AttachmentKey).IsSuccess);
+					Assert.Empty(WebTestHost.Messages(popup));
 				}
 				finally
 				{

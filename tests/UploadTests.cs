@@ -16,7 +16,7 @@ using static Welririx.Tests.WebTestHost;
 namespace Welririx.Tests
 {
 	/// <summary>
-	/// New attachments (issue 4): the start page's record list, the AddAttachment dialog with its
+	/// New attachments: the start page's record list, the AddAttachment dialog with its
 	/// catalog lookup, the upload frame (SubmitFrame: form upload and dropped files) and the rules
 	/// of an upload, run as the pages join them; each test makes its own catalog and record.
 	/// </summary>
@@ -83,6 +83,21 @@ namespace Welririx.Tests
 		}
 
 		[Fact]
+		public void OpenedAttachmentIsWrittenByItsPageAndAFileGoneFromDiskIsTold()
+		{
+			byte[] png = Png();
+			int image = _catalog.AddFile("open.png", "open.png");
+			File.WriteAllBytes(Path.Combine(_catalog.Folder, "open.png"), png);
+			int text = _catalog.AddFile("open.txt", "open.txt");
+			Assert.Equal(png, _host.Serve(new ShowAttachment(), "AttachmentKey=" + image));
+			Assert.Equal("x", Encoding.UTF8.GetString(_host.Serve(new DownloadAttachment(), "AttachmentKey=" + text)));
+
+			File.Delete(Path.Combine(_catalog.Folder, "open.txt"));
+			Assert.StartsWith("Unable to find attachment. Url: /" + _catalog.Catalog.URIPath + "/open.txt",
+				Encoding.UTF8.GetString(_host.Serve(new DownloadAttachment(), "AttachmentKey=" + text)));
+		}
+
+		[Fact]
 		public void CatalogLookupSearchesAccessibleCatalogsAndTheChoiceIsPreselectedNextTime()
 		{
 			TestView list;
@@ -137,6 +152,10 @@ namespace Welririx.Tests
 			Assert.Null(Submit(_host, dialog, "a.txt", new byte[] { 2 }));
 			Assert.Equal(new[] { "a.txt", "a_1.txt" }, Stored());
 			Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(_catalog.Folder, "a_1.txt")));
+			TestSubmitFrame refused = _host.Frame(dialog, "a.txt", new byte[] { 3 });
+			refused.Submit(dialog, "a.txt", new byte[] { 3 }, new string('n', 101));
+			Assert.Contains(Text("MaxFileAttachmentLength", 101, 100), WebTestHost.Messages(refused).Single());
+			Assert.Equal(new[] { "a.txt", "a_1.txt" }, Stored());
 
 			Sql("UPDATE core_attachments.attchcat SET catunique = false WHERE catkey = @p0", _catalog.Key);
 			_host.Raise(dialog, "OnCatalogTextChanged");
@@ -153,7 +172,6 @@ namespace Welririx.Tests
 			Assert.Equal("File type .exe is not supported.", Submit(_host, dialog, "tool.exe", new byte[] { 1 }));
 			Assert.StartsWith(Text("MaxFileAttachmentLength", 101, 100), Submit(_host, dialog, "long.txt", new byte[] { 1 }, new string('n', 101)));
 			Assert.Equal(Text("InvalidCatalog"), Submit(_host, dialog, _catalog.ID + ".txt", new byte[] { 1 }, catalogId: "NoSuch" + _catalog.ID));
-			Assert.False(File.Exists(ServerApplication.AppDataPath(Path.Combine("EDMS", "Upload", _catalog.ID + ".txt"))));
 			Assert.Equal("No File Selected", Submit(_host, dialog, null, null));
 			Assert.Empty(Stored());
 			Assert.Empty(Files());

@@ -170,8 +170,17 @@ namespace Welririx.Tests
 		/// <summary>The dialog's upload frame in a request of its own; with a file, the POST of that file as the drop area sends it.</summary>
 		public TestSubmitFrame Frame(TestView dialog, string fileName = null, byte[] content = null)
 		{
-			BeginRequest(new UploadRequest("catalogID=" + dialog.GetControlValue("CatalogID") + "&apID=" + dialog.AppletId, fileName, content));
+			BeginRequest(new PageRequest("SubmitFrame.aspx", "catalogID=" + dialog.GetControlValue("CatalogID") + "&apID=" + dialog.AppletId, fileName, content));
 			return new TestSubmitFrame(HttpContext.Current.Request);
+		}
+
+		/// <summary>Runs the page of Core/Attachments for a GET of the query, as ASP.NET does; gives the body it wrote.</summary>
+		public byte[] Serve(System.Web.UI.Page page, string query)
+		{
+			PageRequest request = new PageRequest(page.GetType().Name + ".aspx", query, null, null);
+			BeginRequest(request);
+			page.ProcessRequest(HttpContext.Current);
+			return request.Body.ToArray();
 		}
 
 		/// <summary>Opens the window (view) that the last request of the view asked for and runs its first load.</summary>
@@ -217,7 +226,10 @@ namespace Welririx.Tests
 				posted[key] = _set[key];
 			_set.Clear();
 			view.PostedValues = posted;
-			view.ApplyPostedValues();
+			// Hands the posted values to the controls, as ASP.NET does before Load.
+			foreach (Control c in view.FindAll<Control>())
+				if (c is System.Web.UI.IPostBackDataHandler && posted[c.UniqueID] != null)
+					((System.Web.UI.IPostBackDataHandler)c).LoadPostData(c.UniqueID, posted);
 			Result r = view.RaiseEvent(appletId ?? view.AppletId, null, rule, controlId, parameters);
 			view.DisplayBoundValues();
 			view.EndRequest();
@@ -284,14 +296,18 @@ namespace Welririx.Tests
 				throw new InvalidOperationException(r.Message);
 		}
 
-		/// <summary>A request to the upload frame; with a file, the POST of that file (multipart/form-data) as the drop area sends it.</summary>
-		private class UploadRequest : SimpleWorkerRequest
+		/// <summary>
+		/// A request to a page of Core/Attachments that keeps the body of its response; with a file, the
+		/// POST of that file (multipart/form-data) as the upload frame's drop area sends it.
+		/// </summary>
+		private class PageRequest : SimpleWorkerRequest
 		{
 			private const string Boundary = "----wxBoundary";
 			private readonly byte[] _body;
+			public readonly MemoryStream Body = new MemoryStream();
 
-			public UploadRequest(string query, string fileName, byte[] content)
-				: base("/", ServerApplication.SiteRoot, "Core/Attachments/SubmitFrame.aspx", query, new StringWriter())
+			public PageRequest(string page, string query, string fileName, byte[] content)
+				: base("/", ServerApplication.SiteRoot, "Core/Attachments/" + page, query, new StringWriter())
 			{
 				if (fileName != null)
 					_body = Encoding.UTF8.GetBytes("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"file\"; filename=\"" + fileName
@@ -326,6 +342,11 @@ namespace Welririx.Tests
 			{
 				return _body != null;
 			}
+
+			public override void SendResponseFromMemory(byte[] data, int length)
+			{
+				Body.Write(data, 0, length);
+			}
 		}
 	}
 
@@ -351,6 +372,9 @@ namespace Welririx.Tests
 		public string Submit(TestView dialog, string file, byte[] content, string attachmentName = "", string catalogId = null)
 		{
 			ApID.Text = dialog.AppletId;
+			// The form's file box holds the file that the frame's request posts, if it posts one.
+			Controls.Add(XferFile);
+			((System.Web.UI.IPostBackDataHandler)XferFile).LoadPostData("file", null);
 			ebAttachmentName.Text = attachmentName;
 			Description.Text = "described";
 			Func<string, bool> upload = path =>

@@ -145,13 +145,11 @@ function wxPageState(saved) {
 }
 
 // Attachments: an image opens in a new window, any other file downloads through a hidden frame.
-function OpenAttachmentWindowGraphic(url, title, description) {
-	window.open(url, "_blank", "resizable=yes,scrollbars=yes,menubar=no,directories=no,status=no");
-}
-
-function OpenAttachmentWindow(file) {
-	while (file.indexOf("#") != -1) file = file.replace("#", "%23");
-	window.open(file, "_blank", "resizable=yes,menubar=no,directories=no,status=no");
+// A page whose views register their own OpenAttachmentWindowGraphic (before this file) keeps it.
+if (!window.OpenAttachmentWindowGraphic) {
+	window.OpenAttachmentWindowGraphic = function (url, title, description) {
+		window.open(url, "_blank", "resizable=yes,scrollbars=yes,menubar=no,directories=no,status=no");
+	};
 }
 
 // A download that fails answers with a text page instead of a file: its text is shown.

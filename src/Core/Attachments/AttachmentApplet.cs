@@ -899,7 +899,6 @@ namespace Welririx.Core.Attachments
                     string sTemp = "";
                     ServerApplication.Strings.LoadLocalString(ref sTemp, "InvalidCatalog");
                     OutputMessage(sTemp);
-                    System.IO.File.Delete(sPathFileName);
                 }
             }
             catch (System.IO.FileNotFoundException fnfex)

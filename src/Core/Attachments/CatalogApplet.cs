@@ -1113,13 +1113,15 @@ namespace Welririx.Core.Attachments
 				r = catalog.DeleteCatalog(catalog);
 				if (r.IsSuccess)
 				{
+					// The catalog's node goes with its attachments node, whichever of the two was used.
+					string sCatalogNodeId = catalog.CatalogID + "_" + catalog.AttachmentsCatalogKey.ToString() + "_CAT";
 					// After a delete, the bound component is replaced with a fresh one so the edit
 					// view opens empty.
 					CompList.Remove(catalog, "AttachmentsCatalog");
 					catalog = (IAttachmentsCatalog)NewComponent("Welririx.Core.Attachments.AttachmentsCatalog");
 					CompList.Add(catalog, "AttachmentsCatalog");
 					r = SwapView("UserControlContainer1", PagePath + @"/CatalogEditInfo.ascx");
-					Page.AddCommand(new CmdTreeDeleteNode(IDC_CATALOG_TREE, tss.ActionNodeId));
+					Page.AddCommand(new CmdTreeDeleteNode(IDC_CATALOG_TREE, sCatalogNodeId));
 				}
 				else
 				{

@@ -912,7 +912,15 @@ namespace Welririx.Core.Attachments
                     // paths.
                     foreach (System.Data.DataRow row in tbl.Rows)
                     {
-                        row[1] = CreateImage(row["THUMBPATH"].ToString(), row["THUMBFILE"].ToString(), row["CATPATH"].ToString(), row["ATTCHMTID"].ToString());
+                        string uriPath = row["CATPATH"].ToString(), attachmentId = row["ATTCHMTID"].ToString();
+                        // An EDMS document is not on the site: it opens by reference, as in the record list.
+                        if (attachment.Catalog.Provider != "Fileserver Provider")
+                        {
+                            uriPath = "Core/Attachments";
+                            attachmentId = (ImageUtility.IsKnownGraphicType(attachmentId) ? "ShowAttachment" : "DownloadAttachment") + ".aspx?ParentAppletId=" + VContext.InstanceId
+                                + "&ReferenceId=" + new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachmentId, row["ATTCHMTNAME"].ToString(), MimeMapping.GetMimeMapping(attachmentId));
+                        }
+                        row[1] = CreateImage(row["THUMBPATH"].ToString(), row["THUMBFILE"].ToString(), uriPath, attachmentId);
                     }
 
                     //Add grid children

@@ -36,10 +36,15 @@ namespace Welririx.Core.Attachments
 			return true;
 		}
 
-		/// <summary>Makes the attachment's thumbnail again when its file exists and the thumbnail does not.</summary>
+		/// <summary>
+		/// Makes the attachment's thumbnail again when its file exists and the thumbnail does not;
+		/// an EDMS attachment (its AttachmentID is a document URI) has no file here.
+		/// </summary>
 		public static void CheckAndFixThumbnail(IAttachment attachment, int width, int height)
 		{
 			IAttachmentsCatalog catalog = attachment.Catalog;
+			if (catalog.Provider != "Fileserver Provider")
+				return;
 			string source = Welririx.Core.Web.HttpUtility.MapPath("/" + catalog.URIPath + "/" + attachment.AttachmentID);
 			string folder = Welririx.Core.Web.HttpUtility.MapPath("/" + catalog.ThumbnailPath + "/");
 			if (!File.Exists(source))

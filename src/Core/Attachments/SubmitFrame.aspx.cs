@@ -316,7 +316,6 @@ namespace Welririx.Core.Attachments
 
                                         if (!(res.IsSuccess))
                                         {
-                                            doRulePostProc = false;
                                             errorMessage = res.Message;
                                             System.IO.File.Delete(FilePath);
                                         }

@@ -65,20 +65,15 @@ namespace Welririx.UI.Web.Controls
 					continue;
 				// An EDMS attachment's AttachmentID is its document URI: it has no file here.
 				bool edms = catalog.Provider != "Fileserver Provider";
-				if (!edms)
-					ImageUtility.CheckAndFixThumbnail(attachment, thumbnailWidth, thumbnailHeight);
+				ImageUtility.CheckAndFixThumbnail(attachment, thumbnailWidth, thumbnailHeight);
 				CmdAttachmentItem item = new CmdAttachmentItem();
 				item.AttachmentKey = attachment.AttachmentKey;
-				item.CatalogKey = catalog.AttachmentsCatalogKey;
 				item.Filename = edms ? attachment.AttachmentName : attachment.AttachmentID;
 				item.ThumbnailUrl = edms ? "" : string.Format("/{0}/{1}", catalog.ThumbnailPath, attachment.ThumbFile);
 				// A catalog link has no file of its own: its folders.png is the site's.
 				if (IsCatalogLink(attachment))
 					item.ThumbnailUrl = "/Core/Attachments/folders.png";
 				item.Description = attachment.Description;
-				item.IsGraphic = ImageUtility.IsKnownGraphicType(attachment.AttachmentID);
-				item.Moniker = edms ? catalog.CatalogID : catalog.MonikerName;
-				item.ShowDeleteCommand = user.HaveAccRight(right + "/Delete Attachment", right + "/Delete Attachment");
 				items.Add(item);
 			}
 			return items;

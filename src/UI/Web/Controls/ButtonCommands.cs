@@ -61,7 +61,7 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
-	/// <summary>Sets a property of the button (Enabled, Visible: exact spelling) or else an HTML attribute.</summary>
+	/// <summary>Sets a property of the button (Enabled, Visible: in any case) or else an HTML attribute.</summary>
 	public class CmdSetActionButtonAttribute : ButtonCommand
 	{
 		private readonly string _attribute;

@@ -79,8 +79,8 @@ namespace Welririx.UI.Web.Controls
 	}
 
 	/// <summary>
-	/// Sets a property of the control named so (exact spelling, e.g. "Required") or else the HTML
-	/// attribute of that name.
+	/// Sets a property of the control named so (in any case, e.g. "Required" or "enabled") or else
+	/// the HTML attribute of that name.
 	/// </summary>
 	public class CmdSetControlAttribute : ControlCommand<System.Web.UI.WebControls.WebControl>
 	{
@@ -95,7 +95,8 @@ namespace Welririx.UI.Web.Controls
 
 		protected override bool Apply(System.Web.UI.WebControls.WebControl control)
 		{
-			System.Reflection.PropertyInfo property = control.GetType().GetProperty(_attribute);
+			System.Reflection.PropertyInfo property = control.GetType().GetProperty(_attribute,
+				System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase);
 			if (property != null && property.CanWrite)
 				property.SetValue(control, VisualApplet.ConvertValue(_value, property.PropertyType), null);
 			else

@@ -9,7 +9,8 @@ namespace Welririx.UI.Web.Controls
 		protected override bool Apply(DropDownBox box)
 		{
 			box.Items.Clear();
-			box.SelectedIndex = -1;
+			// The browser shows the first item of a refilled list as chosen.
+			box.SelectedIndex = 0;
 			return true;
 		}
 	}

@@ -208,6 +208,8 @@ namespace Welririx.UI.Web.Controls
 			// page's applet has the rule (one view serves several applets).
 			Page page = Page as Page;
 			bool iconClick = !string.IsNullOrEmpty(IconClickRule) && (page == null || page.Applet == null || page.Applet.HasRule(IconClickRule));
+			// A double-click does what the bar's button of the same rule (Select) does: nothing while it is disabled.
+			bool dblClick = !string.IsNullOrEmpty(DblClickRule) && (page == null || !page.FindAll<NavigationBar>().Exists(bar => bar.IsRuleDisabled(DblClickRule)));
 			bool edit = CanEdit && !string.IsNullOrEmpty(EditRule);
 			bool delete = CanDelete && !string.IsNullOrEmpty(DeleteRule);
 			if (edit || delete)
@@ -218,7 +220,7 @@ namespace Welririx.UI.Web.Controls
 				string key = JSUtils.Quote(GridState.KeyText(row.Key));
 				writer.Write("<tr data-key=\"" + Binding.Html(GridState.KeyText(row.Key)) + "\"" + (GridState.KeyText(row.Key) == selected ? " class=\"wxSelected\"" : ""));
 				writer.Write(" onclick=\"" + Binding.Html("wxGridSelect(this, " + grid + ", " + key + ", " + JSUtils.Quote(SelectRule) + ");") + "\"");
-				if (!string.IsNullOrEmpty(DblClickRule))
+				if (dblClick)
 					writer.Write(" ondblclick=\"" + Binding.Html("wxGridAction(event, " + grid + ", " + key + ", " + JSUtils.Quote(DblClickRule) + ", false);") + "\"");
 				writer.Write(">");
 				foreach (GridState.GridCell cell in row.Cells)

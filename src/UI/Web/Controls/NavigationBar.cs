@@ -39,12 +39,12 @@ namespace Welririx.UI.Web.Controls
 			ViewState["visible:" + internalName] = visible;
 		}
 
-		/// <summary>A property of the button (Enabled, Visible: names as spelled) or else an HTML attribute.</summary>
+		/// <summary>A property of the button (Enabled, Visible: in any case) or else an HTML attribute.</summary>
 		internal void SetAttribute(string internalName, string attribute, string value)
 		{
-			if (attribute == "Enabled")
+			if (string.Equals(attribute, "Enabled", System.StringComparison.OrdinalIgnoreCase))
 				SetDisabled(internalName, !Binding.ToBool(value));
-			else if (attribute == "Visible")
+			else if (string.Equals(attribute, "Visible", System.StringComparison.OrdinalIgnoreCase))
 				SetVisible(internalName, Binding.ToBool(value));
 			else
 				ViewState["attr:" + internalName + ":" + attribute] = value;
@@ -54,6 +54,11 @@ namespace Welririx.UI.Web.Controls
 		public bool IsButtonDisabled(string internalName)
 		{
 			return ViewState["disabled:" + internalName] as bool? ?? false;
+		}
+
+		internal bool IsRuleDisabled(string rule)
+		{
+			return _items.Exists(b => b.Rule == rule && IsButtonDisabled(b.InternalName));
 		}
 
 		public bool IsButtonShown(string internalName)

@@ -137,17 +137,6 @@ namespace Welririx.UI.Web.Controls
 			return r;
 		}
 
-		/// <summary>Hands the posted values to the controls (what ASP.NET does before Load; used outside it).</summary>
-		public void ApplyPostedValues()
-		{
-			foreach (Control c in FindAll<Control>())
-			{
-				IPostBackDataHandler handler = c as IPostBackDataHandler;
-				if (handler != null && PostedValues[c.UniqueID] != null)
-					handler.LoadPostData(c.UniqueID, PostedValues);
-			}
-		}
-
 		private void WriteBoundValues()
 		{
 			if (Applet == null)
