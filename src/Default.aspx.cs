@@ -128,9 +128,8 @@ namespace Welririx
 			{
 				// The name the user gave may have no extension: the document URI then tells the type.
 				string mime = MimeMapping.GetMimeMapping(attachment.AttachmentName);
-				Guid reference = new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachment.AttachmentID, attachment.AttachmentName,
+				query = new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachment.AttachmentID, attachment.AttachmentName,
 					mime == "application/octet-stream" ? MimeMapping.GetMimeMapping(attachment.AttachmentID) : mime);
-				query = "ParentAppletId=" + VContext.InstanceId + "&ReferenceId=" + reference;
 			}
 			string description = HttpUtility.JavaScriptStringEncode(attachment.Description, false);
 			string script = ImageUtility.IsKnownGraphicType(attachment.AttachmentID) || ImageUtility.IsKnownGraphicType(attachment.AttachmentName)

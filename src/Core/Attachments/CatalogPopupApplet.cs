@@ -917,8 +917,8 @@ namespace Welririx.Core.Attachments
                         if (attachment.Catalog.Provider != "Fileserver Provider")
                         {
                             uriPath = "Core/Attachments";
-                            attachmentId = (ImageUtility.IsKnownGraphicType(attachmentId) ? "ShowAttachment" : "DownloadAttachment") + ".aspx?ParentAppletId=" + VContext.InstanceId
-                                + "&ReferenceId=" + new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachmentId, row["ATTCHMTNAME"].ToString(), MimeMapping.GetMimeMapping(attachmentId));
+                            attachmentId = (ImageUtility.IsKnownGraphicType(attachmentId) ? "ShowAttachment.aspx?" : "DownloadAttachment.aspx?")
+                                + new CmdAttachmentsIdToUriMap(VContext.InstanceId).Add(attachmentId, row["ATTCHMTNAME"].ToString(), MimeMapping.GetMimeMapping(attachmentId));
                         }
                         row[1] = CreateImage(row["THUMBPATH"].ToString(), row["THUMBFILE"].ToString(), uriPath, attachmentId);
                     }

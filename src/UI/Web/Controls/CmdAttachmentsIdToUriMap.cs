@@ -28,10 +28,12 @@ namespace Welririx.UI.Web.Controls
 	/// </summary>
 	public class CmdAttachmentsIdToUriMap
 	{
+		private readonly string _appletId;
 		private readonly string _key;
 
 		public CmdAttachmentsIdToUriMap(string appletId)
 		{
+			_appletId = appletId;
 			_key = VisualApplet.SysKey(appletId, "UriMap");
 		}
 
@@ -46,12 +48,12 @@ namespace Welririx.UI.Web.Controls
 			}
 		}
 
-		/// <summary>Registers a document and gives its reference id.</summary>
-		public Guid Add(string uri, string displayName, string mimeType)
+		/// <summary>Registers a document; gives the query by which ShowAttachment and DownloadAttachment fetch it.</summary>
+		public string Add(string uri, string displayName, string mimeType)
 		{
 			Guid id = Guid.NewGuid();
 			Map[id] = new AttachmentUriReference(uri, displayName, mimeType);
-			return id;
+			return "ParentAppletId=" + _appletId + "&ReferenceId=" + id;
 		}
 
 		public AttachmentUriReference Get(Guid referenceId)
