@@ -91,6 +91,7 @@ namespace Welririx.Tests
 			int text = _catalog.AddFile("open.txt", "open.txt");
 			Assert.Equal(png, _host.Serve(new ShowAttachment(), "AttachmentKey=" + image));
 			Assert.Equal("x", Encoding.UTF8.GetString(_host.Serve(new DownloadAttachment(), "AttachmentKey=" + text)));
+			Assert.Equal("Größe;Ü", Encoding.UTF8.GetString(_host.Serve(new DownloadAttachment(), "data=" + HttpUtility.UrlEncode("Größe;Ü") + "&filename=grid.csv")));
 
 			File.Delete(Path.Combine(_catalog.Folder, "open.txt"));
 			Assert.StartsWith("Unable to find attachment. Url: /" + _catalog.Catalog.URIPath + "/open.txt",
@@ -148,20 +149,30 @@ namespace Welririx.Tests
 		{
 			TestView list;
 			TestView dialog = _host.NewAttachment(_catalog.Record, _catalog.ID, out list);
+			// The form posts the file's name as the browser gives it, here with a folder.
+			_host.Frame(dialog, "docs/a_b.txt", new byte[] { 1 }).Click(dialog);
+			Assert.Null(Submit(_host, dialog, "a_b.txt", new byte[] { 2 }));
+			Assert.Equal(new[] { "a_b.txt", "a_b_1.txt", "a_b_1_txtico.png", "a_b_txtico.png" }, Files());
 			Assert.Null(Submit(_host, dialog, "a.txt", new byte[] { 1 }));
 			Assert.Null(Submit(_host, dialog, "a.txt", new byte[] { 2 }));
-			Assert.Equal(new[] { "a.txt", "a_1.txt" }, Stored());
+			Assert.Equal(new[] { "a_b.txt", "a_b_1.txt", "a.txt", "a_1.txt" }, Stored());
 			Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(_catalog.Folder, "a_1.txt")));
 			TestSubmitFrame refused = _host.Frame(dialog, "a.txt", new byte[] { 3 });
 			refused.Submit(dialog, "a.txt", new byte[] { 3 }, new string('n', 101));
 			Assert.Contains(Text("MaxFileAttachmentLength", 101, 100), WebTestHost.Messages(refused).Single());
-			Assert.Equal(new[] { "a.txt", "a_1.txt" }, Stored());
+			Assert.Equal(new[] { "a_b.txt", "a_b_1.txt", "a.txt", "a_1.txt" }, Stored());
 
 			Sql("UPDATE core_attachments.attchcat SET catunique = false WHERE catkey = @p0", _catalog.Key);
 			_host.Raise(dialog, "OnCatalogTextChanged");
 			Assert.Equal("A file with this name already exists", Submit(_host, dialog, "a.txt", new byte[] { 3 }));
-			Assert.Equal(new[] { "a.txt", "a_1.txt" }, Stored());
+			Assert.Equal(new[] { "a_b.txt", "a_b_1.txt", "a.txt", "a_1.txt" }, Stored());
 			Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine(_catalog.Folder, "a.txt")));
+
+			// The record already links a.txt of this catalog: a new copy of the file gone from disk is refused.
+			File.Delete(Path.Combine(_catalog.Folder, "a.txt"));
+			dialog = _host.NewAttachment(_catalog.Record, _catalog.ID, out list);
+			Assert.Equal(Text("DuplicateAttachments"), Submit(_host, dialog, "a.txt", new byte[] { 4 }));
+			Assert.Equal(new[] { "a_b.txt", "a_b_1.txt", "a.txt", "a_1.txt" }, Stored());
 		}
 
 		[Fact]
@@ -180,6 +191,8 @@ namespace Welririx.Tests
 			Sql("INSERT INTO core.userright (userid, resourcepath) VALUES ('user', @p0)", "Resource/Attachments Catalog/" + _catalog.ID + "/View Attachment");
 			TestView userDialog = user.NewAttachment(_catalog.Record, _catalog.ID, out list);
 			Assert.Equal(Text("InsufficientAccess"), Submit(user, userDialog, "mine.txt", new byte[] { 1 }));
+			Assert.Equal(Text("InsufficientAccess"), user.Raise(userDialog, "AddNewDocument", null, "<PARAM name='attachmentName' val='mine'/><PARAM name='file' val='"
+				+ Path.Combine(_catalog.Folder, "mine.txt") + "'/><PARAM name='Description' val=''/>").Description);
 			Assert.Empty(Stored());
 			Assert.Empty(Files());
 			Assert.Equal(0, _catalog.LinkCount());

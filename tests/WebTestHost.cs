@@ -399,6 +399,17 @@ namespace Welririx.Tests
 			}
 		}
 
+		/// <summary>OK of the dialog as the form posts it: the click of Submit1 with the file of the frame's request.</summary>
+		public void Click(TestView dialog)
+		{
+			ApID.Text = dialog.AppletId;
+			CatalogID.Text = (string)dialog.GetControlValue("CatalogID");
+			Controls.Add(XferFile);
+			((System.Web.UI.IPostBackDataHandler)XferFile).LoadPostData("file", null);
+			typeof(SubmitFrame).GetMethod("Submit1_ServerClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null, EventArgs.Empty });
+			EndRequest();
+		}
+
 		/// <summary>What the frame writes after the page (its AddCommand scripts).</summary>
 		public string Written()
 		{

@@ -48,6 +48,7 @@ namespace Welririx.Core.Utils
                 }
                 catch (Exception)
                 {
+                    name = prefix;
                 }
                 orgName = Path.GetDirectoryName(orgName) + Path.DirectorySeparatorChar + name + "_" + nextVal.ToString() + Path.GetExtension(orgName);
                 nRepeats++;

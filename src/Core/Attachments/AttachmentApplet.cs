@@ -560,8 +560,16 @@ namespace Welririx.Core.Attachments
             Result result = Result.Success;
             string sPath = "";
             string sFileName = "";
-            sPath = file.Substring(0, file.LastIndexOf("\\") + 1);
-            sFileName = file.Substring(file.LastIndexOf("\\") + 1);
+            sPath = file.Substring(0, file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            sFileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+
+            IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
+            if (catalog == null || !CurrentUser.HaveAccRight("Resource/Attachments Catalog/" + catalog.CatalogID + "/Add Attachment", "Resource/Attachments Catalog/" + catalog.CatalogID + "/Add Attachment"))
+            {
+                string sTemp = "";
+                ServerApplication.Strings.LoadLocalString(ref sTemp, "InsufficientAccess");
+                return new Result(0L, ResultSeverity.Recoverable, sTemp);
+            }
 
             if ((bool)GetStateValue(_STATE_IS_CATALOG))
             {
@@ -1014,6 +1022,25 @@ namespace Welririx.Core.Attachments
 
                     bool notFoundAttachment = true;
 
+                    // A file already linked from this catalog is refused before anything is stored
+
+                    if (AttachCollection != null)
+                    {
+                        foreach (IAttachmentLink attachmentLink in AttachCollection)
+                        {
+                            if (attachmentLink.Attachment.AttachmentID == attachment.AttachmentID
+                            && attachmentLink.Attachment.Catalog.AttachmentsCatalogKey == attachment.Catalog.AttachmentsCatalogKey)
+                            {
+                                notFoundAttachment = false;
+                            }
+                        }
+                    }
+
+                    if (!notFoundAttachment)
+                    {
+                        return new Result(0L, ResultSeverity.Recoverable, DUPLICATE_ATTACHMENT_ERROR);
+                    }
+
                     try
                     {
                         result = attachment.Add();
@@ -1030,23 +1057,11 @@ namespace Welririx.Core.Attachments
                     
                     // Put the attachment in the attachment Link collection
 
-                    if (AttachCollection != null)
-                    {
-                        foreach (IAttachmentLink attachmentLink in AttachCollection)
-                        {
-                            if (attachmentLink.Attachment.AttachmentID == attachment.AttachmentID
-                            && attachmentLink.Attachment.Catalog.AttachmentsCatalogKey == attachment.Catalog.AttachmentsCatalogKey)
-                            {
-                                notFoundAttachment = false;
-                            }
-                        }
-                    }
-
                     if (notFoundAttachment)
                     {
                         if (bBindToBusinessObject)
                         {
-                            if (sTemp != string.Empty)
+                            if (result.IsSuccess && sTemp != string.Empty)
                             {
                                 elAtt = (IAttachmentLink)NewComponent(sTemp);
                                 elAtt.Attachment = attachment;

@@ -60,11 +60,7 @@ namespace Welririx.Core.Attachments
             string filename = GetQueryString("filename");
             string data = GetQueryString("data");
 
-            byte[] bytes = new byte[data.Length];
-            for (var i = 0; i < data.Length; i++)
-            {
-                bytes[i] = (byte)data[i];
-            }
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
 
             OutputToResponseStream(new MemoryStream(bytes), filename, true);
         }
@@ -129,6 +125,10 @@ namespace Welririx.Core.Attachments
 
                 displayName = System.Web.HttpUtility.UrlEncode(Path.GetFileName(filename));
                 dataContainer = File.OpenRead(filename);
+            }
+            else
+            {
+                throw new Exception(opResult.IsSuccess ? string.Format("Unable to find attachment. Key: {0}", attachmentKey) : opResult.Description);
             }
 
             return dataContainer;

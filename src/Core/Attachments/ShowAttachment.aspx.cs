@@ -122,6 +122,10 @@ using Welririx.UI.Web.Controls;
 
                 output = File.OpenRead(attachmentPath);
             }
+            else
+            {
+                throw new Exception(loadResult.IsSuccess ? string.Format("Unable to find attachment. Key: {0}", attachmentKey) : loadResult.Description);
+            }
             return output;
         }
 

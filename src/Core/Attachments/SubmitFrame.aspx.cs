@@ -193,7 +193,7 @@ namespace Welririx.Core.Attachments
         private void Submit1_ServerClick(object sender, System.EventArgs e)
         {
             string FileName = XferFile.PostedFile.FileName;
-            FileName = FileName.Substring(FileName.LastIndexOf("\\") + 1);
+            FileName = FileName.Substring(FileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
             //no file selected but files were dropped: close the submit frame
             if (string.IsNullOrWhiteSpace(FileName) && HasDroppedFiles.Checked)
