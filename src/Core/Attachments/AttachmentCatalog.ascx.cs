@@ -44,7 +44,7 @@ namespace Welririx.Core.Attachments
 				{
 					file = file.replace('#', '%23');
 				}
-				var newWindow = window.open( file, ""_blank"", resizable=""yes"",menubar=""no"",directories=""no"",status=""no"" );
+				var newWindow = window.open( file, ""_blank"", ""resizable=yes,menubar=no,directories=no,status=no"" );
 			}
 			function OnFocusIn( tbl, appid )
 			{
@@ -105,7 +105,7 @@ namespace Welririx.Core.Attachments
 					//remove the hilite
 					tbl.rows[0].className = """";
 					tbl.rows[1].className = """";
-					document.all[AttachmentId].TextValue = tbl.rows[0].id;
+					document.all[AttachmentId].TextValue = """";
 				}
 				else
 				{

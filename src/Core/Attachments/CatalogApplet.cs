@@ -1065,7 +1065,7 @@ namespace Welririx.Core.Attachments
 							if (!_NodesLoaded)
 								LoadChildrenRule();
 							else
-								r = AddNewNode(catalog.CatalogID);
+								r = AddNewNode(catalog.CatalogID, catalog.AttachmentsCatalogKey);
 						}
 
 						if (!r.IsSuccess)
@@ -1369,23 +1369,24 @@ namespace Welririx.Core.Attachments
 		}
 
 		/// <summary>
-		/// The node ID is the bare CatalogID with no "_Key_CAT" suffix, so clicking this node does
-		/// not follow the catalog branch of UpdateInfoPanel.
+		/// The node ID takes the form CatalogID_Key_CAT, as in LoadChildNodes, so clicking and
+		/// deleting this node follow the catalog branch.
 		/// </summary>
-		public Result AddNewNode (string nodeId)
+		public Result AddNewNode (string nodeId, int catalogKey)
 		{
 			Result r = Result.Success;
 
+			string uniqueNodeId = nodeId + "_" + catalogKey.ToString() + "_CAT";
 			MenuCommandCollection ctxMenuCommands	= new MenuCommandCollection();
-			TreeNodeWeb catalogNode					= new TreeNodeWeb(nodeId, nodeId);
+			TreeNodeWeb catalogNode					= new TreeNodeWeb(uniqueNodeId, nodeId);
 			catalogNode.IconUrl = "page";
 			r += Page.AddCommand(new CmdAddTreeNode(IDC_CATALOG_TREE, "Root", catalogNode));
-			Page.AddCommand(new CmdNoMoreTreeNodes(IDC_CATALOG_TREE, nodeId));
+			Page.AddCommand(new CmdNoMoreTreeNodes(IDC_CATALOG_TREE, uniqueNodeId));
 			if (CurrentUser.HasAccess(_DeleteCatAccId) &&
 				CurrentUser.HaveAccRight("Resource/Attachments Catalog/" + nodeId + "/Delete Attachment", "Resource/Attachments Catalog/" + nodeId + "/Delete Attachment"))
 			{
 				ctxMenuCommands.Add(new MenuCommand(IDS_DELETE_ATTACHMENT_CATALOG, "DeleteCatalogRule"));
-				CmdAddTreeContextMenuCommands cmd = new CmdAddTreeContextMenuCommands(IDC_CATALOG_TREE, nodeId, true, ctxMenuCommands);
+				CmdAddTreeContextMenuCommands cmd = new CmdAddTreeContextMenuCommands(IDC_CATALOG_TREE, uniqueNodeId, true, ctxMenuCommands);
 				Page.AddCommand(cmd);
 			}
 			return r;

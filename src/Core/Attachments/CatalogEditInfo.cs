@@ -88,14 +88,16 @@ namespace Welririx.Core.Attachments
 			var lastCtl = null;
 			function OpenAttachmentWindow( file )
 			{
-				var newWindow = window.open( file, ""_blank"", resizable=""yes"",menubar=""no"",directories=""no"",status=""no"" );
+				var newWindow = window.open( file, ""_blank"", ""resizable=yes,menubar=no,directories=no,status=no"" );
 			}
 			function OpenAttachmentWindowGraphic( file )
 			{
 				var htmlImg = document.createElement( ""IMG"" );
 					htmlImg.src = file;
+					htmlImg.onload = htmlImg.onerror = function() {
 					var params = ""resizable=yes,menubar=no,directories=no,status=no,height="" + htmlImg.height + "",width="" + htmlImg.width;
 					window.open( file, ""_blank"", params );	
+					};
 			}
 		</script>";
 		#endregion

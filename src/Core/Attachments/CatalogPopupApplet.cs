@@ -838,9 +838,7 @@ namespace Welririx.Core.Attachments
                     }
                 }
 
-                // Unlike the two filters above, there is no null check, so a missing value throws
-                // here.
-                if (strAttName.Length > 0)
+                if (strAttName != null && strAttName.Length > 0)
                 {
                     if (strAttName.IndexOf("%") != -1)
                     {

@@ -18,14 +18,16 @@ namespace Welririx.Core.Attachments
 			+ "\r\n\t\t\tvar lastCtl = null;"
 			+ "\r\n\t\t\tfunction OpenAttachmentWindow( file )"
 			+ "\r\n\t\t\t{"
-			+ "\r\n\t\t\t\tvar newWindow = window.open( file, \"_blank\", resizable=\"yes\",menubar=\"no\",directories=\"no\",status=\"no\" );"
+			+ "\r\n\t\t\t\tvar newWindow = window.open( file, \"_blank\", \"resizable=yes,menubar=no,directories=no,status=no\" );"
 			+ "\r\n\t\t\t}"
 			+ "\r\n\t\t\tfunction OpenAttachmentWindowGraphic( file )"
 			+ "\r\n\t\t\t{"
 			+ "\r\n\t\t\t\tvar htmlImg = document.createElement( \"IMG\" );"
 			+ "\r\n\t\t\t\t\thtmlImg.src = file;"
+			+ "\r\n\t\t\t\t\thtmlImg.onload = htmlImg.onerror = function() {"
 			+ "\r\n\t\t\t\t\tvar params = \"resizable=yes,menubar=no,directories=no,status=no,height=\" + htmlImg.height + \",width=\" + htmlImg.width;"
 			+ "\r\n\t\t\t\t\twindow.open( file, \"_blank\", params );\t"
+			+ "\r\n\t\t\t\t\t};"
 			+ "\r\n\t\t\t}"
 			+ "\r\n\t\t</script>";
 		protected Welririx.UI.Web.Controls.GroupBox gbAttachments;
