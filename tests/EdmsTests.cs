@@ -158,6 +158,14 @@ namespace Welririx.Tests
 			Assert.Equal(HandlerKey("Record Container"), Saved(_name + "r").AddContainerSearchFormulaKey);
 			Assert.True(_host.ReturnToParent(edit, lookup).IsSuccess);
 			Assert.NotNull(Row(lookup, _name + "r"));
+
+			// Opened without a provider key: a typed assembly fills the class list and Save closes.
+			TestView blank = _host.Start("Welririx.Core.Attachments.EDMSProvider_InfoViewerApplet");
+			_host.Set(blank, "EBAssemblyPath", StubPath);
+			Assert.True(_host.Raise(blank, "OnAssemblyPathChanged").IsSuccess);
+			Assert.Equal(new[] { "Welririx.Stubs.FolderEDMSProvider" }, ((DropDownBox)blank.FindControlDeep("DDClassName")).Items.Select(i => i.Value));
+			_host.Set(blank, "EBName", _name + "n");
+			Assert.True(_host.Raise(blank, "OnSave").IsSuccess);
 		}
 
 		[Fact]

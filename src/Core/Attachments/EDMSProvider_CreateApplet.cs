@@ -201,7 +201,7 @@ namespace Welririx.Core.Attachments
 
             try
             {
-                this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentSearch", "Document Search Formula", new EventDelegate(this.SearchFormulaPopupClosed));
+                _result += this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentSearch", "Document Search Formula", new EventDelegate(this.SearchFormulaPopupClosed));
             }
             catch (System.Exception ex)
             {
@@ -246,7 +246,7 @@ namespace Welririx.Core.Attachments
 
             try
             {
-                this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentAdd", "Document Add Formula", new EventDelegate(this.AddFormulaPopupClosed));
+                _result += this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentAdd", "Document Add Formula", new EventDelegate(this.AddFormulaPopupClosed));
             }
             catch (System.Exception ex)
             {
@@ -292,7 +292,7 @@ namespace Welririx.Core.Attachments
 
             try
             {
-                this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentAddContainerSearch", "Container Search Formula", new EventDelegate(this.ContainerSearchFormulaSelectClosed));
+                _result += this.SelectEventKey("Welririx.Core.Attachments.Attachment", "DocumentAddContainerSearch", "Container Search Formula", new EventDelegate(this.ContainerSearchFormulaSelectClosed));
             }
             catch (System.Exception ex)
             {
@@ -445,11 +445,12 @@ namespace Welririx.Core.Attachments
         //===========================================================================
         // Validate to add a new provider
         //
-        public void SelectEventKey(string BusinessObjectMoniker,string MethodSignature,string ScreenTitle, EventDelegate oDelegate)
+        public Result SelectEventKey(string BusinessObjectMoniker,string MethodSignature,string ScreenTitle, EventDelegate oDelegate)
         {
             Result oResult = Result.Success;
 
             oResult = this.CallChildApplet("Welririx.EventMaintenance.FormulaPopupApplet", oDelegate, true, BusinessObjectMoniker, MethodSignature, -1, ScreenTitle, 0, 0, 0);
+            return oResult;
         }
         private Result ValidateAdd()
         {

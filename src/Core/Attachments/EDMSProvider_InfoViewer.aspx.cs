@@ -254,12 +254,15 @@ namespace Welririx.Core.Attachments
                     lastClassname = cls.FullName;
                 }
                 // if no value, select one or first
-                if (provider.ProviderFullClassName == null)
+                if (provider == null || provider.ProviderFullClassName == null)
                 {
                     // if only one item, select it
                     if (availableClasses.Count == 1)
                     {
-                        provider.ProviderFullClassName = lastClassname;
+                        if (provider != null)
+                        {
+                            provider.ProviderFullClassName = lastClassname;
+                        }
                         rslt += this.Page.AddCommand(new CmdSetDropDownBoxSelectedValue(ddClassNameName, lastClassname));
                     }
                 }
@@ -501,17 +504,17 @@ namespace Welririx.Core.Attachments
                 // String.Concat turns a null control value into an empty string, so the Length
                 // checks below need no null test.
                 string handlerSearchDisplayName = String.Concat(GetControlValue(ebSearchFormulaName));
-                // Each formula key must already be in state as an int, stored by InitialLoad, a
-                // popup or a changed handler; the cast unboxes it.
-                int handlerSearchKey = (int)GetStateValue(_STATE_SEARCH_FORMULA_KEY);
+                // Each formula key is in state as an int, stored by InitialLoad, a popup or a
+                // changed handler; with none stored (no provider loaded) it is 0.
+                int handlerSearchKey = (int)(GetStateValue(_STATE_SEARCH_FORMULA_KEY) ?? 0);
                 // Add Event handler
                 String ebAddFormulaName = GetDecoratedName(_CONTROL_EDITBOX_ADD_FORMULA);
                 string handlerAddDisplayName = String.Concat(GetControlValue(ebAddFormulaName));
-                int handlerAddKey = (int)GetStateValue(_STATE_ADD_FORMULA_KEY);
+                int handlerAddKey = (int)(GetStateValue(_STATE_ADD_FORMULA_KEY) ?? 0);
                 // Container Search Event handler
                 String ebContainerSearchFormulaName = GetDecoratedName(_CONTROL_EDITBOX_CONTAINER_SEARCH_FORMULA);
                 string handlerContainerSearchDisplayName = String.Concat(GetControlValue(ebContainerSearchFormulaName));
-                int handlerContainerSearchKey = (int)GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
+                int handlerContainerSearchKey = (int)(GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY) ?? 0);
                 // check if no key and values
                 if (handlerSearchKey == 0 && handlerSearchDisplayName.Length > 0)
                 {
@@ -550,9 +553,9 @@ namespace Welririx.Core.Attachments
                     // update, which allows it to be renamed.
                     string oldProviderName = (string)GetStateValue(_STATE_VALUE_PROVIDER_KEY);
                     // re-read our values from state (added with new id's)
-                    handlerSearchKey = (int)GetStateValue(_STATE_SEARCH_FORMULA_KEY);
-                    handlerAddKey = (int)GetStateValue(_STATE_ADD_FORMULA_KEY);
-                    handlerContainerSearchKey = (int)GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
+                    handlerSearchKey = (int)(GetStateValue(_STATE_SEARCH_FORMULA_KEY) ?? 0);
+                    handlerAddKey = (int)(GetStateValue(_STATE_ADD_FORMULA_KEY) ?? 0);
+                    handlerContainerSearchKey = (int)(GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY) ?? 0);
 
                     // When key value is present should update this object
                     DocumentProvidersConfig _DocumentProviders = ServerApplication.DocumentProviders.CreateWritableClone();

@@ -306,10 +306,9 @@ namespace Welririx.Core.Attachments {
             IEventHandler h1 = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", CurrentUser);
             h1.PrimaryKey = EventKey;
             result = h1.LoadByKey();
-            // A failed load throws instead of returning a result, so one bad formula key stops the
-            // whole grid from loading.
+            // A failed load leaves the name empty, so one bad formula key does not stop the grid.
             if (!result.IsSuccess)
-                throw new Exception(result.Description);
+                return null;
 
             return h1.HandlerDisplayName;
         }
