@@ -557,29 +557,8 @@ namespace Welririx.Core.Attachments
 
         public Result AddNewDocument(string attachmentName, string file, string Description)
         {
-            Result result = Result.Success;
-            string sPath = "";
-            string sFileName = "";
-            sPath = file.Substring(0, file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-            sFileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
-
-            IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
-            if (catalog == null || !CurrentUser.HaveAccRight("Resource/Attachments Catalog/" + catalog.CatalogID + "/Add Attachment", "Resource/Attachments Catalog/" + catalog.CatalogID + "/Add Attachment"))
-            {
-                string sTemp = "";
-                ServerApplication.Strings.LoadLocalString(ref sTemp, "InsufficientAccess");
-                return new Result(0L, ResultSeverity.Recoverable, sTemp);
-            }
-
-            if ((bool)GetStateValue(_STATE_IS_CATALOG))
-            {
-                result += AddCatAttachment(attachmentName, sPath, sFileName, Description, null, true);
-            }
-            else
-            {
-                result += AddFileAttachment(attachmentName, sPath, sFileName, Description, null, true);
-            }
-            return result;
+            // The same rights check and path split as a posted upload.
+            return AddNewDocument(attachmentName, file, Description, null, true);
         }
 
         public Result AddNewDocument(string attachmentName, string file, string Description,
@@ -1057,25 +1036,22 @@ namespace Welririx.Core.Attachments
                     
                     // Put the attachment in the attachment Link collection
 
-                    if (notFoundAttachment)
+                    if (bBindToBusinessObject)
                     {
-                        if (bBindToBusinessObject)
+                        if (result.IsSuccess && sTemp != string.Empty)
                         {
-                            if (result.IsSuccess && sTemp != string.Empty)
-                            {
-                                elAtt = (IAttachmentLink)NewComponent(sTemp);
-                                elAtt.Attachment = attachment;
+                            elAtt = (IAttachmentLink)NewComponent(sTemp);
+                            elAtt.Attachment = attachment;
 
-                                AttachCollection.Add(elAtt);
-                                OutputAttachment(catalog, attachment);
-                            }
-                            if (result.IsSuccess)
+                            AttachCollection.Add(elAtt);
+                            OutputAttachment(catalog, attachment);
+                        }
+                        if (result.IsSuccess)
+                        {
+                            if (bClose)
                             {
-                                if (bClose)
-                                {
-                                    result += CloseAttachmentView();
-                                }   
-                            }
+                                result += CloseAttachmentView();
+                            }   
                         }
                     }
                     

@@ -115,6 +115,10 @@ namespace Welririx.Core.Attachments
             // we need a list to do lookup and get key
             DocumentProvidersConfig providers = GetStateValue(_STATE_VALUE_PROVIDERS) as DocumentProvidersConfig;
             string providerKey = GetStateValue(_STATE_VALUE_PROVIDER_KEY) as string;
+            // Without a provider the formula keys start at 0, as on the create screen.
+            SaveStateValue(_STATE_SEARCH_FORMULA_KEY, 0);
+            SaveStateValue(_STATE_ADD_FORMULA_KEY, 0);
+            SaveStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY, 0);
             if (providers != null && providerKey != null)
             {
 
@@ -504,17 +508,17 @@ namespace Welririx.Core.Attachments
                 // String.Concat turns a null control value into an empty string, so the Length
                 // checks below need no null test.
                 string handlerSearchDisplayName = String.Concat(GetControlValue(ebSearchFormulaName));
-                // Each formula key is in state as an int, stored by InitialLoad, a popup or a
-                // changed handler; with none stored (no provider loaded) it is 0.
-                int handlerSearchKey = (int)(GetStateValue(_STATE_SEARCH_FORMULA_KEY) ?? 0);
+                // Each formula key must already be in state as an int, stored by InitialLoad, a
+                // popup or a changed handler; the cast unboxes it.
+                int handlerSearchKey = (int)GetStateValue(_STATE_SEARCH_FORMULA_KEY);
                 // Add Event handler
                 String ebAddFormulaName = GetDecoratedName(_CONTROL_EDITBOX_ADD_FORMULA);
                 string handlerAddDisplayName = String.Concat(GetControlValue(ebAddFormulaName));
-                int handlerAddKey = (int)(GetStateValue(_STATE_ADD_FORMULA_KEY) ?? 0);
+                int handlerAddKey = (int)GetStateValue(_STATE_ADD_FORMULA_KEY);
                 // Container Search Event handler
                 String ebContainerSearchFormulaName = GetDecoratedName(_CONTROL_EDITBOX_CONTAINER_SEARCH_FORMULA);
                 string handlerContainerSearchDisplayName = String.Concat(GetControlValue(ebContainerSearchFormulaName));
-                int handlerContainerSearchKey = (int)(GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY) ?? 0);
+                int handlerContainerSearchKey = (int)GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
                 // check if no key and values
                 if (handlerSearchKey == 0 && handlerSearchDisplayName.Length > 0)
                 {
@@ -553,9 +557,9 @@ namespace Welririx.Core.Attachments
                     // update, which allows it to be renamed.
                     string oldProviderName = (string)GetStateValue(_STATE_VALUE_PROVIDER_KEY);
                     // re-read our values from state (added with new id's)
-                    handlerSearchKey = (int)(GetStateValue(_STATE_SEARCH_FORMULA_KEY) ?? 0);
-                    handlerAddKey = (int)(GetStateValue(_STATE_ADD_FORMULA_KEY) ?? 0);
-                    handlerContainerSearchKey = (int)(GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY) ?? 0);
+                    handlerSearchKey = (int)GetStateValue(_STATE_SEARCH_FORMULA_KEY);
+                    handlerAddKey = (int)GetStateValue(_STATE_ADD_FORMULA_KEY);
+                    handlerContainerSearchKey = (int)GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
 
                     // When key value is present should update this object
                     DocumentProvidersConfig _DocumentProviders = ServerApplication.DocumentProviders.CreateWritableClone();
