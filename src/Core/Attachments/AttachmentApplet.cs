@@ -1031,7 +1031,7 @@ namespace Welririx.Core.Attachments
                     catch (Exception e)
                     {
                         base.OpenErrorBox(e);
-                        return result;
+                        return new Result(0L, ResultSeverity.Error, e.Message);
                     }
                     
                     // Put the attachment in the attachment Link collection

@@ -105,18 +105,21 @@ namespace Welririx.Core.Attachments
 					for (int i = 0; i < attachmentCollection.Count; i++)
 						CheckThumbnailsAndSetScript(attachmentCollection[i] as IAttachment);
 
-					// A handler is added on every successful search, so repeated searches on the
-					// same collection add more handlers.
-					attachmentCollection.AfterPage += (sender, e ) => { 
-						foreach(IComponent att in e.Pager.List)
-							CheckThumbnailsAndSetScript(att as IAttachment );
-					};
+					// The handler of an earlier search on the same collection is replaced, not added to.
+					attachmentCollection.AfterPage -= SetScriptsAfterPage;
+					attachmentCollection.AfterPage += SetScriptsAfterPage;
 					
 					//re-draw the grid after the search is complete
 					searchResultGridState.Refresh(true);
 				}
 			}
 			return res;
+		}
+
+		private void SetScriptsAfterPage(object sender, PagingEventArgs e)
+		{
+			foreach(IComponent att in e.Pager.List)
+				CheckThumbnailsAndSetScript(att as IAttachment );
 		}
 	}
 }

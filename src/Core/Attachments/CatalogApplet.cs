@@ -1064,7 +1064,7 @@ namespace Welririx.Core.Attachments
 							// only the new node is appended.
 							if (!_NodesLoaded)
 								LoadChildrenRule();
-							else
+							else if (r.IsSuccess)
 								r = AddNewNode(catalog.CatalogID, catalog.AttachmentsCatalogKey);
 						}
 

@@ -813,10 +813,7 @@ namespace Welririx.Core.Attachments
 
                 if (strFileName != null && strFileName.Length > 0)
                 {
-                    // LIKE is used only when a '%' appears after the first character. A leading
-                    // "%abc" is matched exactly. The attachment-name filter below accepts '%'
-                    // anywhere.
-                    if (strFileName.LastIndexOf("%") > 0)
+                    if (strFileName.LastIndexOf("%") >= 0)
                     {
                         operativecol.Add(new IDOperativeByCommonID("Core.Attachments", "Attachment.AttachmentID", Data.ComparisonOperator.Like, strFileName));
                     }
@@ -828,7 +825,7 @@ namespace Welririx.Core.Attachments
 
                 if (strFileDesc != null && strFileDesc.Length > 0)
                 {
-                    if (strFileDesc.LastIndexOf("%") > 0)
+                    if (strFileDesc.LastIndexOf("%") >= 0)
                     {
                         operativecol.Add(new IDOperativeByCommonID("Core.Attachments", "Attachment.Description", Data.ComparisonOperator.Like, strFileDesc));
                     }

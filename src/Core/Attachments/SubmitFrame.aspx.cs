@@ -236,7 +236,7 @@ namespace Welririx.Core.Attachments
                 // getting filename sent by ajax request
                 string fileName = Path.GetFileName(uploadedFile.FileName);
                 //removing garbage characters from the filename especially whitespaces (maybe it requires more thought)
-                fileName = Regex.Replace(fileName, @"\s|\$|\#\%", "");
+                fileName = Regex.Replace(fileName, @"\s|\$|\#|\%", "");
                 //setting AppletId of the applet
                 ApID.Text = apID;
                 //write the file to disk & create attachment entry
