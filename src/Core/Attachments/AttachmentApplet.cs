@@ -246,7 +246,7 @@ namespace Welririx.Core.Attachments
         {
             string returnFileName = NullDefault.StringDefault;
 
-            if (IsEnsureUnqiueFileName() && suppliedAttachmentFilePathName!=null)
+            if (IsEnsureUniqueFileName() && suppliedAttachmentFilePathName!=null)
             {
                 Result result = Result.Success;
 
@@ -494,7 +494,7 @@ namespace Welririx.Core.Attachments
             return provider;
         }
 
-        public bool IsEnsureUnqiueFileName()
+        public bool IsEnsureUniqueFileName()
         {
             bool isEnsureUniqueFileName = false;
             IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");

@@ -1238,7 +1238,7 @@ namespace Welririx.Core.Attachments
 				return r;
 			}
 
-			IAttachmentsCatalog cClog = attachment != null ? attachment.Catalog : null;
+			IAttachmentsCatalog catalog = attachment != null ? attachment.Catalog : null;
 
 			if (attachment != null)
 			{
@@ -1256,7 +1256,7 @@ namespace Welririx.Core.Attachments
 					// file are non-empty; otherwise nothing is deleted and no message is shown.
 					if (cat.Length > 0 && thumbNail.Length > 0)
 					{
-						r = attachment.DeleteAttachment(cClog, attachment);
+						r = attachment.DeleteAttachment(catalog, attachment);
 						ServerApplication.LogEntry("DeleteFileAttachment", ResultSeverity.Info, 0, "Finished Delete Attachment");
 						if (r.IsSuccess)
 						{
@@ -1266,9 +1266,9 @@ namespace Welririx.Core.Attachments
 						else
 						{
 							ArrayList oList = null;
-							// Code 6012 is the result this branch treats as a SQL failure; only
-							// then are the referencing rows looked up and listed.
-							if (r.Code==6012 /*SqlException*/)
+							// Only a row that other rows still refer to has its referencing rows
+							// looked up and listed.
+							if (r.Code == Db.ReferencedRowCode)
 							{
 								Result rLinks = GetReferencedTables(out oList, key);
 								string sAllMessages = "";

@@ -323,10 +323,10 @@ namespace Welririx.Core.Attachments
                 {
                     for (int i = 0; i < cont.Controls.Count; i++)
                     {
-                        NavigationBar resultqq = findNavBar(cont.Controls[i]);
-                        if (resultqq != null)
+                        NavigationBar navBar = findNavBar(cont.Controls[i]);
+                        if (navBar != null)
                         {
-                            return resultqq;
+                            return navBar;
                         }
                     }
                 }
@@ -349,20 +349,20 @@ namespace Welririx.Core.Attachments
                 m_info.AppID = VContext.InstanceId;
 
                 // Creating the catalog component
-                IAttachmentsCatalog obj1 = (IAttachmentsCatalog)NewComponent("Welririx.Core.Attachments.AttachmentsCatalog");
+                IAttachmentsCatalog catalog = (IAttachmentsCatalog)NewComponent("Welririx.Core.Attachments.AttachmentsCatalog");
                 // The ids used here are the ones CompList.GetByID looks up later.
-                CompList.Add(obj1, "AttachmentsCatalog");
+                CompList.Add(catalog, "AttachmentsCatalog");
 
                 // Creating the Attachment component
-                IAttachment obj = (IAttachment)NewComponent("Welririx.Core.Attachments.Attachment");
-                CompList.Add(obj, m_Attachment);
+                IAttachment attachment = (IAttachment)NewComponent("Welririx.Core.Attachments.Attachment");
+                CompList.Add(attachment, m_Attachment);
 
                 // Adding the attachment link list object
-                IAttachmentLinkCollection obj2 = (IAttachmentLinkCollection)vals[1];
+                IAttachmentLinkCollection linkCollection = (IAttachmentLinkCollection)vals[1];
                 // Binds the link collection to the current record's key, so new links are made
                 // against that record.
-                obj2.PrimaryKey = m_info.MainKey;
-                CompList.Add(obj2, "AttachmentLink");
+                linkCollection.PrimaryKey = m_info.MainKey;
+                CompList.Add(linkCollection, "AttachmentLink");
 
                 OpenWindow(PagePath + "/AttachmentCatalog.aspx", 870, 646);
 
@@ -449,14 +449,14 @@ namespace Welririx.Core.Attachments
 
             try
             {
-                IAttachmentsCatalog obj = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
+                IAttachmentsCatalog catalog = (IAttachmentsCatalog)CompList.GetByID("AttachmentsCatalog");
 
                 // Only the exact id "Root" resets the catalog, while LoadChildNodes accepts any id
                 // starting with "Root".
                 if (sNodeId == "Root")
                 {
                     lastResult += Page.AddCommand(new CmdSetActionButtonAttribute("btnSave", true, "visible", "false"));
-                    lastResult = obj.Clear();
+                    lastResult = catalog.Clear();
                 }
                 else if (sNodeId.LastIndexOf("_CAT") > 0)
                 {
@@ -468,8 +468,8 @@ namespace Welririx.Core.Attachments
                         int endIndex = sNodeId.Substring(0, startIndex).LastIndexOf("_") + 1;
                         string strKey = sNodeId.Substring(endIndex, startIndex - endIndex);
                         int iKey = Int32.Parse(strKey);
-                        obj.AttachmentsCatalogKey = iKey;
-                        lastResult = obj.LoadByKey();
+                        catalog.AttachmentsCatalogKey = iKey;
+                        lastResult = catalog.LoadByKey();
 
                         //Show Catalog Info
                         SaveStateValue("CurrentPage", "CatalogInfo.ascx");
@@ -486,15 +486,15 @@ namespace Welririx.Core.Attachments
                         string strKey = sNodeId.Substring(0, sNodeId.Length - 8);
                         int iKey = Int32.Parse(strKey);
 
-                        IAttachment obj1 = (IAttachment)CompList.GetByID(m_Attachment);
+                        IAttachment attachment = (IAttachment)CompList.GetByID(m_Attachment);
 
-                        if (obj1 != null)
+                        if (attachment != null)
                         {
                             // Clears the shared attachment component before pointing its catalog
                             // at the new key; OnSearch reads this catalog key.
-                            obj1.Clear();
-                            obj1.Catalog.AttachmentsCatalogKey = iKey;
-                            lastResult = obj1.Catalog.LoadByKey();
+                            attachment.Clear();
+                            attachment.Catalog.AttachmentsCatalogKey = iKey;
+                            lastResult = attachment.Catalog.LoadByKey();
 
                             if (lastResult.IsSuccess)
                             {
@@ -506,7 +506,7 @@ namespace Welririx.Core.Attachments
                     }
                 }
 
-                obj.ExtraInfo = VContext.InstanceId;
+                catalog.ExtraInfo = VContext.InstanceId;
             }
             catch (Exception e)
             {
@@ -661,7 +661,7 @@ namespace Welririx.Core.Attachments
             bool blSingleAtt = true;
             bool blNewAtt = true;
             string strObjectName = "";
-			IAttachmentLink obj2 = null;
+			IAttachmentLink link = null;
 
             // Get the property infomation
 
@@ -672,7 +672,7 @@ namespace Welririx.Core.Attachments
             // throws.
             strObjectName = m_info.Moniker.Substring(0, m_info.Moniker.IndexOf("Collection"));
 
-            IAttachmentLinkCollection obj = (IAttachmentLinkCollection)CompList.GetByID("AttachmentLink");
+            IAttachmentLinkCollection linkCollection = (IAttachmentLinkCollection)CompList.GetByID("AttachmentLink");
 
             // A saved record (a non-empty string key, or an int key above 1) gets its link written
             // at once. Otherwise the link is only added to the in-memory collection.
@@ -688,10 +688,10 @@ namespace Welririx.Core.Attachments
                 }
             }
 
-            IAttachment obj1 = (IAttachment)NewComponent("Welririx.Core.Attachments.Attachment");
+            IAttachment attachment = (IAttachment)NewComponent("Welririx.Core.Attachments.Attachment");
 
-            obj1.AttachmentKey = key;
-            r = obj1.LoadByKey();
+            attachment.AttachmentKey = key;
+            r = attachment.LoadByKey();
 
             if (!r.IsSuccess)
             {
@@ -699,7 +699,7 @@ namespace Welririx.Core.Attachments
             }
 
             // Duplicate check by attachment key against links already in the collection.
-            foreach (IAttachmentLink objAttLink in obj)
+            foreach (IAttachmentLink objAttLink in linkCollection)
             {
                 if (objAttLink.Attachment.AttachmentKey == key)
                 {
@@ -709,40 +709,40 @@ namespace Welririx.Core.Attachments
 
             if (blNewAtt)
             {
-                obj2 = (IAttachmentLink)NewComponent(strObjectName);
+                link = (IAttachmentLink)NewComponent(strObjectName);
 
-                if (obj2 != null)
+                if (link != null)
                 {
                     if (blSingleAtt)
                     {
                         //Adding the collection to the existing link collection
-                        obj2.Attachment = obj1;
-                        obj.Add(obj2);
+                        link.Attachment = attachment;
+                        linkCollection.Add(link);
 
                         //Output to Grid
-                        OutputAttachment(obj1.Catalog, obj1);
+                        OutputAttachment(attachment.Catalog, attachment);
                         r += CloseAttachmentView();
                     }
                     else
                     {
-                        obj2 = (IAttachmentLink)NewComponent(strObjectName);
-                        obj2.Clear();
+                        link = (IAttachmentLink)NewComponent(strObjectName);
+                        link.Clear();
 
                         // The link refers to the attachment by key only; AutoLoad is turned off so
                         // it is not reloaded.
-                        obj2.Attachment.PrimaryKey = obj1.AttachmentKey;
-                        obj2.Attachment.AutoLoad = false;
-                        obj2.PrimaryKey = obj.PrimaryKey;
+                        link.Attachment.PrimaryKey = attachment.AttachmentKey;
+                        link.Attachment.AutoLoad = false;
+                        link.PrimaryKey = linkCollection.PrimaryKey;
 
                         // Link the Attachment with the right object
-                        r = obj2.AddAttachmentLink();
+                        r = link.AddAttachmentLink();
 
                         if (r.IsSuccess)
                         {
-                            obj.Add(obj2);
+                            linkCollection.Add(link);
 
                             //Output to Grid
-                            OutputAttachment(obj1.Catalog, obj1);
+                            OutputAttachment(attachment.Catalog, attachment);
                             r += CloseAttachmentView();
                         }
                     }

@@ -356,16 +356,16 @@ namespace Welririx.Core.Attachments
 
 
                 ctrlName = GetDecoratedName(_CONTROL_EDITBOX_SEARCH_FORMULA);
-                string searchFormula = (string)Convert.ToString(this.GetControlValue(ctrlName));
+                string searchFormula = Convert.ToString(this.GetControlValue(ctrlName));
                 int searchFormulaKey = (int)this.GetStateValue(_STATE_SEARCH_FORMULA_KEY);
 
                 ctrlName = GetDecoratedName(_CONTROL_EDITBOX_ADD_FORMULA);
-                string addFormula = (string)Convert.ToString(this.GetControlValue(ctrlName));
+                string addFormula = Convert.ToString(this.GetControlValue(ctrlName));
                 int addFormulaKey = (int)this.GetStateValue(_STATE_ADD_FORMULA_KEY);
 
 
                 ctrlName = GetDecoratedName(_CONTROL_EDITBOX_CONTAINER_SEARCH_FORMULA);
-                string ContainerSearchFormula = (string)Convert.ToString(this.GetControlValue(ctrlName));
+                string ContainerSearchFormula = Convert.ToString(this.GetControlValue(ctrlName));
                 int ContainerSearchFormulaKey = (int)this.GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
 
                 if (searchFormulaKey == 0 && searchFormula.Length > 0)
@@ -643,17 +643,17 @@ namespace Welririx.Core.Attachments
                     if (ContainerSearchFormula != null && ContainerSearchFormula.Length > 0)
                     {
 
-                        int ContainerSearchFomulaKey = (int)this.GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
-                        if (ContainerSearchFomulaKey == 0)
+                        int ContainerSearchFormulaKey = (int)this.GetStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY);
+                        if (ContainerSearchFormulaKey == 0)
                         {
-                            ContainerSearchFomulaKey = GetEventHandlerKeyByName(ContainerSearchFormula);
-                            if (ContainerSearchFomulaKey == 0)
+                            ContainerSearchFormulaKey = GetEventHandlerKeyByName(ContainerSearchFormula);
+                            if (ContainerSearchFormulaKey == 0)
                             {
                                 result += new Result(0, ResultSeverity.Error, string.Format("Container Search Formula '{0}' does not exist. Use popup button to select valid formula.", ContainerSearchFormula));
                             }
                             else
                             {
-                                this.SaveStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY, ContainerSearchFomulaKey);
+                                this.SaveStateValue(_STATE_CONTAINER_SEARCH_FORMULA_KEY, ContainerSearchFormulaKey);
                             }
                         }
 

@@ -84,9 +84,9 @@ namespace Welririx.Core.Attachments {
             Result result = Result.Success;
             Hashtable htEDMSProviders = new Hashtable();
             // Replacing the stored clone discards any unsaved changes held from an earlier load.
-            DocumentProvidersConfig config1 = ServerApplication.DocumentProviders.CreateWritableClone();
-            SaveStateValue(_STATE_EDMS_CONFIG, config1);
-            foreach (DocumentProviderElement provider in config1.Config.List.DocumentProviders) {
+            DocumentProvidersConfig config = ServerApplication.DocumentProviders.CreateWritableClone();
+            SaveStateValue(_STATE_EDMS_CONFIG, config);
+            foreach (DocumentProviderElement provider in config.Config.List.DocumentProviders) {
                 if (provider.Type == "EDMS") {
                     htEDMSProviders.Add(provider.Name, provider);
                 }
@@ -111,13 +111,13 @@ namespace Welririx.Core.Attachments {
             tblData.Columns.Add("gcAddFormula", typeof(string));
             tblData.Columns.Add("gcContainerFormula", typeof(string));
 
-            DocumentProvidersConfig config1 = null;
+            DocumentProvidersConfig config = null;
             // Only the stored clone is read here, so the grid shows what LoadProviders last
             // captured plus any removals made to it since.
-            config1 = (DocumentProvidersConfig) GetStateValue(_STATE_EDMS_CONFIG);
+            config = (DocumentProvidersConfig) GetStateValue(_STATE_EDMS_CONFIG);
 
-            if (config1 != null) {
-                foreach (DocumentProviderElement provider in config1.Config.List.DocumentProviders) {
+            if (config != null) {
+                foreach (DocumentProviderElement provider in config.Config.List.DocumentProviders) {
                     if (provider.Type == "EDMS") {
                         // The name fills both the key column and the display column; the key is
                         // what edit and delete read back from the grid.
@@ -142,9 +142,9 @@ namespace Welririx.Core.Attachments {
             else {
                 // When the grid control is not found, the data goes into the posted grid state so
                 // it is still shown.
-                GridState state1 = GetControlValueContaining(_GRID_EDMS_PROVIDERS) as GridState;
-                if (state1 != null) {
-                    result += state1.AddData(tblData);
+                GridState gridState = GetControlValueContaining(_GRID_EDMS_PROVIDERS) as GridState;
+                if (gridState != null) {
+                    result += gridState.AddData(tblData);
                 }
             }
             return result;
@@ -173,10 +173,10 @@ namespace Welririx.Core.Attachments {
         public Result OnProviderAdd() {
             Result result = Result.Success;
 
-            DocumentProvidersConfig config1 = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
+            DocumentProvidersConfig config = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
 
-            if (config1 != null) {
-                result = CallChildApplet(_APPLET_CREATE, AddProvider, config1);
+            if (config != null) {
+                result = CallChildApplet(_APPLET_CREATE, AddProvider, config);
             }
             return result;
         }
@@ -199,18 +199,18 @@ namespace Welririx.Core.Attachments {
         public Result OnProviderEdit() {
             Result result = Result.Success;
             string strProviderName = null;
-            DocumentProvidersConfig config1 = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
-            GridState state1 = (GridState) GetControlValueContaining(_GRID_EDMS_PROVIDERS);
+            DocumentProvidersConfig config = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
+            GridState gridState = (GridState) GetControlValueContaining(_GRID_EDMS_PROVIDERS);
             // Edit needs a selected row; with none, no child applet is opened and the call
             // succeeds.
-            if (state1 != null && state1.SelectedRows.Count > 0) {
-                strProviderName = state1.SelectedKey.ToString();
+            if (gridState != null && gridState.SelectedRows.Count > 0) {
+                strProviderName = gridState.SelectedKey.ToString();
             }
 
-            if (config1 != null && strProviderName != null) {
+            if (config != null && strProviderName != null) {
                 // The clone and the selected name are passed so the child applet can edit that
                 // provider.
-                result = CallChildApplet(_APPLET_INFOVIEWER, EditProvider, config1, strProviderName);
+                result = CallChildApplet(_APPLET_INFOVIEWER, EditProvider, config, strProviderName);
             }
             return result;
         }
@@ -232,17 +232,17 @@ namespace Welririx.Core.Attachments {
         public Result OnProviderDelete() {
             Result result = Result.Success;
 
-            GridState state1 = (GridState)GetControlValueContaining(_GRID_EDMS_PROVIDERS);
-            if (state1 != null) {
+            GridState gridState = (GridState)GetControlValueContaining(_GRID_EDMS_PROVIDERS);
+            if (gridState != null) {
                 // No deleted keys means nothing was chosen; with more than one key neither branch
                 // runs, so only single deletions are handled.
-                if (state1.DeletedKeys.Count == 0) {
+                if (gridState.DeletedKeys.Count == 0) {
                     result = OpenMessageBox(String.Format("Select an EDMS Provider to delete"));
                 }
-                else if (state1.DeletedKeys.Count == 1) {
+                else if (gridState.DeletedKeys.Count == 1) {
                     // The name is kept in state because the confirmation arrives in a later
                     // callback, not in this call.
-                    SaveStateValue(_STATE_DELETED_PROVIDER_NAME, state1.DeletedKeys[0].ToString());
+                    SaveStateValue(_STATE_DELETED_PROVIDER_NAME, gridState.DeletedKeys[0].ToString());
                     result = OpenMessageBox(String.Format("Are you sure you wish to delete this EDMS Provider?"), CmdShowMessageBox.MessageBoxType.YesNo, DeleteEDMSProvider, CmdShowMessageBox.MessageBoxButton.No);
                 }
             }
@@ -261,7 +261,7 @@ namespace Welririx.Core.Attachments {
                     if (stateEDMSProviders != null) {
                         string strName = (string)GetStateValue(_STATE_DELETED_PROVIDER_NAME);
                         if (strName != null) {
-                            DocumentProvidersConfig config1 = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
+                            DocumentProvidersConfig config = (DocumentProvidersConfig)GetStateValue(_STATE_EDMS_CONFIG);
                             Hashtable htEDMSProviders = (Hashtable)GetStateValue(_STATE_EDMS_PROVIDERS);
                             if (htEDMSProviders != null) {
                                 // The provider is looked up by the name saved when the delete was
@@ -273,8 +273,8 @@ namespace Welririx.Core.Attachments {
                                     // Save writes that clone back to the provider configuration;
                                     // the grid is rebuilt from the same clone, so the deleted row
                                     // disappears without a reload from the server.
-                                    config1.Config.List.Remove(provider);
-                                    config1.Save(String.Format("Saved using the EDMS Configuration Editor"));
+                                    config.Config.List.Remove(provider);
+                                    config.Save(String.Format("Saved using the EDMS Configuration Editor"));
                                 }
                                 // The name is dropped from the lookup table even when no matching
                                 // provider was found, keeping the table in step with the clone.
@@ -303,14 +303,14 @@ namespace Welririx.Core.Attachments {
             Result result;
             // A new event handler component is created and loaded for each key, so every grid row
             // costs three loads.
-            IEventHandler h1 = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", CurrentUser);
-            h1.PrimaryKey = EventKey;
-            result = h1.LoadByKey();
+            IEventHandler handler = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", CurrentUser);
+            handler.PrimaryKey = EventKey;
+            result = handler.LoadByKey();
             // A failed load leaves the name empty, so one bad formula key does not stop the grid.
             if (!result.IsSuccess)
                 return null;
 
-            return h1.HandlerDisplayName;
+            return handler.HandlerDisplayName;
         }
 
     }

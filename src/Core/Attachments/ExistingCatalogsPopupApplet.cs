@@ -937,7 +937,7 @@ namespace Welririx.Core.Attachments {
             bool bRetVal = false;
 
             // set key as the ItemKey
-            if (st.PrimaryKeyColl.Count == 2) { // key is empty in the AttacmentApplet
+            if (st.PrimaryKeyColl.Count == 2) { // key is empty in the AttachmentApplet
                 string sprop;
                 foreach (object obj in st.PrimaryKeyColl) {
                     sprop = (string)obj;

@@ -302,8 +302,8 @@ namespace Welririx.Core.Attachments
                                 //existing name.
                                 if (System.IO.File.Exists(fileServerPath + FileName))
                                 {
-                                    bool IsEnsureUnqiueFileName = ((AttachmentApplet)applet).IsEnsureUnqiueFileName();
-                                    if (IsEnsureUnqiueFileName)
+                                    bool IsEnsureUniqueFileName = ((AttachmentApplet)applet).IsEnsureUniqueFileName();
+                                    if (IsEnsureUniqueFileName)
                                     {
                                         //Rename file here                                    
                                         FilePath = ((AttachmentApplet)applet).GetUniqueAttachmentFilePathName(fileServerPath + FileName);
@@ -457,10 +457,10 @@ namespace Welririx.Core.Attachments
 
         private void CloseForm_ServerClick(object sender, System.EventArgs e)
         {            
-            _handleCloseAtachmentView();            
+            _handleCloseAttachmentView();            
         }
 
-        private void _handleCloseAtachmentView()
+        private void _handleCloseAttachmentView()
         {
             if (HasDroppedFiles.Checked)
             {
