@@ -34,12 +34,12 @@ namespace Welririx.Core.Attachments
         private const string _PROVIDER_TYPE_FILE = "Fileserver Provider";
         private const string _PROVIDER_TYPE_EDMS = "EDMS";
 
-        private static string DUPLICATE_ATTACHMENT_ERROR = create();
+        private static string DUPLICATE_ATTACHMENT_ERROR = DuplicateAttachments();
         
         private AttachmentInfo _info;
         private bool _IsGraphic;
 
-        public static string create()
+        public static string DuplicateAttachments()
         {
             string sString = "";
             ServerApplication.Strings.LoadLocalString(ref sString, "DuplicateAttachments");
@@ -56,7 +56,7 @@ namespace Welririx.Core.Attachments
                 //Add the Parent Page to the State so we can get to it from the subforms
                 if (this.VContext.Page is AddAttachment)
                 {
-                    SaveStateValue("AddAttachment", (AddAttachment)this.VContext.Page);
+                    SaveStateValue("AddAttachment", this.VContext.Page);
                 }
                 else
                 {
@@ -156,7 +156,7 @@ namespace Welririx.Core.Attachments
             string windowWidth = "8000";
             string windowHeight = "6000";
 
-			string temp = string.Format( "openModalChild( {0}, {1}, {2}, null, {3}, {4}, {5}, null )", 
+			string script = string.Format( "openModalChild( {0}, {1}, {2}, null, {3}, {4}, {5}, null )", 
                 JSUtils.Quote(AppPath),
                 JSUtils.Quote( base.Context.Moniker.MonikerName ),  
 				JSUtils.Quote( base.Context.InstanceId ), 
@@ -164,7 +164,7 @@ namespace Welririx.Core.Attachments
                 windowHeight,
                 JSUtils.Quote("Add New Attachment"));
 
-			CmdRenderScript cmd = new CmdRenderScript( temp );
+			CmdRenderScript cmd = new CmdRenderScript( script );
 			base.Page.AddCommand( cmd );
 
             return Result.Success;
@@ -545,14 +545,10 @@ namespace Welririx.Core.Attachments
 
         public Result CatalogPopupRule()
         {
-            Result result = Result.Success;
-
             string caption = "/Add Attachment";
-            result = CallChildApplet( "Welririx.Core.Attachments.AttachmentCatalogPopupApplet",
+            return CallChildApplet( "Welririx.Core.Attachments.AttachmentCatalogPopupApplet",
                  new Welririx.UI.Web.Events.EventDelegate( CatalogPopupClosed ),
                 true, caption );
-
-            return result;
         }
 
         public Result AddNewDocument(string attachmentName, string file, string Description)
@@ -606,8 +602,7 @@ namespace Welririx.Core.Attachments
         {
             ClearStateValue("AddAttachment");
             ClearStateValue("AttachmentApplet.m_info");
-            Result result = base.DefaultCloseRule();
-            return result;
+            return base.DefaultCloseRule();
         }
 
         public Result CloseAttachmentView()
@@ -655,7 +650,7 @@ namespace Welririx.Core.Attachments
         protected void OutputAttachment(IAttachmentsCatalog catalog, IAttachment attachment)
         {
             bool viewAttachment = base.CurrentUser.HaveAccRight("Resource/Attachments Catalog/" + catalog.CatalogID + "/View Attachment", "Resource/Attachments Catalog/" + catalog.CatalogID + "/View Attachment");
-            bool showDelete = ((IComponent)CurrentUser).UserInfo.HaveAccRight("Resource/Attachments Catalog/" + catalog.CatalogID + "/Delete Attachment", "Resource/Attachments Catalog/" + catalog.CatalogID + "/Delete Attachment");
+            bool showDelete = CurrentUser.UserInfo.HaveAccRight("Resource/Attachments Catalog/" + catalog.CatalogID + "/Delete Attachment", "Resource/Attachments Catalog/" + catalog.CatalogID + "/Delete Attachment");
 
             if (viewAttachment)
             {
@@ -747,8 +742,7 @@ namespace Welririx.Core.Attachments
         {
             System.Reflection.Assembly assembly = System.Reflection.Assembly.LoadFile(providerConfig.AssemblyLocation);
 
-            Welririx.Core.DocumentManagement.IEDMSProvider result = ((Welririx.Core.DocumentManagement.IEDMSProvider)(assembly.CreateInstance(providerConfig.ProviderFullClassName)));
-            return result;
+            return (Welririx.Core.DocumentManagement.IEDMSProvider)assembly.CreateInstance(providerConfig.ProviderFullClassName);
         }
 
         public static SortedDictionary<string,string> GetEDMSMetadata(int formulaKey, IComponent businessObject)

@@ -41,17 +41,15 @@ namespace Welririx.Core.Attachments
 		{
 			// Title and description joined by a space and trimmed, so an empty description gives
 			// just the title as the alt text.
-			string title2 = (title + " " + description).Trim();		
+			string altText = (title + " " + description).Trim();		
 			
-			string Html = "";
 			// The size always comes from the 16 by 16 icon properties, whatever the thumbnail's
 			// real size is. The URL and alt text are attribute-encoded so quotes in file names
 			// cannot break the tag.
-			Html += string.Format("<img alt=\"{3}\" height=\"{0}\" width=\"{1}\" src=\"{2}\">",
+			return string.Format("<img alt=\"{3}\" height=\"{0}\" width=\"{1}\" src=\"{2}\">",
 											AttachmentIconHeight, AttachmentIconWidth,
 											System.Web.HttpUtility.HtmlAttributeEncode(thumbnailUrl),
-											System.Web.HttpUtility.HtmlAttributeEncode(title2));
-			return Html;
+											System.Web.HttpUtility.HtmlAttributeEncode(altText));
 		}
 		/// <summary>
 		/// Removed code duplication in sub classes, Check if a thumbnail exists else create one

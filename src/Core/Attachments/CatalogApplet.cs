@@ -23,8 +23,8 @@ namespace Welririx.Core.Attachments
 		/// These labels are loaded once, when the type is initialised, in whatever language is
 		/// current at that moment.
 		/// </summary>
-		private static string IDS_CREATE_ATTACHMENT_CATALOG = create();
-		private static string IDS_DELETE_ATTACHMENT_CATALOG = Load();
+		private static string IDS_CREATE_ATTACHMENT_CATALOG = Create();
+		private static string IDS_DELETE_ATTACHMENT_CATALOG = Delete();
 		private const string GridAttachmentsCompKey = "GridAttachments";
 
 		private const string _Attachments			= "Attachments";
@@ -78,14 +78,14 @@ namespace Welririx.Core.Attachments
 			public string description;
 		}
 
-		public static string create() 
+		public static string Create() 
 		{
 			string strLabel = "";
 			ServerApplication.Strings.LoadLocalString(ref strLabel, "CreateAttachments");
 			return(strLabel);
 		}
 
-		public static string Load() 
+		public static string Delete() 
 		{
 			string strLabel = "";
 			ServerApplication.Strings.LoadLocalString(ref strLabel, "DeleteAttachments");
@@ -355,12 +355,12 @@ namespace Welririx.Core.Attachments
 			{
 				// The collection class name is built as
 				// Owner.ProductFamily.TableCommonIDCollection from the link's metadata.
-				string colctnClassName = ((IProductFamily)link.Column.Table.ProductFamily).Owner;
-				colctnClassName = colctnClassName + "." + ((IProductFamily)link.Column.Table.ProductFamily).Name;
-				colctnClassName = colctnClassName + "." + ((ITable)link.Column.Table).CommonID + "Collection";
+				string colctnClassName = link.Column.Table.ProductFamily.Owner;
+				colctnClassName = colctnClassName + "." + link.Column.Table.ProductFamily.Name;
+				colctnClassName = colctnClassName + "." + link.Column.Table.CommonID + "Collection";
 
-				string prodFamily = ((IProductFamily)link.Column.Table.ProductFamily).Name;
-				string sColumnString = ((ITable)link.Column.Table).CommonID + "." + ((IColumn)link.Column).CommonID;
+				string prodFamily = link.Column.Table.ProductFamily.Name;
+				string sColumnString = link.Column.Table.CommonID + "." + link.Column.CommonID;
 
 				IComponentCollection colctn = (IComponentCollection)NewComponent(colctnClassName);
 				if (colctn != null)
@@ -374,7 +374,7 @@ namespace Welririx.Core.Attachments
 						IColumnCollection referencedColumns = (IColumnCollection)NewComponent("Welririx.MetaData.ColumnCollection");
 						if (referencedColumns != null)
 						{
-							r = referencedColumns.LoadPrimaryKeyColumns((int)((IComponent)link.Column.Table).PrimaryKey);
+							r = referencedColumns.LoadPrimaryKeyColumns((int)link.Column.Table.PrimaryKey);
 							// Only tables with a two-column primary key are reported; the key
 							// column that is not the attachment column identifies the referencing
 							// row.
@@ -386,18 +386,18 @@ namespace Welririx.Core.Attachments
 									{
 										foreach (IComponent oComponent in colctn)
 										{
-											object oItemBeingLookedAt = oComponent.GetProperty(((IColumn)oColumn).CommonID);
+											object oItemBeingLookedAt = oComponent.GetProperty(oColumn.CommonID);
 											if (oItemBeingLookedAt != null)
 											{
 												if (oItemBeingLookedAt is IComponent)
 												{
 													TableInfo tInfo = new TableInfo();
-													tInfo.Table = ((IProductFamily)link.Column.Table.ProductFamily).Owner + ".";
-													tInfo.Table = tInfo.Table + ((IProductFamily)link.Column.Table.ProductFamily).Name + ".";
-													tInfo.Table = tInfo.Table + ((ITable)link.Column.Table).CommonID;
-													tInfo.AttachmentColumn = ((IColumn)link.Column).CommonID;
+													tInfo.Table = link.Column.Table.ProductFamily.Owner + ".";
+													tInfo.Table = tInfo.Table + link.Column.Table.ProductFamily.Name + ".";
+													tInfo.Table = tInfo.Table + link.Column.Table.CommonID;
+													tInfo.AttachmentColumn = link.Column.CommonID;
 													tInfo.AttachmentKey = AttachmentKey.ToString();
-													tInfo.PrimaryColumn = ((IColumn)oColumn).CommonID;
+													tInfo.PrimaryColumn = oColumn.CommonID;
 													tInfo.PrimaryKey = ((IComponent)oItemBeingLookedAt).PrimaryKey.ToString();
 													oTableInfoList.Add(tInfo);
 												}
@@ -510,12 +510,12 @@ namespace Welririx.Core.Attachments
 		private void RemoveSelectButton()
 		{
 			// Get the processed form that is currently being rendered
-			System.Web.UI.Page sPage = (System.Web.UI.Page)VContext.Page;
+			System.Web.UI.Page page = VContext.Page;
 
-			if (sPage != null && sPage.Controls.Count > 0)
+			if (page != null && page.Controls.Count > 0)
 			{
 				System.Web.UI.HtmlControls.HtmlForm form = null;
-				foreach (object src in sPage.Controls)
+				foreach (object src in page.Controls)
 				{
 					form = src as System.Web.UI.HtmlControls.HtmlForm;
 					if (form != null)
@@ -809,9 +809,7 @@ namespace Welririx.Core.Attachments
 
 		public Result	CloseAttachment(params object[] vals)
 		{
-			Result r = Result.Success;
-			r = OnSearch();
-			return r;
+			return OnSearch();
 		}
 
 		private Result UpdateScreenBasedOnProvider(bool fileServerProvider)
@@ -1046,8 +1044,7 @@ namespace Welririx.Core.Attachments
                         // is always set to the same value as the URI path.
                         if (catalog.URIPath[0] == '\\' || catalog.URIPath[0] == '/') 
                         {
-                            string sString = catalog.URIPath.Substring(1);
-                            catalog.URIPath = sString;
+                            catalog.URIPath = catalog.URIPath.Substring(1);
                         }
                         catalog.ThumbnailPath = catalog.URIPath;
                     }
@@ -1216,7 +1213,7 @@ namespace Welririx.Core.Attachments
 		{
 			Result r = Result.Success;
 			string catalogParam = "";
-			string cat = "";
+			string attachmentId = "";
 			string thumbNail = "";
 			string orgNodeId ="";
 			int attKey = 1;
@@ -1245,7 +1242,7 @@ namespace Welririx.Core.Attachments
 				try
 				{
 					int key = attachment.AttachmentKey;
-					cat = attachment.AttachmentID;
+					attachmentId = attachment.AttachmentID;
 					catalogParam = attachment.Catalog.URIPath;
 					thumbNail = attachment.ThumbFile;
 					catalogParam = attachment.Catalog.ThumbnailPath;
@@ -1254,7 +1251,7 @@ namespace Welririx.Core.Attachments
 											
 					// Deletion is attempted only when both the attachment ID and the thumbnail
 					// file are non-empty; otherwise nothing is deleted and no message is shown.
-					if (cat.Length > 0 && thumbNail.Length > 0)
+					if (attachmentId.Length > 0 && thumbNail.Length > 0)
 					{
 						r = attachment.DeleteAttachment(catalog, attachment);
 						ServerApplication.LogEntry("DeleteFileAttachment", ResultSeverity.Info, 0, "Finished Delete Attachment");

@@ -137,20 +137,20 @@ namespace Welririx.Core.Attachments
                         int startIndex =
                         sNodeId.Substring(0, endIndex).LastIndexOf("_") + 1;
 
-                        string strCatalogID = sNodeId.Substring(startIndex, endIndex - startIndex);
+                        string strCatalogKey = sNodeId.Substring(startIndex, endIndex - startIndex);
 
-                        string nodeId = strCatalogID + "_ATTCHMT";
+                        string nodeId = strCatalogKey + "_ATTCHMT";
 
                         // Parsing to int throws on a non-numeric segment, so only a number is
                         // concatenated into the SQL below.
-                        int iCatalogID = Int32.Parse(strCatalogID);
+                        int iCatalogKey = Int32.Parse(strCatalogKey);
 
                         //Load all Attachments
                         int attachmentscount = 0;
 
                         string strSQLStatement =
                             "SELECT COUNT(*) FROM Core_Attachments.ATTCHMT where ATTCHMTCATKEY = "
-                            + iCatalogID;
+                            + iCatalogKey;
                         // Rows described as "Linked Catalog" are left out. OnSearch applies the
                         // same filter, so the count matches the search.
                         strSQLStatement += " AND ATTCHMTDESC != 'Linked Catalog'";
@@ -460,13 +460,13 @@ namespace Welririx.Core.Attachments
                 }
                 else if (sNodeId.LastIndexOf("_CAT") > 0)
                 {
-                    int startIndex = sNodeId.LastIndexOf("_CAT");
-                    if (startIndex == (sNodeId.Length - 4))
+                    int endIndex = sNodeId.LastIndexOf("_CAT");
+                    if (endIndex == (sNodeId.Length - 4))
                     {
                         // Same parsing as in LoadChildNodes: "Photos_42_CAT" gives key 42 for the
                         // info view.
-                        int endIndex = sNodeId.Substring(0, startIndex).LastIndexOf("_") + 1;
-                        string strKey = sNodeId.Substring(endIndex, startIndex - endIndex);
+                        int startIndex = sNodeId.Substring(0, endIndex).LastIndexOf("_") + 1;
+                        string strKey = sNodeId.Substring(startIndex, endIndex - startIndex);
                         int iKey = Int32.Parse(strKey);
                         catalog.AttachmentsCatalogKey = iKey;
                         lastResult = catalog.LoadByKey();
@@ -604,9 +604,8 @@ namespace Welririx.Core.Attachments
 
         public Result Close()
         {
-            Result r = Result.Success;
             CloseView();
-            return r;
+            return Result.Success;
         }
 
         public Result CloseAttachmentView()
@@ -624,7 +623,7 @@ namespace Welririx.Core.Attachments
 
             if (RightAttachment)
             {
-                IList<CmdAttachmentItem> CmdAttachmentItemCollection = new List<CmdAttachmentItem>();
+                IList<CmdAttachmentItem> attachmentItems = new List<CmdAttachmentItem>();
 
                 // Check the thumbnail
                 ImageUtility.CheckAndFixThumbnail(attachment, m_info.ThumbnailWidth, m_info.ThumbnailHeight);
@@ -642,11 +641,11 @@ namespace Welririx.Core.Attachments
                     ShowDeleteCommand = RightDelete,
                 };
 
-                CmdAttachmentItemCollection.Add(item);
+                attachmentItems.Add(item);
                 
                 CmdAddAttachments cmdAddAttachments =
                     new CmdAddAttachments(VContext.InstanceId, m_info.ID,
-                    CmdAttachmentItemCollection.ToArray());
+                    attachmentItems.ToArray());
 
                 Page.AddCommand(cmdAddAttachments);
             }

@@ -139,8 +139,7 @@ namespace Welririx.Core.Attachments
             CmdAttachmentsIdToUriMap appIDToUriRef = new CmdAttachmentsIdToUriMap(parentAppletId);
             AttachmentUriReference FileURLRef = appIDToUriRef.Get(new System.Guid(referenceId));
             displayName = System.Web.HttpUtility.UrlEncode(FileURLRef.DisplayName);
-            Stream dataContainer = this.GetStreamFromUri(FileURLRef.Uri);
-            return dataContainer;
+            return this.GetStreamFromUri(FileURLRef.Uri);
         }
 
         private void OutputToResponseStream(System.IO.Stream data, string suggestedFileName, bool showOpenDialog)

@@ -124,9 +124,7 @@ namespace Welririx.Core.Attachments
         //
         protected override Result InitialLoad()
         {
-            Result result = Result.Success;
-            result = base.InitialLoad();
-            return result;
+            return base.InitialLoad();
         }
         #endregion
 
@@ -447,10 +445,7 @@ namespace Welririx.Core.Attachments
         //
         public Result SelectEventKey(string BusinessObjectMoniker,string MethodSignature,string ScreenTitle, EventDelegate oDelegate)
         {
-            Result oResult = Result.Success;
-
-            oResult = this.CallChildApplet("Welririx.EventMaintenance.FormulaPopupApplet", oDelegate, true, BusinessObjectMoniker, MethodSignature, -1, ScreenTitle, 0, 0, 0);
-            return oResult;
+            return this.CallChildApplet("Welririx.EventMaintenance.FormulaPopupApplet", oDelegate, true, BusinessObjectMoniker, MethodSignature, -1, ScreenTitle, 0, 0, 0);
         }
         private Result ValidateAdd()
         {
@@ -673,16 +668,16 @@ namespace Welririx.Core.Attachments
             Result oResult = Result.Success;
             string eventName = null;
 
-            IEventHandler evttable = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", this.CurrentUser);
+            IEventHandler eventHandler = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", this.CurrentUser);
 
-            if (evttable != null)
+            if (eventHandler != null)
             {
-                evttable.PrimaryKey = EventKey;
-                oResult = evttable.LoadByKey();
+                eventHandler.PrimaryKey = EventKey;
+                oResult = eventHandler.LoadByKey();
 
                 if (oResult.IsSuccess)
                 {
-                    eventName = evttable.HandlerDisplayName;
+                    eventName = eventHandler.HandlerDisplayName;
                 }
             }
 
@@ -694,16 +689,16 @@ namespace Welririx.Core.Attachments
             Result oResult = Result.Success;
             int eventKey = 0;
 
-            IEventHandler evttable = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", this.CurrentUser);
+            IEventHandler eventHandler = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", this.CurrentUser);
 
-            if (evttable != null)
+            if (eventHandler != null)
             {
-                evttable.HandlerDisplayName = EventName;
-                oResult = evttable.LoadByID();
+                eventHandler.HandlerDisplayName = EventName;
+                oResult = eventHandler.LoadByID();
 
                 if (oResult.IsSuccess)
                 {
-                    eventKey = evttable.HandlerKey;
+                    eventKey = eventHandler.HandlerKey;
                 }
             }
 

@@ -68,9 +68,7 @@ namespace Welririx.Core.Attachments
         public override Result InitView()
         {
             // Without a key, InitialLoad finds no provider to load, so the fields start empty.
-            Result rslt = Result.Success;
-            rslt = InitView(null);
-            return rslt;
+            return InitView(null);
         }
 
         /// <summary>
@@ -80,11 +78,9 @@ namespace Welririx.Core.Attachments
         /// <returns></returns>
         public Result InitView(string sProviderKey)
         {
-            Result result = Result.Success;
             // Get list of providers
             DocumentProvidersConfig providers = ServerApplication.DocumentProviders.CreateWritableClone();
-            result = InitView(providers, sProviderKey);
-            return result;
+            return InitView(providers, sProviderKey);
         }
         /// <summary>
         /// InitView called from Provider Maintenance search applet
@@ -613,7 +609,6 @@ namespace Welririx.Core.Attachments
         /// <returns></returns>
         public Result SelectEventKey(string BusinessObjectMoniker, string MethodSignature, string ScreenTitle, Welririx.UI.Web.Events.EventDelegate oDelegate)
         {
-            Result result = Result.Success;
             // our arguments :
             //	(1)  bool - IsComponentContextKey
             //	(2)	 string - BusinessObjectMoniker or ComponentContextKey(id)
@@ -623,7 +618,7 @@ namespace Welririx.Core.Attachments
             //	(6)  int -	Left
             //	(7)  int -	Top
             //	(8)  int - Height
-            result = CallChildApplet("Welririx.EventMaintenance.FormulaPopupApplet",
+            return CallChildApplet("Welririx.EventMaintenance.FormulaPopupApplet",
                                                         oDelegate,
                                                         true,
                                                         BusinessObjectMoniker,
@@ -633,7 +628,6 @@ namespace Welririx.Core.Attachments
                                                         0,
                                                         0,
                                                         0);
-            return result;
         }
         #endregion selectEvents
 
@@ -667,10 +661,10 @@ namespace Welririx.Core.Attachments
                 {
                     // Get value from control
                     string providerName = (string)GetControlValue(ebProviderName);
-                    string cprovidername = (string)GetStateValue(_STATE_VALUE_PROVIDER_KEY);
+                    string oldProviderName = (string)GetStateValue(_STATE_VALUE_PROVIDER_KEY);
                     // A name that is unchanged skips the uniqueness check; otherwise it must not
                     // match any provider of any type.
-                    if (providerName != cprovidername)
+                    if (providerName != oldProviderName)
                     {
                         // check the name isn't already used by another provider
                         foreach (DocumentProviderElement Provider in providers.Config.List.DocumentProviders)
@@ -737,7 +731,7 @@ namespace Welririx.Core.Attachments
                         if (result.IsSuccess)
                         {
                             // Get our class name
-                            bool isexisting = false;
+                            bool foundClassName = false;
                             // The assembly is loaded again here; the selected class is compared
                             // with every type in it, not only the IEDMSProvider classes.
                             Assembly asm = Assembly.LoadFile(assemblyPath);
@@ -757,11 +751,11 @@ namespace Welririx.Core.Attachments
                                     {
                                         if (type.FullName == selectedClassName)
                                         {
-                                            isexisting = true;
+                                            foundClassName = true;
                                             break;
                                         }
                                     }
-                                    if (!isexisting)
+                                    if (!foundClassName)
                                     {
                                         result += new Result(0, ResultSeverity.Error, String.Format("The class name {0} does not exist in the Assembly {1}", selectedClassName, assemblyPath));
                                     }
@@ -876,7 +870,7 @@ namespace Welririx.Core.Attachments
         private string  GetEventHandlerNameByKey(int EventKey)
         {
             Result rslt  = Result.Success;
-            string lastPath = null;
+            string handlerDisplayName = null;
             // Returns null when the component cannot be created or no handler has this key, so the
             // edit box is shown empty.
             IEventHandler _eventHandler = (IEventHandler)ServerApplication.NewComponent("Welririx.Core.EventHandler", CurrentUser);
@@ -887,10 +881,10 @@ namespace Welririx.Core.Attachments
                 rslt = _eventHandler.LoadByKey();
                 if (rslt.IsSuccess)
                 {
-                    lastPath = _eventHandler.HandlerDisplayName;
+                    handlerDisplayName = _eventHandler.HandlerDisplayName;
                 }
             }
-            return lastPath;
+            return handlerDisplayName;
         }
 
         /// <summary>

@@ -156,18 +156,14 @@ namespace Welririx.Core.Attachments {
         /// <returns>The result of reloading the grid.</returns>
 
         public override Result PerformSearch() {
-            Result result = Result.Success;
-            result = ReLoadProvidersGrid();
-            return result;
+            return ReLoadProvidersGrid();
         }
 
         /// <summary>
         /// This method is called when the Search button is clicked
         /// </summary>
         public Result OnSearch() {
-            Result result = Result.Success;
-            result = ReLoadProvidersGrid();
-            return result;
+            return ReLoadProvidersGrid();
         }
 
         public Result OnProviderAdd() {

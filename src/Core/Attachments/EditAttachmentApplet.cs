@@ -21,28 +21,28 @@ namespace Welririx.Core.Attachments
 
 		public override Result DefaultSaveRule()
 		{
-			Result Result = Result.Success;
+			Result result = Result.Success;
 
 			IAttachment attachment = (IAttachment)CompList.GetByID( m_Attachment );
 			if (attachment != null)
 			{
-				Result = attachment.BeginTransaction( "Edit Attachment");
-				if(Result.IsSuccess)
+				result = attachment.BeginTransaction( "Edit Attachment");
+				if(result.IsSuccess)
 				{
-					Result = attachment.Update();
+					result = attachment.Update();
 				}
-				if(Result.IsSuccess)
+				if(result.IsSuccess)
 				{
-					Result += attachment.CommitTransaction("Edit Attachment");				
+					result += attachment.CommitTransaction("Edit Attachment");				
 					CloseModalView(false,attachment.AttachmentKey);
 				}
 				else
 				{
-					Result += attachment.RollBackTransaction("Edit Attachment");
+					result += attachment.RollBackTransaction("Edit Attachment");
 				}	
 			}
 
-			return Result;
+			return result;
 		}
 
 		protected override void CleanUpStateSettings()
@@ -52,30 +52,30 @@ namespace Welririx.Core.Attachments
 
 		protected override Result InitialLoad()
 		{
-			Result Result = Result.Success;
+			Result result = Result.Success;
 			IAttachment attachment = (IAttachment)CompList.GetByID( m_Attachment );
 			Label label = (Label)FindControl("lAttachment");
 			if (label!=null && attachment!=null)
 			{
 				label.Text = CreateImage(attachment);
 			}
-			return Result;
+			return result;
 		}
 
 		public override Result InitView( object key )
 		{
-			Result Result = Result.Success;
+			Result result = Result.Success;
 			IAttachment attachment = (IAttachment)NewComponent("Welririx.Core.Attachments.Attachment");
 			if (attachment!=null)
 			{
 				CompList.Add( attachment, m_Attachment );
 				attachment.AttachmentKey = (int)key;
-				Result = attachment.LoadByKey();
+				result = attachment.LoadByKey();
 			}	
 			string title = string.Empty;
-			Result += ServerApplication.Strings.LoadLocalString( ref title, "EditAttachmentWindowTitle" );
-			Result += OpenModalWindow(PagePath + "/EditAttachment.aspx", 590, 311, title);
-			return Result;
+			result += ServerApplication.Strings.LoadLocalString( ref title, "EditAttachmentWindowTitle" );
+			result += OpenModalWindow(PagePath + "/EditAttachment.aspx", 590, 311, title);
+			return result;
 
 		}
 
@@ -85,9 +85,7 @@ namespace Welririx.Core.Attachments
 			string thumbPath = Page.CreateRelativeUri(new string[]{"/" , attachment.Catalog.ThumbnailPath, attachment.ThumbFile});
 
 
-			string output="<img height=\"90\" width=\"120\" src=\""+thumbPath+"\">";
-
-			return output;
+			return "<img height=\"90\" width=\"120\" src=\""+thumbPath+"\">";
 			
 
 		}

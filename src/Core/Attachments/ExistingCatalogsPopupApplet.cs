@@ -122,13 +122,13 @@ namespace Welririx.Core.Attachments {
                                     sNodeString = catalog.CatalogID + "_" + catalog.AttachmentsCatalogKey + "_CAT";
                                     sTextStr = catalog.CatalogID;
                                     MenuCommandCollection menuCommands = new MenuCommandCollection();
-                                    CmdAddTreeContextMenuCommands cmdAddxMenuCommands = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, sNodeString, true, menuCommands);
+                                    CmdAddTreeContextMenuCommands cmdTreeContextMenu = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, sNodeString, true, menuCommands);
 
                                     // add any new nodes to the control
                                     TreeNodeWeb node = new TreeNodeWeb(sNodeString, sTextStr);
                                     node.IconUrl = "page";
                                     Page.AddCommand(new CmdAddTreeNode(IDC_CATALOG_TREE, sNodeId, node));
-                                    Page.AddCommand(cmdAddxMenuCommands);
+                                    Page.AddCommand(cmdTreeContextMenu);
                                 } // if bOutput
                             } // if bResult - whether permission is allowable or not
                         } // foreach catalog returned
@@ -173,13 +173,13 @@ namespace Welririx.Core.Attachments {
                                 }
 
                                 MenuCommandCollection menuCommands = new MenuCommandCollection();
-                                CmdAddTreeContextMenuCommands cmdAddxMenuCommands = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, sNodeString, true, menuCommands);
+                                CmdAddTreeContextMenuCommands cmdTreeContextMenu = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, sNodeString, true, menuCommands);
 
                                 // add best command to the control
                                 TreeNodeWeb node = new TreeNodeWeb(sNodeString, sTextStr);
                                 node.IconUrl = "none";
                                 sqlResult += Page.AddCommand(new CmdAddTreeNode(IDC_CATALOG_TREE, sNodeId, node));
-                                sqlResult += Page.AddCommand(cmdAddxMenuCommands);
+                                sqlResult += Page.AddCommand(cmdTreeContextMenu);
                                 // An attachment-count node has no children of its own. Marking it
                                 // as having no more nodes stops the tree from calling
                                 // LoadChildrenRule again for it.
@@ -206,8 +206,7 @@ namespace Welririx.Core.Attachments {
         /// Set Automatic default values
         /// </summary>
         protected override Result SetDefaultValues() {
-            Result sqlResult = Result.Success;
-            sqlResult = base.SetDefaultValues();
+            Result sqlResult = base.SetDefaultValues();
             // The shared catalog helper is kept in state so OnSearch can use it on later requests.
             IAttachmentCatalogApplet catalogApplet = new AttachmentCatalogAppletBase();
             if (null != catalogApplet) {
@@ -526,16 +525,16 @@ namespace Welririx.Core.Attachments {
                             int iCatKey = int.Parse(sCatKey);
 
                             bool bIsFileServer = false;
-                            IAttachment m_Attachment = (IAttachment)this.CompList.GetByID("Attachment");
-                            if (null != m_Attachment) {
-                                m_Attachment.Clear();
-                                m_Attachment.Catalog.AttachmentsCatalogKey = iCatKey;
-                                sqlResult = m_Attachment.Catalog.LoadByKey();
+                            IAttachment attachment = (IAttachment)this.CompList.GetByID(m_Attachment);
+                            if (null != attachment) {
+                                attachment.Clear();
+                                attachment.Catalog.AttachmentsCatalogKey = iCatKey;
+                                sqlResult = attachment.Catalog.LoadByKey();
                                 if (sqlResult.IsSuccess) {
                                     // Only file-server catalogs can be searched here. Any other
                                     // provider, or a catalog that fails to load, gets the blank
                                     // page, and InitialLoad(id) picks the message to show on it.
-                                    if (m_Attachment.Catalog.Provider == "Fileserver Provider") {
+                                    if (attachment.Catalog.Provider == "Fileserver Provider") {
                                         bIsFileServer = true;
                                     } else {
                                         bIsFileServer = false;
@@ -639,7 +638,7 @@ namespace Welririx.Core.Attachments {
         public Result AddNewNode(string nodeId) {
             Result sqlResult = Result.Success;
             MenuCommandCollection menuCommands = new MenuCommandCollection();
-            CmdAddTreeContextMenuCommands cmdAddxMenuCommands = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, nodeId, true, menuCommands);
+            CmdAddTreeContextMenuCommands cmdTreeContextMenu = new CmdAddTreeContextMenuCommands (IDC_CATALOG_TREE, nodeId, true, menuCommands);
 
             // add any new nodes to the control
             TreeNodeWeb node = new TreeNodeWeb(nodeId, nodeId);
@@ -647,7 +646,7 @@ namespace Welririx.Core.Attachments {
             // New nodes always go under "Root" and are marked as having no children, so they are
             // never expanded again.
             sqlResult += Page.AddCommand(new CmdAddTreeNode(IDC_CATALOG_TREE, "Root", node));
-            sqlResult += Page.AddCommand(cmdAddxMenuCommands);
+            sqlResult += Page.AddCommand(cmdTreeContextMenu);
             sqlResult += Page.AddCommand(new CmdNoMoreTreeNodes(IDC_CATALOG_TREE, nodeId));
 
             return sqlResult;
@@ -685,9 +684,7 @@ namespace Welririx.Core.Attachments {
         /// </summary>
         /// <returns></returns>
         public Result Close() {
-            Result sqlResult = Result.Success;
-            sqlResult = CloseModalView();
-            return sqlResult;
+            return CloseModalView();
         } // Close
 
         /// <summary>

@@ -136,9 +136,7 @@ using Welririx.UI.Web.Controls;
             AttachmentUriReference attachUri = map.Get(new Guid(referenceId));
             
 			mimeType = attachUri.MimeType;
-            Stream output = GetStreamFromUri(attachUri.Uri);
-            
-			return output;
+            return GetStreamFromUri(attachUri.Uri);
         }
 
 		private void OutputToResponseStream( Stream imageStream, string mimeType )

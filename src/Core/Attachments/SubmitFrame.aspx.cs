@@ -139,7 +139,7 @@ namespace Welririx.Core.Attachments
         }
 
         #region AddEntrytoDB
-        private Result AddAttachmentToDB(String msg, String rule, String CatalogID, VisualApplet applet, bool bClose)
+        private Result AddAttachmentToDB(String filePath, String rule, String CatalogID, VisualApplet applet, bool bClose)
         {
             Result ret = Result.Success;
 
@@ -149,16 +149,16 @@ namespace Welririx.Core.Attachments
 
             if (string.IsNullOrWhiteSpace(attachmentName))
             {
-                attachmentName = System.IO.Path.GetFileName(msg);
+                attachmentName = System.IO.Path.GetFileName(filePath);
             }
 
             //Get Key Values from cookies here
-            Dictionary<string, string> s = new Dictionary<string, string>();
-            GetCookies(s);
+            Dictionary<string, string> metadata = new Dictionary<string, string>();
+            GetCookies(metadata);
 
             if (rule == "AddNewDocument")
             {
-                ret = ((AttachmentApplet)applet).AddNewDocument(attachmentName, msg, Description, s, bClose);
+                ret = ((AttachmentApplet)applet).AddNewDocument(attachmentName, filePath, Description, metadata, bClose);
             }
 
             return ret;
@@ -224,7 +224,7 @@ namespace Welririx.Core.Attachments
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = false)]
         public string AjaxUpLoad()
         {
-            string FileName = "";
+            string uniqueFileName = "";
             //only the first file posted in the request is handled
             //currently there are no extra params passed with request, but anytime we need we can add it to url
             var uploadedFile = HttpContext.Current.Request.Files[0];
@@ -240,7 +240,7 @@ namespace Welririx.Core.Attachments
                 //setting AppletId of the applet
                 ApID.Text = apID;
                 //write the file to disk & create attachment entry
-                FileName = createEntries(null, null, fileName, cID, apID, (string filePath) =>
+                uniqueFileName = createEntries(null, null, fileName, cID, apID, (string filePath) =>
                 {
                     uploadedFile.SaveAs(filePath);
                     return true;
@@ -250,7 +250,7 @@ namespace Welririx.Core.Attachments
             {
                 throw new Exception("File is empty");                    
             }
-            return FileName;
+            return uniqueFileName;
         }
         #endregion
 
@@ -397,8 +397,8 @@ namespace Welririx.Core.Attachments
                             string description = this.Description.Text;
                             
                             //Get Key Values from cookies here
-                            Dictionary<string, string> m = new Dictionary<string, string>();
-                            GetCookies(m);
+                            Dictionary<string, string> metadata = new Dictionary<string, string>();
+                            GetCookies(metadata);
 
                             uniqueFileName = System.IO.Path.GetFileName(FilePath);
 
@@ -409,7 +409,7 @@ namespace Welririx.Core.Attachments
                                 attachmentName = uniqueFileName;
                             }
 
-                            res = ((AttachmentApplet)applet).AddNewEDMSDocument(attachmentName, FilePath, description, m, !FromDnD);
+                            res = ((AttachmentApplet)applet).AddNewEDMSDocument(attachmentName, FilePath, description, metadata, !FromDnD);
 
                             if (!res.IsSuccess)
                             {

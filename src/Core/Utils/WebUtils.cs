@@ -25,7 +25,6 @@ namespace Welririx.Core.Utils
 
         public string GetUniqueFileName(string fName)
         {
-            string tmpFName = "";
             string orgName = fName;
 
             int maxVal = 1000000;
@@ -54,8 +53,7 @@ namespace Welririx.Core.Utils
                 nRepeats++;
             }
 
-            tmpFName = Path.GetFileName(orgName);
-            return tmpFName;
+            return Path.GetFileName(orgName);
         }
     }//FileUtils
 
