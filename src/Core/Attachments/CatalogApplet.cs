@@ -8,7 +8,6 @@ using Welririx.Core.Data;
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.MetaData;
-using Welririx.MetaData.ProductFamily;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
